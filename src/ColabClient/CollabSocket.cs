@@ -1,0 +1,230 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+
+using UnityEngine;
+
+namespace ColabClient
+{
+    class CollabSocket
+    {
+        public enum SocketState
+        {
+            Waiting =0,
+            Connecting,
+            Connected,
+            Disconnected
+        };
+        private TcpClient m_client;
+        private IPEndPoint m_host;
+        private NetworkStream BaseStream;
+        private Stream SSL;
+
+        public SocketState State;
+        private BinaryReader Rdr;
+        private BinaryWriter Wrtr;
+
+        public void Connect(IPEndPoint Host, string Name)
+        {
+            State = SocketState.Connecting;
+            m_host = Host;
+            try
+            {
+                m_client = new TcpClient();
+                m_client.Connect(Host);
+
+            }
+            catch (Exception e)
+            {
+                State = SocketState.Disconnected;
+                throw e;
+            }
+
+            BaseStream = m_client.GetStream();
+            SSL = BaseStream;
+
+            Rdr = new BinaryReader(SSL);
+            Wrtr = new BinaryWriter(SSL);
+        }
+
+        // Make it public so that we can lock on the SSL object.
+        public Stream LockTarget { get { return SSL; } }
+
+        public bool IsDataAvailable
+        {
+            get
+            {
+                if (BaseStream == null)
+                    return false;
+
+                return BaseStream.DataAvailable;
+            }
+        }
+
+        public void Close()
+        {
+            if (SSL != null)
+            {
+                SSL = null;
+                Rdr.Close();
+                Wrtr.Close();
+                BaseStream.Close();
+                m_client.Close();
+                m_client = null;
+                BaseStream = null;
+                Rdr = null;
+                Wrtr = null;
+            }
+        }
+
+        public bool IsReady
+        {
+            get { if (Wrtr == null) return false;
+                if (State == SocketState.Connecting)
+                {
+                    State = SocketState.Connected;
+                    return true;
+                }
+                if (State == SocketState.Connected)
+                    return true;
+                return false;
+            }
+        }
+
+
+        private bool ValidateCallback(object sender,X509Certificate certificate,X509Chain chain,SslPolicyErrors errors)
+        {
+            return errors == SslPolicyErrors.None;
+        }
+
+        private X509Certificate SelectCallback(System.Object sender, string targetHost, X509CertificateCollection localCertificates, X509Certificate remoteCertificate, string[] acceptableIssuers)
+        {
+            return null;
+        }
+
+        public CollabCx.PacketType GetNextPacketType()
+        {
+            CollabCx.PacketType ReadType = (CollabCx.PacketType)(IPAddress.NetworkToHostOrder(Rdr.ReadInt16()));
+            return ReadType;
+        }
+
+        public bool SendProto<T>(CollabCx.PacketType typ,T payload)
+        {
+            if (SSL == null)
+                return false;
+            lock (SSL)
+            {
+                try
+                {
+                    Wrtr.Write(IPAddress.HostToNetworkOrder((short)typ));
+                    Wrtr.Flush();
+                    MemoryStream targ = new MemoryStream();
+                    ProtoBuf.Serializer.Serialize(targ, payload);
+
+                    ProtoBuf.Serializer.SerializeWithLengthPrefix(SSL, payload, ProtoBuf.PrefixStyle.Fixed32BigEndian);
+                    SSL.Flush();
+                    Wrtr.Flush();
+                    return true;
+                }catch(Exception e)
+                {
+                    Debug.LogError("Text Message Failure: " + e.Message);
+                    try
+                    {
+                        Close();
+                    }
+                    catch
+                    {
+                        // Just ignore the failure
+                        this.State = SocketState.Disconnected;
+                    }
+
+                        return false;
+                }
+            }
+
+        }
+
+        public void SkipProto()
+        {
+            lock (SSL)
+            {
+                int MessageBytes = IPAddress.NetworkToHostOrder(Rdr.ReadInt32());
+                if (MessageBytes < 1200000)
+                {
+                    byte[] unimplemented = new byte[MessageBytes];
+                    Rdr.Read(unimplemented, 0, MessageBytes);
+                    unimplemented = null;
+                }
+            }
+
+        }
+
+        public void FetchProto<T>(out T payload)
+        {
+            payload = ProtoBuf.Serializer.DeserializeWithLengthPrefix<T>(SSL, ProtoBuf.PrefixStyle.Fixed32BigEndian);
+        }
+    }
+
+    public class MumbleNum
+    {
+        public ulong Value;
+
+        public static int getValue(byte[] buf, int offset, out ulong seq)
+        {
+            byte v = buf[offset];
+
+            if ((v & 0x80) == 0)
+            {
+                seq = buf[1];
+                return 1;
+            }
+            else if ((v & 0x40) == 0)
+            {
+                v -= 0x80;
+                int r = (buf[offset + 1] + (v <<8)) ;
+                seq = (ulong)r;
+                return 2;
+            }
+            else if ((v & 0xF0) == 0xF0)
+            {
+                seq = 0;
+                return 5;
+            }
+            seq = 0;
+            return 9;
+
+
+        }
+
+        public static byte[] getBytes(ulong Value,bool IncludeHeaderSpace)
+        {
+            // This works quite nicely for values up to 127.
+            if (Value < 128)
+            {
+                byte[] ret = new byte[1];
+                ret[0] = (byte)Value;
+                return ret;
+            }
+            else if(Value < 0x4000)
+            {
+                byte[] ret = new byte[2];
+                ret[0] = (byte)(0x80 | (((Value & 0x3F00)) >> 8));
+                ret[1] = (byte)(Value & 0x00FF);
+                return ret;
+            }
+            else if(Value < 0x100000000)
+            {
+                byte[] ret = new byte[5];
+                ret[0] = 0xF0;
+                return ret;
+            }
+
+            byte[] retbla = new byte[9];
+            retbla[0] = 0xF4;
+            return retbla;
+        }
+    }
+}

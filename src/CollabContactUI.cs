@@ -1,0 +1,23 @@
+using UnityEngine;
+
+/*
+ * This Script handles all of the contact UI for the collab window.
+ */
+public class CollabContactUI : MonoBehaviour {
+    public int SessionID;
+    public string Name;
+    public CollabConnection Collab;
+    public GameObject MessageIcon;
+    public GameObject ShareIcon;
+    public int UserID;
+
+    public void MessageUser()
+    {
+        Collab.MessageWith(CollabConnection.GetServerUserIDFromName(Name));
+    }
+
+    public void ShareWithUser()
+    {
+        Collab.ShareWith(CollabConnection.GetServerUserIDFromName(Name));
+    }
+}

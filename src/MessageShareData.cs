@@ -1,0 +1,48 @@
+using UnityEngine;
+
+public class MessageShareData : MonoBehaviour {
+
+    public CollabConnection.ShareQueueItem ShareData;
+    public CollabConnection CollabUI;
+    public TextChatSession TextChatUI;
+    bool mouseOver = false;
+    public bool CloseOnAccept = false;
+
+	// Update is called once per frame
+	public void Update ()
+    {
+        if(mouseOver == true && Input.GetMouseButtonDown(1))
+        {
+            TextChatUI.RemoveChatObject(this.gameObject);
+            TextChatUI.UpdateChatObjects();
+
+            RemoveThis();
+        }
+	}
+
+    public void OnMouseEnterUI()
+    {
+        mouseOver = true;
+    }
+
+    public void OnMouseExitUI()
+    {
+        mouseOver = false;
+    }
+
+    public void AcceptShare()
+    {
+        ShareData.Handler.HandleShare(ShareData.Payload);
+        if(ShareData.CloseOnAccept == true)
+        {
+            TextChatUI.gameObject.SetActive(false);
+        }
+
+    }
+
+    public void RemoveThis()
+    {
+        Destroy(this.gameObject);
+    }
+
+}

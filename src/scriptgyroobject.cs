@@ -1,0 +1,27 @@
+using UnityEngine;
+public class scriptgyroobject : ScriptStep {
+	public string Name = "Name Here";
+	public string Description = "Description Here";
+	public string Position = "0,0,5";
+	public scriptgyroobject() {
+		//Add code to run on creation
+	}
+
+	public override void Begin() {
+		base.Begin();
+		//Check if the gyroobjects exists, and is setup
+		if (GyroObjects.Instance == null) {
+			GyroObjects gyro = GameObject.FindObjectOfType<GyroObjects>();
+			gyro.ParentScript = Parent;
+			gyro.gameObject.SetActive(true);
+			gyro.enabled = true;
+		}
+		GyroObjects.AddObject(Name, Description, Position);
+		Finished();
+	}
+	public override void Cleanup() {
+		base.Cleanup();
+		// Objects are removed by Name, so two steps with the same Name share one entry.
+		GyroObjects.RemoveObject(Name);
+	}
+}
