@@ -1,0 +1,243 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class BasicsTests : SceneTest
+{
+    [Fact]
+    public void ModeButtonCyclesInfoIdentMarker()
+    {
+        Run("click Canvas/Toolbar/OptionsButton");
+        ARMode mode = Scene.Core.GetComponent<ARMode>();
+        var seen = new ARMode.ModeType[4];
+        for (int i = 0; i < 4; i++)
+        {
+            Run("click Canvas/OptionList/ModeButton");
+            seen[i] = mode.CurrentMode;
+        }
+        Assert.Equal(new[] { ARMode.ModeType.ident, ARMode.ModeType.marker, ARMode.ModeType.info, ARMode.ModeType.ident }, seen);
+    }
+
+    [Fact]
+    public void OptionsButtonShowsAndHidesTheList()
+    {
+        Run("click Canvas/Toolbar/OptionsButton");
+        Assert.True(At("Canvas/OptionList").activeSelf);
+        Run("click Canvas/Toolbar/OptionsButton");
+        Assert.False(At("Canvas/OptionList").activeSelf);
+    }
+
+    [Fact]
+    public void SubMenuOpensACopyUnderTheInfoParent()
+    {
+        At("Canvas/InfoParent").transform.localScale = new Vector3(2, 2, 2);
+        Run("click Canvas/Toolbar/OptionsButton");
+        Run("click Canvas/OptionList/SubMenuButton");
+        Transform menu = At("Canvas/InfoParent/SubMenu(Clone)").transform;
+        Assert.True(menu.gameObject.activeInHierarchy);
+        Assert.Equal(Vector3.zero, menu.localPosition);
+        Assert.Equal(Vector3.one, menu.localScale);
+        Assert.Equal("Sub Menu", menu.Find("Title").GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void TextEntryPopupHandsTheTextToItsHandlerOrCancels()
+    {
+        PopupTextEntry popup = At<PopupTextEntry>("Canvas/TextEntryPopup");
+        string got = null;
+        popup.TextHandler = t => got = t;
+        popup.EntryField.text = "old";
+        Run("call Canvas/TextEntryPopup PopupTextEntry.PopupAt 10 20 right Canvas/Toolbar/OptionsButton \"New Group\" \"Group name\"");
+        Assert.True(popup.gameObject.activeSelf);
+        Assert.Equal("New Group", At<Text>("Canvas/TextEntryPopup/Panel/Heading").text);
+        Assert.Equal("Group name", At<Text>("Canvas/TextEntryPopup/Panel/EntryField/Placeholder").text);
+        Assert.Equal("", popup.EntryField.text);
+        Assert.Same(popup.EntryField.gameObject, EventSystem.current.currentSelectedGameObject);
+
+        Run("type Canvas/TextEntryPopup/Panel/EntryField Builders");
+        Run("click Canvas/TextEntryPopup/Panel/OK");
+        Assert.Equal("Builders", got);
+        Assert.False(popup.gameObject.activeSelf);
+
+        got = null;
+        popup.PopupAt(0, 0, PopupTextEntry.AppearOnSide.left, At("Canvas/Toolbar/OptionsButton"), "T", "P");
+        Run("type Canvas/TextEntryPopup/Panel/EntryField Ignored");
+        Run("click Canvas/TextEntryPopup/Panel/Cancel");
+        Assert.Null(got);
+        Assert.False(popup.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ConfirmPopupAnswersYesOrNo()
+    {
+        PopupConfirm popup = At<PopupConfirm>("Canvas/ConfirmPopup");
+        var answers = new System.Collections.Generic.List<PopupConfirm.Result>();
+        popup.ClickHandler = r => answers.Add(r);
+        popup.PopupAt(5, 5, PopupConfirm.AppearOnSide.left, At("Canvas/Toolbar/OptionsButton"), "Stop the script?");
+        Assert.Equal("Stop the script?", At<Text>("Canvas/ConfirmPopup/Panel/Heading").text);
+        Assert.Equal(new Vector2(0, 1), ((RectTransform)popup.Panel.transform).pivot);
+        Run("click Canvas/ConfirmPopup/Panel/Yes");
+        Assert.False(popup.gameObject.activeSelf);
+        popup.PopupAt(5, 5, PopupConfirm.AppearOnSide.right, At("Canvas/Toolbar/OptionsButton"), "Again?");
+        Run("click Canvas/ConfirmPopup/Panel/No");
+        Assert.Equal(new[] { PopupConfirm.Result.yes, PopupConfirm.Result.no }, answers.ToArray());
+    }
+
+    [Theory]
+    [InlineData(0.3f, 0.5f, false, false)]
+    [InlineData(-0.3f, -0.5f, false, false)]
+    [InlineData(0.05f, 0f, false, false)]
+    [InlineData(0.7f, 0f, false, true)]
+    [InlineData(-0.7f, 0f, true, false)]
+    public void TiltBecomesScrollLockOrUnlock(float x, float scroll, bool lockDown, bool unlock)
+    {
+        Run("click Canvas/Toolbar/GloveButton");
+        Run(FormattableString.Invariant($"tilt {x} 0 -0.9"));
+        Frames(1);
+        GloveController glove = At<GloveController>("Glove");
+        Assert.Equal(scroll, glove.ScrollAmount, 3);
+        Assert.Equal(lockDown, glove.LockDown);
+        Assert.Equal(unlock, glove.Unlock);
+    }
+
+    [Fact]
+    public void GloveToggleSwitchesTrackingAndKeepsItAcrossARestart()
+    {
+        Run("tilt 0.3 0 -0.9");
+        Frames(1);
+        Assert.Equal(0, At<GloveController>("Glove").ScrollAmount);
+        Run("click Canvas/Toolbar/GloveButton");
+        Assert.True(At<GloveController>("Glove").Track);
+        Assert.Equal("Tracking", At<Image>("Canvas/Toolbar/GloveButton").sprite.name);
+
+        Build();
+        Assert.True(At<GloveController>("Glove").Track);
+        Assert.Equal("Tracking", At<Image>("Canvas/Toolbar/GloveButton").sprite.name);
+        Run("click Canvas/Toolbar/GloveButton");
+        Assert.Equal("NotTracking", At<Image>("Canvas/Toolbar/GloveButton").sprite.name);
+        Build();
+        Assert.False(At<GloveController>("Glove").Track);
+    }
+
+    [Fact]
+    public void WithoutAGyroscopeTheGloveButtonIsNotInteractable()
+    {
+        Build("--no-gyro");
+        Assert.False(At<Button>("Canvas/Toolbar/GloveButton").interactable);
+        Assert.Contains("does not support a gyroscope", Log.ToString());
+    }
+
+    [Fact]
+    public void TabSelectsTheNextFieldBelow()
+    {
+        EventSystem.current.SetSelectedGameObject(At("Canvas/Form/FirstField"));
+        Run("key Tab");
+        Frames(1);
+        Assert.Same(At("Canvas/Form/SecondField"), EventSystem.current.currentSelectedGameObject);
+        Assert.True(At<InputField>("Canvas/Form/SecondField").isFocused);
+    }
+
+    [Fact]
+    public void NoticeDestroysItselfAfterItsTimeout()
+    {
+        Run("call Canvas/Notice SelfDestruct.SetTimeout 0.5");
+        Frames(10);
+        Assert.NotNull(GameObject.Find("Notice"));
+        Frames(10);
+        Assert.Null(GameObject.Find("Notice"));
+    }
+
+    [Fact]
+    public void StayAwakeAndUprightRoll()
+    {
+        Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
+        Transform upright = At("Upright").transform;
+        upright.rotation = Quaternion.Euler(10, 20, 30);
+        Frames(1);
+        Vector3 e = upright.rotation.eulerAngles;
+        Assert.Equal(10, e.x, 2);
+        Assert.Equal(20, e.y, 2);
+        Assert.Equal(0, e.z, 2);
+    }
+
+    [Fact]
+    public void WebSpriteLoaderLoadsFilesAndHttpAndCachesPerUrl()
+    {
+        Texture2D tex = new Texture2D(3, 2);
+        string png = Path.Combine(Dir, "icon.png");
+        File.WriteAllBytes(png, tex.EncodeToPNG());
+        var listener = new HttpListener();
+        int port = 20000 + new System.Random().Next(20000);
+        listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        listener.Start();
+        listener.BeginGetContext(r =>
+        {
+            var ctx = listener.EndGetContext(r);
+            byte[] body = File.ReadAllBytes(png);
+            ctx.Response.OutputStream.Write(body, 0, body.Length);
+            ctx.Response.Close();
+        }, null);
+        try
+        {
+            Image image = At<Image>("Canvas/WebImage");
+            WebSpriteLoader loader = At<WebSpriteLoader>("Canvas/WebImage");
+            loader.Add(image, "file://" + png);
+            WaitFor(() => image.sprite != null);
+            Sprite fromFile = image.sprite;
+            Assert.Equal(3, fromFile.texture.width);
+            loader.Add(image, "http://127.0.0.1:" + port + "/icon.png");
+            WaitFor(() => image.sprite != fromFile);
+            Assert.Equal(2, image.sprite.texture.height);
+            loader.Add(image, "file://" + png);
+            Assert.Same(fromFile, image.sprite);
+
+            loader.Add(image, "http://127.0.0.1:1/none.png");
+            WaitFor(() => Log.ToString().Contains("Couldn't Download Texture - http://127.0.0.1:1/none.png"));
+            Assert.Same(fromFile, image.sprite);
+        }
+        finally
+        {
+            listener.Close();
+        }
+    }
+
+    static void WaitFor(Func<bool> done)
+    {
+        for (int i = 0; i < 300 && !done(); i++)
+        {
+            Thread.Sleep(10);
+            Frames(1);
+        }
+        Assert.True(done());
+    }
+
+    [Fact]
+    public void GallerySaverWritesUnderTheDataFolderAddingPng()
+    {
+        GallerySaver.SavePictureToGallery(new byte[] { 1, 2 }, "shot");
+        GallerySaver.SavePictureToGallery(new byte[] { 3 }, "other.png");
+        Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "shot.png")));
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "other.png")));
+    }
+
+    [Fact]
+    public void KeyboardHidesAboutASecondAfterCloseUnlessReopened()
+    {
+        Run("call Canvas/Keyboard OnScreenKeyboard.Open");
+        Run("call Canvas/Keyboard OnScreenKeyboard.Close");
+        Frames(15);
+        Run("call Canvas/Keyboard OnScreenKeyboard.Open");
+        Frames(30);
+        Assert.DoesNotContain("keyboard hidden", Log.ToString());
+        Run("call Canvas/Keyboard OnScreenKeyboard.Close");
+        Frames(25);
+        Assert.DoesNotContain("keyboard hidden", Log.ToString());
+        Frames(10);
+        Assert.Contains("On-screen keyboard hidden", Log.ToString());
+    }
+}
