@@ -77,8 +77,9 @@ public class Options
     public string AssetsPath = Path.Combine(Path.GetTempPath(), "arclient-assets");
     public int Width = 1024, Height = 768;
     public bool Gyroscope = true;
+    public string Server;
 
-    public const string Usage = "usage: mono Start.exe [--data DIR] [--assets DIR] [--screen WxH] [--no-gyro] < commands.txt";
+    public const string Usage = "usage: mono Start.exe [--data DIR] [--assets DIR] [--screen WxH] [--no-gyro] [--server ADDRESS] < commands.txt";
 
     public static Options Parse(string[] args)
     {
@@ -97,6 +98,7 @@ public class Options
                     i++;
                     break;
                 case "--no-gyro": o.Gyroscope = false; break;
+                case "--server": o.Server = Need(value, args[i]); i++; break;
                 default: throw new ArgumentException("unknown option " + args[i]);
             }
         }
