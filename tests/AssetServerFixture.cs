@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+/// <summary>The asset server stand-in, run on a free port with its sites written to a temp data folder.</summary>
+public sealed class AssetServerFixture : IDisposable
+{
+    public readonly string Data = Path.Combine(Path.GetTempPath(), "arclient-asset-" + Guid.NewGuid().ToString("N"));
+    public readonly string Host;
+    readonly Process server;
+
+    public AssetServerFixture()
+    {
+        Site("plant", "North Plant", "<setting name='version'>0.9.8</setting><service name='videofeed'/><user name='operator' password='secret'/>");
+        Site("office", "Head Office", "<setting name='version'>0.9.7</setting><setting name='license_error'>Too many clients</setting>");
+        Site("old", "Old Works", "<setting name='version'>0.9.5</setting>");
+        int port = FreePort();
+        Host = "127.0.0.1:" + port;
+        // The tests run from tests/bin/<configuration>/net48; the server is built to stubs/server/bin/<configuration>/net10.0.
+        string dir = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory).TrimEnd(Path.DirectorySeparatorChar);
+        string dll = Path.GetFullPath(Path.Combine(dir, "../../../../stubs/server/bin", Path.GetFileName(Path.GetDirectoryName(dir)), "net10.0/Server.dll"));
+        string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
+        server = Process.Start(new ProcessStartInfo(dotnet, "\"" + dll + "\" asset --port " + port + " --data \"" + Data + "\"") { UseShellExecute = false });
+        for (Stopwatch clock = Stopwatch.StartNew(); ; Thread.Sleep(50))
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port)) return;
+            }
+            catch (SocketException)
+            {
+                if (clock.Elapsed.TotalSeconds > 30 || server.HasExited) throw new InvalidOperationException("the asset server did not start: " + dll);
+            }
+        }
+    }
+
+    void Site(string folder, string name, string content)
+    {
+        Directory.CreateDirectory(Path.Combine(Data, folder));
+        File.WriteAllText(Path.Combine(Data, folder, "site.xml"), "<site name='" + name + "'>" + content + "</site>");
+    }
+
+    /// <summary>A port that nothing listens on.</summary>
+    public static int FreePort()
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    public void Dispose()
+    {
+        server.Kill();
+        server.WaitForExit();
+        Directory.Delete(Data, true);
+    }
+}
