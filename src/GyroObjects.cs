@@ -278,16 +278,16 @@ public class GyroObjects : MonoBehaviour
         }
         CompassBase.SetActive(false);
         // Without an active gyro the component disables itself, which skips Refresh and leaves
-        // Update idle.
+        // Update idle. It disables itself first, so that OnDisable does not hide the notice again.
         if (!SystemInfo.supportsGyroscope || !Input.gyro.enabled)
         {
+            enabled = false;
             if(NoGyroUI != null)
             {
                 NoGyroUI.SetActive(true);
             }
            
             Debug.Log("Gyroscope Not Found");
-            enabled = false;
             return;
         }
         NoGyroUI.SetActive(false);

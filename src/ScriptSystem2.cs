@@ -352,7 +352,7 @@ public class ScriptSystem2 : MonoBehaviour
     }
 
     /// <summary>
-    /// Steps are read from the children of the document's first node. If the first of those is a
+    /// Steps are read from the children of the document's root element. If the first of those is a
     /// "script" element, its children are used instead. Option elements are searched across the
     /// whole document. Any exception aborts the whole script and only logs it.
     /// </summary>
@@ -365,7 +365,7 @@ public class ScriptSystem2 : MonoBehaviour
         {
             System.Xml.XmlDocument XD = new XmlDocument();
             XD.LoadXml(Content);
-            StepList = XD.ChildNodes[0].ChildNodes;
+            StepList = XD.DocumentElement.ChildNodes;
 
             if (StepList == null)
             {
@@ -1053,6 +1053,7 @@ public class ScriptSystem2 : MonoBehaviour
         isPlaying = true;
         if (UI == null)
             UI = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();
+        UI.ActiveScript = this;
         foreach (ScriptStep S in Steps)
         {
             ScriptStep Current = S;

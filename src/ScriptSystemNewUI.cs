@@ -32,7 +32,7 @@ public class ScriptSystemNewUI : MonoBehaviour
     public GameObject Next;
 
     /// <summary>
-    /// -1 means no hide is pending. Hide calls record the time, and Update clears the pending hide
+    /// -1 means no hide is pending. Hide calls record the time, and Update hides the text or media
     /// 0.5 seconds later.
     /// </summary>
     float BigTextTimer = -1;
@@ -171,10 +171,17 @@ public class ScriptSystemNewUI : MonoBehaviour
         if (LittleTextTimer != -1 && Time.time - LittleTextTimer > 0.5f)
         {
             LittleTextTimer = -1;
+            Caption.text = string.Empty;
         }
         if (BigTextTimer != -1 && Time.time - BigTextTimer > 0.5f)
         {
             BigTextTimer = -1;
+            BigCaption.text = string.Empty;
+        }
+        if (MediaTimer != -1 && Time.time - MediaTimer > 0.5f)
+        {
+            MediaTimer = -1;
+            ScriptImagePanel.SetActive(false);
         }
     }
 }

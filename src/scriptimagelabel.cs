@@ -117,8 +117,7 @@ public class scriptimagelabel : ScriptStep {
 		Vector3 vScale3 = Vector3.one;
 		//Flips it - makes it relative to the attachable
 		vScale3.x = vScale.x;
-		// The second size goes on Z rather than Y.
-		vScale3.z = vScale.y;
+		vScale3.y = vScale.y;
 		goImageObject.transform.localScale = vScale3;
 		
 		ExistAttachment.RotationOffset = OffsetAngle;

@@ -126,6 +126,8 @@ public static class Commands
             case "type": TypeText(Find(t[1]), t.Count > 2 ? t[2] : ""); break;
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), t[1], true)); break;
             case "tilt": Input.gyro.gravity = new Vector3(Num(t[1]), Num(t[2]), Num(t[3])); break;
+            case "attitude": Input.gyro.attitude = Quaternion.Euler(Num(t[1]), Num(t[2]), Num(t[3])); break;
+            case "script": ScriptSystem2.RunFile(ScriptAddonAttach.Instance.gameObject, t[1]); break;
             case "accel": Input.SetAcceleration(new Vector3(Num(t[1]), Num(t[2]), Num(t[3]))); break;
             case "dump": Console.Write(Dump(t.Count > 1 ? Find(t[1]) : null)); break;
             case "quit": Application.Quit(); break;

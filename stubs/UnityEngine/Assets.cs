@@ -202,7 +202,8 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
+        /// <summary>The filter's mesh; a new empty one when none is set yet.</summary>
+        public Mesh mesh { get { if (sharedMesh == null) sharedMesh = new Mesh(); return sharedMesh; } set { sharedMesh = value; } }
     }
 
     public class Renderer : Behaviour
