@@ -386,9 +386,7 @@ public class ScriptTests : SceneTest
     [Fact]
     public void GyroPointsComeFromTheFileAndStepsAndTheOneInViewIsDescribed()
     {
-        File.WriteAllText(Path.Combine(Dir, "GyroPoints.xml"), "<points><point name=\"Tank\" description=\"Water\" position=\"0,5,0\"/></points>");
-        Directory.CreateDirectory(Path.Combine(Dir, "assets"));
-        File.Move(Path.Combine(Dir, "GyroPoints.xml"), Path.Combine(Dir, "assets", "GyroPoints.xml"));
+        File.WriteAllText(Path.Combine(Dir, "assets", "GyroPoints.xml"), "<points><point name=\"Tank\" description=\"Water\" position=\"0,5,0\"/></points>");
         Build();
         GyroObjects gyro = GyroObjects.Instance;
         Script("<gyroobject name=\"Gate\" description=\"Main gate\" position=\"1,2,3\"/><animate target=\"x\"/>");
