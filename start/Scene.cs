@@ -41,6 +41,7 @@ public static partial class Scene
         BuildPopups();
         BuildForms();
         BuildConnection(o);
+        BuildScript(o);
     }
 
     // The toolbar with the options and glove buttons; the options list with the AR mode button and a sub-menu.
