@@ -187,33 +187,23 @@ public class BasicsTests : SceneTest
             Image image = At<Image>("Canvas/WebImage");
             WebSpriteLoader loader = At<WebSpriteLoader>("Canvas/WebImage");
             loader.Add(image, "file://" + png);
-            WaitFor(() => image.sprite != null);
+            Until(() => image.sprite != null);
             Sprite fromFile = image.sprite;
             Assert.Equal(3, fromFile.texture.width);
             loader.Add(image, "http://127.0.0.1:" + port + "/icon.png");
-            WaitFor(() => image.sprite != fromFile);
+            Until(() => image.sprite != fromFile);
             Assert.Equal(2, image.sprite.texture.height);
             loader.Add(image, "file://" + png);
             Assert.Same(fromFile, image.sprite);
 
             loader.Add(image, "http://127.0.0.1:1/none.png");
-            WaitFor(() => Log.ToString().Contains("Couldn't Download Texture - http://127.0.0.1:1/none.png"));
+            Until(() => Log.ToString().Contains("Couldn't Download Texture - http://127.0.0.1:1/none.png"));
             Assert.Same(fromFile, image.sprite);
         }
         finally
         {
             listener.Close();
         }
-    }
-
-    static void WaitFor(Func<bool> done)
-    {
-        for (int i = 0; i < 300 && !done(); i++)
-        {
-            Thread.Sleep(10);
-            Frames(1);
-        }
-        Assert.True(done());
     }
 
     [Fact]

@@ -25,16 +25,6 @@ public class ConnectionTests : SceneTest, IClassFixture<AssetServerFixture>
 
     static string StatusText { get { return At<Text>("Canvas/ConnectionDetails/Status").text; } }
 
-    // Runs frames until the server's answer has been taken in; it arrives on another thread.
-    static void Until(Func<bool> done)
-    {
-        for (Stopwatch clock = Stopwatch.StartNew(); !done(); Thread.Sleep(5))
-        {
-            Assert.True(clock.Elapsed.TotalSeconds < 20, "no answer from the server");
-            Frames(1);
-        }
-    }
-
     static void Connect(string url, bool demo = false)
     {
         Server.Connect(url, demo);

@@ -33,6 +33,16 @@ public abstract class SceneTest : IDisposable
         for (int i = 0; i < n; i++) Engine.Step(dt);
     }
 
+    /// <summary>Runs frames until done, for work that finishes on another thread (downloads, servers).</summary>
+    protected static void Until(Func<bool> done)
+    {
+        for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done(); System.Threading.Thread.Sleep(5))
+        {
+            Assert.True(clock.Elapsed.TotalSeconds < 20, "timed out");
+            Frames(1);
+        }
+    }
+
     protected static GameObject At(string path) { return Commands.Find(path); }
 
     protected static T At<T>(string path) { return Commands.Find(path).GetComponent<T>(); }

@@ -17,16 +17,6 @@ public class ScriptTests : SceneTest
         return ScriptSystem2.Run(null, "<script>" + body + "</script>", "file://" + Dir);
     }
 
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 500 && !done(); i++)
-        {
-            Thread.Sleep(5);
-            Frames(1);
-        }
-        Assert.True(done());
-    }
-
     static void Near(Vector3 expected, Vector3 actual)
     {
         Assert.True(Vector3.Distance(expected, actual) < 0.01f, "expected " + expected + " got " + actual);
@@ -57,7 +47,7 @@ public class ScriptTests : SceneTest
         Directory.CreateDirectory(Path.Combine(Dir, "site"));
         File.WriteAllText(Path.Combine(Dir, "site", "m.xml"), "<script><addmesh file=\"tri.obj\" texture=\"t.png\" name=\"M1\" target=\"!2\" " +
             "offset=\"1,0,0\" rotation=\"0,90,0\" scale=\"2,2,2\" color=\"0,1,0\"/><addmesh file=\"none.obj\" name=\"M2\"/>" +
-            "<indicator name=\"Hold\"/><animate target=\"Hold\" positionframes=\"10,1,0,0\"/></script>");
+            "<indicator name=\"Hold\"/><animate target=\"Hold\" positionframes=\"1000,1,0,0\"/></script>");
         File.WriteAllText(Path.Combine(Dir, "site", "tri.obj"), Obj);
         File.WriteAllBytes(Path.Combine(Dir, "site", "t.png"), new Texture2D(4, 2).EncodeToPNG());
         var listener = new HttpListener();
