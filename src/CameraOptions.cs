@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using NUIAnimation;
 
 /// <summary>
 /// Starts hidden while making the Closer object visible.

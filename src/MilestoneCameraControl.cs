@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.IO;
 using System.Text;
 using System.Xml;
+using XProtectServerAuthMethod = XProtectServer.XProtectAuthMethod;
 
 public class XProtectCamSession {
 	private TcpClient Client;
