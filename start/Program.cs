@@ -66,6 +66,8 @@ public static class Program
             double sleep = FrameTime - (clock.Elapsed.TotalSeconds - now);
             if (sleep > 0) Thread.Sleep(TimeSpan.FromSeconds(sleep));
         }
+        // As the engine does on quitting, the app's own threads (camera sessions) end with it.
+        Environment.Exit(0);
         return 0;
     }
 }
@@ -77,8 +79,9 @@ public class Options
     public string AssetsPath = Path.Combine(Path.GetTempPath(), "arclient-assets");
     public int Width = 1024, Height = 768;
     public bool Gyroscope = true;
+    public string Cameras = "";
 
-    public const string Usage = "usage: mono Start.exe [--data DIR] [--assets DIR] [--screen WxH] [--no-gyro] < commands.txt";
+    public const string Usage = "usage: mono Start.exe [--data DIR] [--assets DIR] [--screen WxH] [--no-gyro] [--cameras CONNECTION] < commands.txt";
 
     public static Options Parse(string[] args)
     {
@@ -97,6 +100,7 @@ public class Options
                     i++;
                     break;
                 case "--no-gyro": o.Gyroscope = false; break;
+                case "--cameras": o.Cameras = Need(value, args[i]); i++; break;
                 default: throw new ArgumentException("unknown option " + args[i]);
             }
         }
@@ -127,6 +131,9 @@ public static class Commands
             case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), t[1], true)); break;
             case "tilt": Input.gyro.gravity = new Vector3(Num(t[1]), Num(t[2]), Num(t[3])); break;
             case "accel": Input.SetAcceleration(new Vector3(Num(t[1]), Num(t[2]), Num(t[3]))); break;
+            case "frame":
+                if (!GameObject.FindObjectOfType<ARController>().GetTexture().LoadImage(File.ReadAllBytes(t[1]))) Console.WriteLine("Not an image: " + t[1]);
+                break;
             case "dump": Console.Write(Dump(t.Count > 1 ? Find(t[1]) : null)); break;
             case "quit": Application.Quit(); break;
             default: Console.WriteLine("Unknown command: " + t[0]); break;
@@ -256,6 +263,7 @@ public static class Commands
             else if (c is Button) sb.Append(((Button)c).interactable ? " Button" : " Button(not interactable)");
             else if (c is MeshFilter && ((MeshFilter)c).sharedMesh != null)
                 sb.Append(" Mesh=").Append(((MeshFilter)c).sharedMesh.vertexCount).Append(" vertices, ").Append(((MeshFilter)c).sharedMesh.triangles.Length / 3).Append(" triangles");
+            else if (c is Renderer && ((Renderer)c).sharedMaterial != null) sb.Append(" Texture=").Append(Describe(((Renderer)c).sharedMaterial.mainTexture));
             else if (c is TextMesh) sb.Append(" TextMesh=\"").Append(((TextMesh)c).text).Append("\"");
             else if (c.GetType().Assembly == typeof(DataCore).Assembly) sb.Append(" ").Append(c.GetType().Name).Append(State(c));
             if (c is Behaviour && !((Behaviour)c).enabled) sb.Append("(disabled)");
@@ -266,12 +274,12 @@ public static class Commands
 
     static string Tint(Graphic g) { return g.color == Color.white ? "" : " " + g.color; }
 
-    // A project component's plain public fields (numbers, flags, enums, strings).
+    // A project component's plain public fields (numbers, flags, enums, strings, lists of strings).
     static string State(Component c)
     {
         var fields = c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)
-            .Where(f => f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string))
-            .Select(f => f.Name + "=" + f.GetValue(c)).ToArray();
+            .Where(f => f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string) || f.FieldType == typeof(List<string>))
+            .Select(f => f.Name + "=" + (f.GetValue(c) is List<string> ? "[" + string.Join(", ", (List<string>)f.GetValue(c)) + "]" : f.GetValue(c))).ToArray();
         return fields.Length == 0 ? "" : "(" + string.Join(", ", fields) + ")";
     }
 

@@ -40,6 +40,7 @@ public static partial class Scene
         BuildOptions(o);
         BuildPopups();
         BuildForms();
+        BuildCameras(o);
     }
 
     // The toolbar with the options and glove buttons; the options list with the AR mode button and a sub-menu.

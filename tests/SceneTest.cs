@@ -12,6 +12,9 @@ public abstract class SceneTest : IDisposable
     protected readonly StringWriter Log = new StringWriter();
     readonly TextWriter console = Console.Out;
 
+    // Mono keeps the registry's machine keys, which the scene's webcam choice reads, in this folder during tests.
+    static SceneTest() { Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "arclient-test-registry")); }
+
     protected SceneTest()
     {
         Console.SetOut(Log);

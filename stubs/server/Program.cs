@@ -2,7 +2,7 @@
 // and the port given on the command line.
 public static class Program
 {
-    const string Usage = "usage: dotnet Server.dll <kind> --port N [--data DIR]\n  kinds: (none yet)";
+    const string Usage = "usage: dotnet Server.dll <kind> --port N [--data DIR]\n  kinds: vms (the video management server)";
 
     public static int Main(string[] args)
     {
@@ -20,6 +20,7 @@ public static class Program
         }
         switch (args[0])
         {
+            case "vms": return VideoServer.Run(port, data);
             default:
                 Console.Error.WriteLine(Usage);
                 return 2;

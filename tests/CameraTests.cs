@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Microsoft.Win32;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CameraTests : SceneTest
+{
+    internal static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+    internal static readonly string Data = Path.Combine(Root, "stubs/server/data/vms");
+    const string Key = @"Software\Ixvolix\ARDI-AR";
+
+    [Fact]
+    public void LocalFeedListsTheFoldersCamera()
+    {
+        Build("--cameras", "local;" + Data + "/Lobby;30");
+        Frames(2);
+        Assert.Equal(new[] { "Couldn't Help It" }, CameraSystem.instance.Cameras);
+    }
+
+    [Fact]
+    public void ServerFeedListsTheServersCamerasSorted()
+    {
+        using (var server = new VideoServerProcess())
+        {
+            Build("--cameras", server.Connection("camera-pass"));
+            Assert.True(Until(() => CameraSystem.instance.Cameras.Count > 0));
+            Assert.Equal(new[] { "Loading Bay", "Lobby" }, CameraSystem.instance.Cameras);
+        }
+    }
+
+    [Theory]
+    [InlineData(true, "(401) Unauthorized")]
+    [InlineData(false, "Connection refused")]
+    public void WrongPasswordOrNoServerLeavesTheListEmptyAndLogsWhy(bool running, string why)
+    {
+        using (VideoServerProcess server = running ? new VideoServerProcess() : null)
+        {
+            Build("--cameras", "milestonexp;127.0.0.1:" + (running ? server.Port : FreePort()) + ";viewer;wrong");
+            Frames(3);
+            Assert.Empty(CameraSystem.instance.Cameras);
+            Assert.Contains(why, Log.ToString());
+        }
+    }
+
+    [Fact]
+    public void InWorldScreenPlaysItsCameraShowsItsNameAndSwitches()
+    {
+        using (var server = new VideoServerProcess())
+        {
+            Build("--cameras", server.Connection("camera-pass"));
+            MilestoneCameraTexture screen = At<MilestoneCameraTexture>("VideoWall/Screen");
+            Func<Texture2D> shown = () => (Texture2D)screen.GetComponent<Renderer>().material.mainTexture;
+            Assert.True(Until(() => shown() != null && shown().width == 16));
+            Assert.Equal("Loading Bay", At<TextMesh>("VideoWall/Name").text);
+            Assert.True(shown().GetPixel(15, 6).g > shown().GetPixel(15, 6).b);
+            Texture2D first = shown();
+            screen.ID = 1;
+            Assert.True(Until(() => shown() != first && shown().width == 16));
+            Assert.Equal("Lobby", At<TextMesh>("VideoWall/Name").text);
+            Assert.True(shown().GetPixel(15, 6).b > shown().GetPixel(15, 6).g);
+        }
+    }
+
+    [Fact]
+    public void WebcamChoiceReadsTheMachineKeyFirst()
+    {
+        try
+        {
+            SetKey(Registry.LocalMachine, "1");
+            SetKey(Registry.CurrentUser, "2");
+            Build();
+            Assert.Equal("-device=WinMF -devNum=1 -width=1280 -height=720", At<ARController>("ARController").videoConfigurationWindows0);
+            Assert.Contains("Opening video source 0: -device=WinMF -devNum=1 -width=1280 -height=720", Log.ToString());
+        }
+        finally { DeleteKeys(); }
+    }
+
+    [Theory]
+    [InlineData("2", "-device=WinMF -devNum=2 -width=1280 -height=720")]
+    [InlineData(null, "")]
+    public void WebcamChoiceFallsBackToTheUserKeyOrLeavesTheConfiguration(string user, string expected)
+    {
+        try
+        {
+            if (user != null) SetKey(Registry.CurrentUser, user);
+            Build();
+            Assert.Equal(expected, At<ARController>("ARController").videoConfigurationWindows0);
+        }
+        finally { DeleteKeys(); }
+    }
+
+    [Fact]
+    public void SpriteShowsTheFeedsFrames()
+    {
+        Build("--cameras", "local;" + Data + "/Lobby;30");
+        GameObject go = Scene.Panel("Sprite", Scene.Canvas);
+        Image image = go.AddComponent<Image>();
+        go.AddComponent<CameraSystemSprite>().Feed = CameraSystem.instance.GetFeed("Couldn't Help It");
+        Frames(5);
+        Assert.Equal(16, image.sprite.texture.width);
+        Assert.True(image.sprite.texture.GetPixel(15, 6).b > 0.5f);
+    }
+
+    [Theory]
+    [InlineData("local;DATA;5", "LocalImageFeed(Folder=DATA, FPS=5)")]
+    [InlineData("milestonexp;127.0.0.1:1/vms;viewer;pw", "MilestoneCameras(ServerURL=127.0.0.1:1/vms, Username=viewer, Password=pw")]
+    [InlineData("", null)]
+    [InlineData("webcam;0", null)]
+    public void ConnectionStringPicksTheServiceAndHandsItTheFields(string connection, string service)
+    {
+        Build("--cameras", connection.Replace("DATA", Data));
+        string core = Commands.Dump(Scene.Core);
+        if (service != null) Assert.Contains(service.Replace("DATA", Data), core);
+        else Assert.False(core.Contains("LocalImageFeed") || core.Contains("MilestoneCameras"));
+    }
+
+    [Fact]
+    public void CameraListTakesEveryCameraElementSortedWithPortEightyByDefault()
+    {
+        string xml = "<?xml version=\"1.0\"?><systeminfo><site><camera cameraid=\"Zeta\"><guid>g1</guid><hostname>h1</hostname><port>9000</port></camera></site>"
+            + "<cameras><camera cameraid=\"Alpha\"><guid>g2</guid><hostname>h2</hostname></camera><camera cameraid=\"Mid\"><port>x</port></camera></cameras></systeminfo>";
+        using (var peer = new Peer(Ascii("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + xml.Length + "\r\nConnection: close\r\n\r\n" + xml)))
+        {
+            MilestoneCameras cameras = new GameObject("Cameras").AddComponent<MilestoneCameras>();
+            cameras.ServerURL = "127.0.0.1:" + peer.Port;
+            cameras.Username = "viewer";
+            cameras.Password = "pw";
+            Frames(1);
+            Assert.Equal(new[] { "Alpha", "Mid", "Zeta" }, cameras.Cameras);
+            Assert.Equal(new[] { "Zeta g1 h1:9000", "Alpha g2 h2:80", "Mid  :80" }, cameras.Server.Cameras.Select(c => c.Name + " " + c.Guid + " " + c.Host + ":" + c.Port));
+            Assert.Contains("Authorization: Basic dmlld2VyOnB3\r\n", peer.Requests[0]);
+        }
+    }
+
+    [Theory]
+    [InlineData("Content-length", 3)]
+    [InlineData("Content-Length", 1)]
+    public void ImageServerFramesAreReadByTheirExactLengthHeader(string lengthHeader, int expected)
+    {
+        byte[][] bodies = { new byte[] { 0xFF, 0xD8, 13, 10, 13, 10, 1 }, new byte[] { 0xFF, 0xD8, 2 }, new byte[] { 0xFF, 0xD8, 3 } };
+        byte[] frames = Frame(lengthHeader, bodies[0]).Concat(Frame(lengthHeader, bodies[1])).Concat(Frame("Content-length", bodies[2])).ToArray();
+        var got = new List<byte[]>();
+        using (var peer = new Peer(Ascii("<?xml version=\"1.0\"?><methodresponse><connected>yes</connected></methodresponse>\r\n\r\n"), frames))
+        {
+            var server = new XProtectServer { Username = "viewer", Password = "pw" };
+            XProtectCamSession session = new XProtectCamera { Name = "Door", Guid = "g1", Host = "127.0.0.1", Port = peer.Port, Parent = server }.StartSession();
+            session.SetCallback(f => { lock (got) got.Add(f.ImageData); });
+            session.StartLive();
+            Assert.True(Until(() => { lock (got) return got.Count > 0 && got.Last()[2] == 3; }));
+            session.Close();
+            Assert.Equal(bodies.Skip(3 - expected), got);
+            Assert.Contains("<methodname>connect</methodname><username>viewer</username><password>pw</password><cameraid>g1</cameraid><alwaysstdjpeg>yes</alwaysstdjpeg>", peer.Requests[0]);
+            Assert.Contains("<methodname>live</methodname><sendinitialimage>yes</sendinitialimage>", peer.Requests[1]);
+        }
+    }
+
+    static byte[] Frame(string lengthHeader, byte[] body)
+    {
+        return Ascii("ImageResponse\r\nRequestId: 2\r\n" + lengthHeader + ": " + body.Length + "\r\nContent-type: image/jpeg\r\n\r\n").Concat(body).Concat(Ascii("\r\n\r\n")).ToArray();
+    }
+
+    static byte[] Ascii(string s) { return Encoding.ASCII.GetBytes(s); }
+
+    static void SetKey(RegistryKey root, string number)
+    {
+        using (RegistryKey k = root.CreateSubKey(Key))
+        {
+            k.SetValue("camerano", number);
+            k.SetValue("camerares", "1280 x 720");
+        }
+    }
+
+    static void DeleteKeys()
+    {
+        Registry.LocalMachine.DeleteSubKeyTree(@"Software\Ixvolix", false);
+        Registry.CurrentUser.DeleteSubKeyTree(@"Software\Ixvolix", false);
+    }
+
+    // Runs frames until the condition holds: the servers and the feeds' threads work in real time.
+    internal static bool Until(Func<bool> condition)
+    {
+        for (Stopwatch clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 10; Thread.Sleep(10))
+        {
+            Frames(1);
+            if (condition()) return true;
+        }
+        return false;
+    }
+
+    internal static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+}
+
+/// <summary>The video management server stand-in, run as a process on a free port with the example data.</summary>
+sealed class VideoServerProcess : IDisposable
+{
+    public readonly int Port = CameraTests.FreePort();
+    readonly Process process;
+
+    public VideoServerProcess()
+    {
+        string dll = Path.Combine(CameraTests.Root, "stubs/server/bin/Debug/net10.0/Server.dll");
+        process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" vms --port " + Port + " --data \"" + CameraTests.Data + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+        process.BeginOutputReadLine();
+        for (Stopwatch clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 10; Thread.Sleep(50))
+            try
+            {
+                new TcpClient("127.0.0.1", Port).Close();
+                return;
+            }
+            catch (SocketException) { }
+    }
+
+    public string Connection(string password) { return "milestonexp;127.0.0.1:" + Port + ";viewer;" + password; }
+
+    public void Dispose()
+    {
+        // The sessions close before the server goes: the in-world screen keeps its session open when destroyed.
+        MilestoneCameraTexture[] screens = UnityEngine.Object.FindObjectsOfType<MilestoneCameraTexture>();
+        Engine.Reset();
+        foreach (MilestoneCameraTexture screen in screens)
+            if (screen.Session != null) screen.Session.Close();
+        process.Kill();
+        process.WaitForExit();
+    }
+}
+
+/// <summary>A peer for one connection on a free port: after each request (up to its blank line) it writes the next answer.</summary>
+sealed class Peer : IDisposable
+{
+    readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+    TcpClient client;
+    public readonly List<string> Requests = new List<string>();
+
+    public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+    public Peer(params byte[][] answers)
+    {
+        listener.Start();
+        new Thread(() =>
+        {
+            client = listener.AcceptTcpClient();
+            Stream s = client.GetStream();
+            foreach (byte[] answer in answers)
+            {
+                var request = new StringBuilder();
+                while (!request.ToString().EndsWith("\r\n\r\n"))
+                {
+                    int b = s.ReadByte();
+                    if (b < 0) return;
+                    request.Append((char)b);
+                }
+                lock (Requests) Requests.Add(request.ToString());
+                s.Write(answer, 0, answer.Length);
+            }
+        }) { IsBackground = true }.Start();
+    }
+
+    public void Dispose()
+    {
+        if (client != null) client.Close();
+        listener.Stop();
+    }
+}
