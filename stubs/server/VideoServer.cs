@@ -100,10 +100,10 @@ public static class VideoServer
             string method = field("methodname"), id = field("requestid");
             if (method == "connect")
             {
-                camera = Cameras(data).FirstOrDefault(d => CameraGuid(d) == field("cameraid"));
-                string reason = camera == null ? "Unknown camera" : Allowed(field("username") + ":" + field("password"), data) ? "Success" : "Invalid user or password";
-                if (reason != "Success") camera = null;
-                Console.WriteLine("vms: connect " + field("cameraid") + " as " + field("username") + ": " + reason);
+                string folder = Cameras(data).FirstOrDefault(d => CameraGuid(d) == field("cameraid"));
+                string reason = folder == null ? "Unknown camera" : Allowed(field("username") + ":" + field("password"), data) ? "Success" : "Invalid user or password";
+                camera = reason == "Success" ? folder : null;
+                Console.WriteLine("vms: connect " + (folder == null ? field("cameraid") : Path.GetFileName(folder)) + " as " + field("username") + ": " + reason);
                 Reply(s, id, method, "<connected>" + (camera != null ? "yes" : "no") + "</connected><errorreason>" + reason + "</errorreason>");
             }
             else if (method == "live" && camera != null && live == null)
