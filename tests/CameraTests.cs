@@ -19,21 +19,49 @@ public class CameraTests : SceneTest
     const string Key = @"Software\Ixvolix\ARDI-AR";
 
     [Fact]
-    public void LocalFeedListsTheFoldersCamera()
+    public void LocalFeedPlaysTheFoldersFilesInThePanelUntilCancel()
     {
         Build("--cameras", "local;" + Data + "/Lobby;30");
-        Frames(2);
-        Assert.Equal(new[] { "Couldn't Help It" }, CameraSystem.instance.Cameras);
+        Run("click Canvas/Toolbar/VideoButton");
+        Frames(1);
+        Commands.Click(CameraButton("Couldn't Help It"));
+        RawImage video = At<RawImage>("Canvas/VideoFeeds/Video");
+        var whiteBands = new HashSet<int>();
+        for (int i = 0; i < 60; i++)
+        {
+            Frames(1);
+            Texture2D shown = (Texture2D)video.texture;
+            for (int band = 0; band < 4; band++)
+                if (shown.width == 16 && shown.GetPixel(band * 4 + 1, 6).r > 0.9f) whiteBands.Add(band);
+        }
+        Assert.Equal(new[] { 0, 1 }, whiteBands.OrderBy(b => b));
+        Assert.Equal("Couldn't Help It", At<Text>("Canvas/VideoFeeds/CameraName").text);
+        Assert.Equal(Color.white, video.material.color);
+        Commands.Click(CameraButton("Cancel"));
+        Frames(1);
+        Assert.False(At("Canvas/VideoFeeds").activeSelf);
+        Assert.Null(video.GetComponent<CameraSystemTexture>());
     }
 
     [Fact]
-    public void ServerFeedListsTheServersCamerasSorted()
+    public void ServerFeedListsTheCamerasSortedAndPlaysTheChosenOneAfterItsStatus()
     {
         using (var server = new VideoServerProcess())
         {
             Build("--cameras", server.Connection("camera-pass"));
             Assert.True(Until(() => CameraSystem.instance.Cameras.Count > 0));
             Assert.Equal(new[] { "Loading Bay", "Lobby" }, CameraSystem.instance.Cameras);
+            Run("click Canvas/Toolbar/VideoButton");
+            Frames(1);
+            Commands.Click(CameraButton("Lobby"));
+            Frames(1);
+            Assert.True(At("Canvas/VideoFeeds/Status").activeSelf);
+            Assert.Equal("Connecting", At<Text>("Canvas/VideoFeeds/Status").text);
+            RawImage video = At<RawImage>("Canvas/VideoFeeds/Video");
+            Assert.True(Until(() => video.texture.width == 16));
+            Frames(1);
+            Assert.False(At("Canvas/VideoFeeds/Status").activeSelf);
+            Assert.True(((Texture2D)video.texture).GetPixel(15, 6).b > 0.5f);
         }
     }
 
@@ -68,6 +96,64 @@ public class CameraTests : SceneTest
             Assert.Equal("Lobby", At<TextMesh>("VideoWall/Name").text);
             Assert.True(shown().GetPixel(15, 6).b > shown().GetPixel(15, 6).g);
         }
+    }
+
+    [Fact]
+    public void ToolbarOpensOnePanelAtATimeAndShowsVideoFeedsOnlyWithCameras()
+    {
+        Assert.False(At<Image>("Canvas/Toolbar/VideoButton").enabled);
+        Build("--cameras", "local;" + Data + "/Lobby;30");
+        Assert.True(At<Image>("Canvas/Toolbar/VideoButton").enabled);
+        ToggleSet set = At<ToggleSet>("Canvas/Toolbar");
+        UITransition other = OtherPanel(set);
+        CameraControl video = At<CameraControl>("Canvas/VideoFeeds");
+        Run("click Canvas/Toolbar/VideoButton");
+        Frames(1);
+        Assert.True(video.IsOpen && video.gameObject.activeSelf);
+        Assert.False(At("Canvas/VideoFeeds/CameraOptions").activeSelf);
+        Assert.True(At("Canvas/VideoFeeds/Closer").activeSelf);
+        set.ToggleTo("Other");
+        Assert.True(other.IsOpen);
+        Assert.False(video.IsOpen);
+        Assert.True(set.Escape());
+        Assert.False(other.IsOpen);
+        Assert.False(set.Escape());
+        Run("click Canvas/Toolbar/VideoButton");
+        Run("click Canvas/VideoFeeds/Closer");
+        Assert.False(video.IsOpen || video.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ToggleToAnUnknownNameClosesEveryPanel()
+    {
+        Build("--cameras", "local;" + Data + "/Lobby;30");
+        ToggleSet set = At<ToggleSet>("Canvas/Toolbar");
+        UITransition other = OtherPanel(set);
+        set.ToggleTo("Other");
+        set.ToggleTo("Video Feeds");
+        set.ToggleTo("Maps");
+        Assert.False(other.IsOpen || At<CameraControl>("Canvas/VideoFeeds").IsOpen);
+    }
+
+    [Fact]
+    public void ToolbarTintMovesTowardsTheInverseOfTheFramesMeanBrightness()
+    {
+        CollabConnection.Instance = new GameObject("Collab").AddComponent<CollabConnection>();
+        try
+        {
+            Image options = At<Image>("Canvas/Toolbar/OptionsButton");
+            Texture2D frame = At<ARController>("ARController").GetTexture();
+            foreach (byte grey in new byte[] { 51, 230 })
+            {
+                frame.SetPixels32(Enumerable.Repeat(new Color32(grey, grey, grey, 255), frame.width * frame.height).ToArray());
+                Frames(1, 10);
+                Frames(10);
+                Assert.Equal(1 - grey / 255f, options.color.r, 3);
+                Assert.Equal(0.5f, options.color.a);
+                Assert.Equal(options.color, CollabConnection.Instance.IdleColor);
+            }
+        }
+        finally { CollabConnection.Instance = null; }
     }
 
     [Fact]
@@ -161,6 +247,21 @@ public class CameraTests : SceneTest
             Assert.Contains("<methodname>connect</methodname><username>viewer</username><password>pw</password><cameraid>g1</cameraid><alwaysstdjpeg>yes</alwaysstdjpeg>", peer.Requests[0]);
             Assert.Contains("<methodname>live</methodname><sendinitialimage>yes</sendinitialimage>", peer.Requests[1]);
         }
+    }
+
+    static GameObject CameraButton(string label)
+    {
+        return At("Canvas/VideoFeeds/Cameras/Scroller/Content").GetComponentsInChildren<Text>().First(t => t.text == label).transform.parent.gameObject;
+    }
+
+    // A second panel on the toolbar.
+    static UITransition OtherPanel(ToggleSet set)
+    {
+        GameObject panel = Scene.Panel("Other", Scene.Canvas);
+        panel.AddComponent<Animator>();
+        UITransition other = panel.AddComponent<UITransition>();
+        set.Toggles.Add(new ToggleSet.ToggleButton { UIElement = other, Name = "Other", Img = Scene.Panel("OtherButton", Scene.Canvas).AddComponent<Image>() });
+        return other;
     }
 
     static byte[] Frame(string lengthHeader, byte[] body)

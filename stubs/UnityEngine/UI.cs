@@ -146,7 +146,15 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public Material material;
+        Material ownMaterial;
+        static Material defaultMaterial;
+
+        /// <summary>The graphic's material; without one of its own, the UI's shared default material.</summary>
+        public Material material
+        {
+            get { return ownMaterial ?? (defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("UI/Default")))); }
+            set { ownMaterial = value; }
+        }
 
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
 
