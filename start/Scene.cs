@@ -42,6 +42,7 @@ public static partial class Scene
         BuildForms();
         BuildConnection(o);
         BuildScript(o);
+        BuildCameras(o);
     }
 
     // The toolbar with the options and glove buttons; the options list with the AR mode button and a sub-menu.

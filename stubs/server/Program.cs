@@ -2,7 +2,7 @@
 // and the port given on the command line.
 public static class Program
 {
-    const string Usage = "usage: dotnet Server.dll <kind> --port N [--data DIR]\n  kinds: asset";
+    const string Usage = "usage: dotnet Server.dll <kind> --port N [--data DIR]\n  kinds: asset (the asset-information server), vms (the video management server)";
 
     public static int Main(string[] args)
     {
@@ -21,6 +21,7 @@ public static class Program
         switch (args[0])
         {
             case "asset": return AssetServer.Run(port, data);
+            case "vms": return VideoServer.Run(port, data);
             default:
                 Console.Error.WriteLine(Usage);
                 return 2;
