@@ -8,4 +8,19 @@ public class CollabConnection : MonoBehaviour
 {
 	public static CollabConnection Instance;
 	public Color IdleColor;
+
+	/// <summary>
+	/// The AR overlays: the content that the marker tracker places over the camera image.
+	/// </summary>
+	public GameObject Overlays;
+
+	public void DisableOverlays()
+	{
+		Overlays.SetActive(false);
+	}
+
+	public void EnableOverlays()
+	{
+		Overlays.SetActive(true);
+	}
 }

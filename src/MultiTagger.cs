@@ -731,7 +731,7 @@ public class MultiTagger : MonoBehaviour
 			}
 			else
             {
-				if (!TL.Locked)
+				if (TL.Locked)
 				{
 					TL.SetUnlocked();
 				}

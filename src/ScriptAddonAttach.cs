@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Keeps the objects that scripts hang on markers (attachables) and the scripts that own them. The
-/// per-frame placement of each attachable on its tracked marker belongs to the marker tracker.
+/// Keeps the objects that scripts hang on markers (attachables) and the scripts that own them, and places each
+/// attachable on its marker every frame.
 /// </summary>
 public class ScriptAddonAttach : MonoBehaviour
 {
@@ -36,9 +36,49 @@ public class ScriptAddonAttach : MonoBehaviour
     /// </summary>
     public List<int> ManualCulled = new List<int>();
 
+    /// <summary>
+    /// Offers to cancel the script of an attachable whose marker was lost.
+    /// </summary>
+    public CancelPanel LostPanel;
+
+    private List<Attachable> Placed = new List<Attachable>();
+
     void Awake()
     {
         Instance = this;
+    }
+
+    /// <summary>
+    /// After the tracker has placed its marker copies: each attachable goes to its marker's copy (where the marker
+    /// is seen, or where a lock or the linger keeps it) plus its Offset, turned by RotationOffset when locked to the
+    /// tag. Under automatic culling it shows only while that copy does; markers in ManualCulled leave it to the
+    /// script's culling box. When a placed attachable's marker copy goes, LostPanel offers to cancel its script.
+    /// </summary>
+    void LateUpdate()
+    {
+        foreach (Attachable A in Attachables.ToArray())
+        {
+            if (A.Object == null)
+                continue;
+            GameObject M = MultiTagger.GetInstance(A.MarkerID);
+            if (M != null)
+            {
+                A.Object.transform.position = M.transform.position + M.transform.rotation * A.Offset;
+                if (A.LockRotationToTag)
+                    A.Object.transform.rotation = M.transform.rotation * Quaternion.Euler(A.RotationOffset);
+                if (A.ScaleOffset != Vector3.zero)
+                    A.Object.transform.localScale = A.ScaleOffset;
+                if (!Placed.Contains(A))
+                    Placed.Add(A);
+            }
+            else if (Placed.Remove(A))
+            {
+                LostPanel.LostItem = A;
+                LostPanel.gameObject.SetActive(true);
+            }
+            if (!ManualCulled.Contains(A.MarkerID))
+                A.Object.SetActive(M != null && M.activeInHierarchy);
+        }
     }
 
     public static void Attach(Attachable A)
@@ -54,6 +94,7 @@ public class ScriptAddonAttach : MonoBehaviour
         if (A == null)
             return;
         Instance.Attachables.Remove(A);
+        Instance.Placed.Remove(A);
         if (A.Object != null)
             Destroy(A.Object);
     }

@@ -136,7 +136,11 @@ public static class Commands
             case "script": ScriptSystem2.RunFile(ScriptAddonAttach.Instance.gameObject, t[1]); break;
             case "accel": Input.SetAcceleration(new Vector3(Num(t[1]), Num(t[2]), Num(t[3]))); break;
             case "frame":
-                if (!GameObject.FindObjectOfType<ARController>().GetTexture().LoadImage(File.ReadAllBytes(t[1]))) Console.WriteLine("Not an image: " + t[1]);
+                if (!GameObject.FindObjectOfType<ARController>().ShowFrame(File.ReadAllBytes(t[1]))) Console.WriteLine("Not an image: " + t[1]);
+                break;
+            case "marker":
+                GameObject.FindObjectOfType<ARController>().SetMarker(int.Parse(t[1]), t[2] == "off" ? (Matrix4x4?)null : Matrix4x4.TRS(
+                    new Vector3(Num(t[2]), Num(t[3]), Num(t[4])), t.Count > 7 ? Quaternion.Euler(Num(t[5]), Num(t[6]), Num(t[7])) : Quaternion.identity, Vector3.one));
                 break;
             case "dump": Console.Write(Dump(t.Count > 1 ? Find(t[1]) : null)); break;
             case "quit": Application.Quit(); break;

@@ -142,6 +142,7 @@ public class CameraTests : SceneTest
         try
         {
             Image options = At<Image>("Canvas/Toolbar/OptionsButton");
+            At<ARController>("ARController").ShowFrame(new Texture2D(4, 4).EncodeToPNG());
             Texture2D frame = At<ARController>("ARController").GetTexture();
             foreach (byte grey in new byte[] { 51, 230 })
             {
