@@ -262,6 +262,7 @@ public static class Commands
     static void Dump(GameObject go, int depth, StringBuilder sb)
     {
         sb.Append(new string(' ', depth * 2)).Append(go.name).Append(go.activeSelf ? "" : " [inactive]");
+        if (!(go.transform is RectTransform) && go.transform.position != Vector3.zero) sb.Append(" at ").Append(go.transform.position);
         foreach (Component c in go.GetComponents<Component>())
         {
             if (c is Text) sb.Append(" Text=\"").Append(((Text)c).text.Replace("\n", "\\n")).Append("\"").Append(Tint((Text)c));
