@@ -21,6 +21,7 @@ public static partial class AssetServer
         WebApplication app = builder.Build();
         app.MapGet("/api/connect", (HttpRequest r) => Connect(null, r));
         app.MapGet("/s/{site}/api/connect", (string site, HttpRequest r) => Connect(site, r));
+        MapMaps(app);
         Console.WriteLine("Asset server on http://127.0.0.1:" + port + "/ with the sites in " + data);
         app.Run();
         return 0;
