@@ -102,6 +102,7 @@ namespace UnityEngine
             get
             {
                 Texture2D t = new Texture2D(8, 8);
+                t.name = url.Substring(url.LastIndexOf('/') + 1);
                 LoadImageIntoTexture(t);
                 return t;
             }
