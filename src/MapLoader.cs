@@ -251,7 +251,7 @@ public class MapLoader : MonoBehaviour
             }
             // The zoom in Update scales from this size. Load resets to it, so the value must match
             // the size shown at TotalZoom 1.
-            OriginalSize = RT.sizeDelta;
+            OriginalSize = RT.sizeDelta / TotalZoom;
 
         }
 
@@ -476,6 +476,8 @@ public class MapLoader : MonoBehaviour
         }
         Assets.Clear();
         Maps.Clear();
+        CurrentMap = null;
+        TotalZoom = 1;
         MainMapLoading = false;
         ActiveMapLoading = false;
         MainMapLoaded = false;
@@ -782,6 +784,7 @@ public class MapLoader : MonoBehaviour
         {
             LevelNumber = Assets[0].OnLevel - 1;
             CurrentMap = Maps[LevelNumber];
+            MapTransDest = LevelNumber;
  
             if (CurrentMap.Texture == null)
             {
@@ -795,11 +798,8 @@ public class MapLoader : MonoBehaviour
 
             LevelName.text = CurrentMap.Name;
 
-            if (LevelNumber == 0)
-            {
-                UpButton.interactable = false;
-            }
-            DownButton.interactable = true;
+            UpButton.interactable = LevelNumber > 0;
+            DownButton.interactable = LevelNumber < Maps.Count - 1;
 
             Realign();
         }
@@ -834,6 +834,7 @@ public class MapLoader : MonoBehaviour
         {
             LevelNumber = Assets[0].OnLevel - 1;
             CurrentMap = Maps[LevelNumber];
+            MapTransDest = LevelNumber;
 
             if (CurrentMap.Texture == null)
             {
@@ -848,11 +849,8 @@ public class MapLoader : MonoBehaviour
 
             LevelName.text = CurrentMap.Name;
 
-            if (LevelNumber == 0)
-            {
-                UpButton.interactable = false;
-            }
-            DownButton.interactable = true;
+            UpButton.interactable = LevelNumber > 0;
+            DownButton.interactable = LevelNumber < Maps.Count - 1;
 
             Realign();
         }
@@ -885,6 +883,7 @@ public class MapLoader : MonoBehaviour
             {
                 LevelNumber = Assets[1].OnLevel - 1;
                 CurrentMap = Maps[LevelNumber];
+                MapTransDest = LevelNumber;
 
                 if (CurrentMap.Texture == null)
                 {
@@ -898,11 +897,8 @@ public class MapLoader : MonoBehaviour
 
                 LevelName.text = CurrentMap.Name;
 
-                if (LevelNumber == 0)
-                {
-                    UpButton.interactable = false;
-                }
-                DownButton.interactable = true;
+                UpButton.interactable = LevelNumber > 0;
+                DownButton.interactable = LevelNumber < Maps.Count - 1;
 
 
                 Realign();

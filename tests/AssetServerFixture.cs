@@ -11,6 +11,7 @@ public sealed class AssetServerFixture : IDisposable
     public readonly string Data = Path.Combine(Path.GetTempPath(), "arclient-asset-" + Guid.NewGuid().ToString("N"));
     public readonly string Host;
     readonly Process server;
+    Process port80;
 
     public AssetServerFixture()
     {
@@ -19,16 +20,31 @@ public sealed class AssetServerFixture : IDisposable
         Site("old", "Old Works", "<setting name='version'>0.9.5</setting>");
         int port = FreePort();
         Host = "127.0.0.1:" + port;
+        server = Launch(port);
+    }
+
+    /// <summary>A second stand-in with the same data on port 80: the client fetches map images from the bare host.</summary>
+    public void AlsoOnPort80()
+    {
+        if (port80 != null) return;
+        TcpListener free = new TcpListener(IPAddress.Loopback, 80);
+        free.Start();   // fails when port 80 is taken
+        free.Stop();
+        port80 = Launch(80);
+    }
+
+    Process Launch(int port)
+    {
         // The tests run from tests/bin/<configuration>/net48; the server is built to stubs/server/bin/<configuration>/net10.0.
         string dir = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory).TrimEnd(Path.DirectorySeparatorChar);
         string dll = Path.GetFullPath(Path.Combine(dir, "../../../../stubs/server/bin", Path.GetFileName(Path.GetDirectoryName(dir)), "net10.0/Server.dll"));
         string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
-        server = Process.Start(new ProcessStartInfo(dotnet, "\"" + dll + "\" asset --port " + port + " --data \"" + Data + "\"") { UseShellExecute = false });
+        Process server = Process.Start(new ProcessStartInfo(dotnet, "\"" + dll + "\" asset --port " + port + " --data \"" + Data + "\"") { UseShellExecute = false });
         for (Stopwatch clock = Stopwatch.StartNew(); ; Thread.Sleep(50))
         {
             try
             {
-                using (new TcpClient("127.0.0.1", port)) return;
+                using (new TcpClient("127.0.0.1", port)) return server;
             }
             catch (SocketException)
             {
@@ -55,8 +71,12 @@ public sealed class AssetServerFixture : IDisposable
 
     public void Dispose()
     {
-        server.Kill();
-        server.WaitForExit();
+        foreach (Process p in new[] { server, port80 })
+        {
+            if (p == null) continue;
+            p.Kill();
+            p.WaitForExit();
+        }
         Directory.Delete(Data, true);
     }
 }
