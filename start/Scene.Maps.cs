@@ -41,7 +41,6 @@ public static partial class Scene
         Wire(open, panel, "SetActive", true);
         Wire(open, map, "Load");
         GameObject web = Place(Button("WebMapButton", toolbar), 440, 0);
-        web.AddComponent<MapSceneButton>().ML = map;
-        Wire(web, web.GetComponent<MapSceneButton>(), "ShowMap");
+        Wire(web, web.AddComponent<MapSceneButton>(), "ShowMap");
     }
 }
