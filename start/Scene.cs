@@ -44,6 +44,7 @@ public static partial class Scene
         BuildScript(o);
         BuildCameras(o);
         BuildMarkers(o);
+        BuildMaps(o);
     }
 
     // The toolbar with the options and glove buttons; the options list with the AR mode button and a sub-menu.
