@@ -81,8 +81,9 @@ public class Options
     public bool Gyroscope = true;
     public string Server;
     public string Cameras = "";
+    public string Collab = "binary";
 
-    public const string Usage = "usage: mono Start.exe [--data DIR] [--assets DIR] [--screen WxH] [--no-gyro] [--server ADDRESS] [--cameras CONNECTION] < commands.txt";
+    public const string Usage = "usage: mono Start.exe [--data DIR] [--assets DIR] [--screen WxH] [--no-gyro] [--server ADDRESS] [--cameras CONNECTION] [--collab binary|websocket] < commands.txt";
 
     public static Options Parse(string[] args)
     {
@@ -103,6 +104,7 @@ public class Options
                 case "--no-gyro": o.Gyroscope = false; break;
                 case "--server": o.Server = Need(value, args[i]); i++; break;
                 case "--cameras": o.Cameras = Need(value, args[i]); i++; break;
+                case "--collab": o.Collab = Need(value, args[i]); i++; break;
                 default: throw new ArgumentException("unknown option " + args[i]);
             }
         }
@@ -138,6 +140,7 @@ public static class Commands
             case "frame":
                 if (!GameObject.FindObjectOfType<ARController>().GetTexture().LoadImage(File.ReadAllBytes(t[1]))) Console.WriteLine("Not an image: " + t[1]);
                 break;
+            case "voice": CollabConnection.Instance.Client.SendAudio(File.ReadAllBytes(t[1])); break;
             case "dump": Console.Write(Dump(t.Count > 1 ? Find(t[1]) : null)); break;
             case "quit": Application.Quit(); break;
             default: Console.WriteLine("Unknown command: " + t[0]); break;
@@ -269,6 +272,7 @@ public static class Commands
                 sb.Append(" Mesh=").Append(((MeshFilter)c).sharedMesh.vertexCount).Append(" vertices, ").Append(((MeshFilter)c).sharedMesh.triangles.Length / 3).Append(" triangles");
             else if (c is Renderer && ((Renderer)c).sharedMaterial != null) sb.Append(" Texture=").Append(Describe(((Renderer)c).sharedMaterial.mainTexture));
             else if (c is TextMesh) sb.Append(" TextMesh=\"").Append(((TextMesh)c).text).Append("\"");
+            else if (c is AudioSource) sb.Append(" AudioSource=").Append(((AudioSource)c).clip == null ? "none" : ((AudioSource)c).clip.name).Append(((AudioSource)c).isPlaying ? " playing" : "");
             else if (c.GetType().Assembly == typeof(DataCore).Assembly) sb.Append(" ").Append(c.GetType().Name).Append(State(c));
             if (c is Behaviour && !((Behaviour)c).enabled) sb.Append("(disabled)");
         }

@@ -43,6 +43,7 @@ public static partial class Scene
         BuildConnection(o);
         BuildScript(o);
         BuildCameras(o);
+        BuildCollab(o);
     }
 
     // The toolbar with the options and glove buttons; the options list with the AR mode button and a sub-menu.

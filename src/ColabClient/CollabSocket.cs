@@ -60,7 +60,8 @@ namespace ColabClient
                 if (BaseStream == null)
                     return false;
 
-                return BaseStream.DataAvailable;
+                // A connection that the server closed reads as data, whose read then fails.
+                return BaseStream.DataAvailable || m_client.Client.Poll(0, SelectMode.SelectRead);
             }
         }
 
@@ -178,7 +179,7 @@ namespace ColabClient
 
             if ((v & 0x80) == 0)
             {
-                seq = buf[1];
+                seq = buf[offset];
                 return 1;
             }
             else if ((v & 0x40) == 0)

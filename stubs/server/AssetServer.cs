@@ -1,6 +1,7 @@
 // Stand-in for the asset-information server. Its data folder holds one folder per site, named as the site's
 // address (/s/<folder>), each with a site.xml: <site name="..."> holding <setting name="...">value</setting>,
-// <service name="..."/> and <user name="..." password="..."/>. The routes are mapped in Run.
+// <service name="..."/>, <user name="..." password="..."/> and <channel name="..."/> (the chat's). The routes
+// are mapped in Run.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Xml.Linq;
@@ -21,6 +22,7 @@ public static partial class AssetServer
         WebApplication app = builder.Build();
         app.MapGet("/api/connect", (HttpRequest r) => Connect(null, r));
         app.MapGet("/s/{site}/api/connect", (string site, HttpRequest r) => Connect(site, r));
+        MapChat(app);
         Console.WriteLine("Asset server on http://127.0.0.1:" + port + "/ with the sites in " + data);
         app.Run();
         return 0;

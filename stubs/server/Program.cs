@@ -2,7 +2,7 @@
 // and the port given on the command line.
 public static class Program
 {
-    const string Usage = "usage: dotnet Server.dll <kind> --port N [--data DIR]\n  kinds: asset (the asset-information server), vms (the video management server)";
+    const string Usage = "usage: dotnet Server.dll <kind> --port N [--data DIR]\n  kinds: asset (the asset-information server), vms (the video management server), collab (the collaboration server)";
 
     public static int Main(string[] args)
     {
@@ -22,6 +22,7 @@ public static class Program
         {
             case "asset": return AssetServer.Run(port, data);
             case "vms": return VideoServer.Run(port, data);
+            case "collab": return CollabServer.Run(port, data);
             default:
                 Console.Error.WriteLine(Usage);
                 return 2;
