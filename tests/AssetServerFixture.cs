@@ -19,20 +19,26 @@ public sealed class AssetServerFixture : IDisposable
         Site("old", "Old Works", "<setting name='version'>0.9.5</setting>");
         int port = FreePort();
         Host = "127.0.0.1:" + port;
+        server = Start("asset", port, Data);
+    }
+
+    /// <summary>Starts a stand-in server of that kind and waits until it listens.</summary>
+    public static Process Start(string kind, int port, string data)
+    {
         // The tests run from tests/bin/<configuration>/net48; the server is built to stubs/server/bin/<configuration>/net10.0.
         string dir = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory).TrimEnd(Path.DirectorySeparatorChar);
         string dll = Path.GetFullPath(Path.Combine(dir, "../../../../stubs/server/bin", Path.GetFileName(Path.GetDirectoryName(dir)), "net10.0/Server.dll"));
         string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
-        server = Process.Start(new ProcessStartInfo(dotnet, "\"" + dll + "\" asset --port " + port + " --data \"" + Data + "\"") { UseShellExecute = false });
+        Process server = Process.Start(new ProcessStartInfo(dotnet, "\"" + dll + "\" " + kind + " --port " + port + " --data \"" + data + "\"") { UseShellExecute = false });
         for (Stopwatch clock = Stopwatch.StartNew(); ; Thread.Sleep(50))
         {
             try
             {
-                using (new TcpClient("127.0.0.1", port)) return;
+                using (new TcpClient("127.0.0.1", port)) return server;
             }
             catch (SocketException)
             {
-                if (clock.Elapsed.TotalSeconds > 30 || server.HasExited) throw new InvalidOperationException("the asset server did not start: " + dll);
+                if (clock.Elapsed.TotalSeconds > 30 || server.HasExited) throw new InvalidOperationException("the " + kind + " server did not start: " + dll);
             }
         }
     }

@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using ColabClient;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The collaboration panel against the stand-ins: for each test a site of its own on the shared asset server,
+/// naming a collaboration server of its own, and other users as clients in the test.
+/// </summary>
+public class CollabTests : SceneTest, IClassFixture<AssetServerFixture>, IDisposable
+{
+    readonly AssetServerFixture asset;
+    readonly string site = "team" + Guid.NewGuid().ToString("N").Substring(0, 8);
+    readonly int collabPort = AssetServerFixture.FreePort();
+    readonly Process collab;
+    readonly List<CollabClient> peers = new List<CollabClient>();
+
+    public CollabTests(AssetServerFixture asset)
+    {
+        this.asset = asset;
+        Site(collabPort);
+        Directory.CreateDirectory(Path.Combine(Dir, "collab"));
+        File.WriteAllText(Path.Combine(Dir, "collab", "channels.txt"), "Maintenance\n");
+        collab = AssetServerFixture.Start("collab", collabPort, Path.Combine(Dir, "collab"));
+    }
+
+    void Site(int port)
+    {
+        Directory.CreateDirectory(Path.Combine(asset.Data, site));
+        File.WriteAllText(Path.Combine(asset.Data, site, "site.xml"), "<site name='Team'><setting name='collabserver'>127.0.0.1:" + port + "</setting>" +
+            "<user name='operator' password='secret'/><user name='engineer' password='wrench'/><channel name='Maintenance'/></site>");
+    }
+
+    public new void Dispose()
+    {
+        foreach (CollabClient c in peers.Append(CollabConnection.Instance.Client).Where(c => c != null)) c.Disconnect();
+        if (!collab.HasExited) collab.Kill();
+        collab.WaitForExit();
+        base.Dispose();
+    }
+
+    interface IPeer { List<string> Heard { get; } }
+
+    class BinaryPeer : BinaryCollabClient, IPeer
+    {
+        public List<string> Heard { get; } = new List<string>();
+        public override void NewTextMessage(string Msg, uint From, bool IsPrivate) { Heard.Add(Msg + (IsPrivate ? " (private)" : "")); }
+    }
+
+    class WebSocketPeer : WebSocketCollabClient, IPeer
+    {
+        public List<string> Heard { get; } = new List<string>();
+        public override void NewTextMessage(string Msg, uint From, bool IsPrivate) { lock (Heard) Heard.Add(Msg + (IsPrivate ? " (private)" : "")); }
+        public override IncomingVoice CreateIVoice() { return null; }
+        public override void NewSpeexData(byte[] buffer, int offset, ulong Sequence) { }
+    }
+
+    /// <summary>Another user, connected and taken in by the server.</summary>
+    CollabClient Peer(string kind, string user)
+    {
+        CollabClient peer = kind == "binary" ? (CollabClient)new BinaryPeer() : new WebSocketPeer();
+        peers.Add(peer);
+        peer.Connect(kind == "binary" ? "127.0.0.1:" + collabPort : asset.Host + "/s/" + site, user, "");
+        Pump(() => peer.SessionID != 0);
+        return peer;
+    }
+
+    static string[] Heard(CollabClient peer)
+    {
+        List<string> heard = ((IPeer)peer).Heard;
+        lock (heard) return heard.ToArray();
+    }
+
+    void Pump(Func<bool> done)
+    {
+        Until(() => { peers.ForEach(p => p.Update()); return done(); });
+    }
+
+    void Connect(string kind, string server = null)
+    {
+        Build("--server", "operator:secret@" + (server ?? asset.Host + "/s/" + site), "--collab", kind);
+    }
+
+    static CollabConnection Collab { get { return CollabConnection.Instance; } }
+
+    // The list's rows, named as the groups and users they show.
+    static string[] Rows()
+    {
+        Transform list = At("Canvas/Collaboration/Scroll/List").transform;
+        return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).name).ToArray();
+    }
+
+    static string[] ChatLines()
+    {
+        return Collab.TextChat.ChatObjects.Select(g => g.GetComponent<Text>().text).ToArray();
+    }
+
+    [Theory]
+    [InlineData("binary")]
+    [InlineData("websocket")]
+    public void OnceTheAssetServerConnectsTheListShowsTheGroupsAndUsers(string kind)
+    {
+        Peer(kind, "engineer");
+        Connect(kind);
+        Pump(() => Rows().SequenceEqual(new[] { "General", "engineer", "operator", "Maintenance" }));
+        Assert.Contains("Log: Connected to the collaboration server", Log.ToString());
+        Assert.Equal(asset.Host + "/s/" + site, Collab.ARDIServer);
+        Assert.False(At("Canvas/Collaboration/Scroll/List/operator/MessageIcon").activeSelf);
+        Assert.False(At("Canvas/Collaboration/Scroll/List/operator/ShareIcon").activeSelf);
+        Assert.True(At("Canvas/Collaboration/Scroll/List/engineer/MessageIcon").activeSelf);
+        Assert.Equal("engineer", At<Text>("Canvas/Collaboration/Scroll/List/engineer/Label").text);
+    }
+
+    [Theory]
+    [InlineData("binary")]
+    [InlineData("websocket")]
+    public void MessagesGoToTheGroupOrPrivatelyToOneUser(string kind)
+    {
+        CollabClient engineer = Peer(kind, "engineer"), viewer = Peer(kind, "viewer");
+        Connect(kind);
+        Pump(() => Rows().Length == 5);
+
+        engineer.SendTextMessage("hi ann");
+        Pump(() => ChatLines().SequenceEqual(new[] { "engineer: hi ann" }));
+        Assert.Equal(new Color(1, 0.6f, 0, 1), Collab.CollabButtonImage.color);
+        Run("click Canvas/Toolbar/CollabButton");
+        Frames(1);
+        Assert.Equal(Collab.IdleColor, Collab.CollabButtonImage.color);
+
+        Run("type Canvas/Collaboration/Chat/Entry \"hello all\"");
+        Run("click Canvas/Collaboration/Chat/Send");
+        Assert.Equal("", At<InputField>("Canvas/Collaboration/Chat/Entry").text);
+        Run("type Canvas/Collaboration/Chat/Entry \"just you\"");
+        Run("click Canvas/Collaboration/Scroll/List/engineer/MessageIcon");
+        Run("call Core CollabConnection.SendTextMessageToGroup bye");
+        Pump(() => Heard(viewer).Length == 3 && Heard(engineer).Length == 3);
+        Assert.Equal(new[] { "hello all", "just you (private)", "bye" }, Heard(engineer));
+        Assert.Equal(new[] { "hi ann", "hello all", "bye" }, Heard(viewer));
+        Assert.Equal(new[] { "engineer: hi ann", "operator: hello all", "operator (to engineer): just you", "operator: bye" }, ChatLines());
+        Assert.Equal(new[] { 0f, -30f, -60f, -90f }, Collab.TextChat.ChatObjects.Select(g => ((RectTransform)g.transform).anchoredPosition.y));
+    }
+
+    [Theory]
+    [InlineData("binary")]
+    [InlineData("websocket")]
+    public void TheGroupButtonAddsAGroupAndJoiningMovesTheUser(string kind)
+    {
+        CollabClient engineer = Peer(kind, "engineer");
+        Connect(kind);
+        Pump(() => Rows().Length == 4);
+        Run("click Canvas/Toolbar/CollabButton");
+        Run("click Canvas/Collaboration/Icons/GroupButton");
+        Assert.Equal("Enter a new Group Name:", At<Text>("Canvas/TextEntryPopup/Panel/Heading").text);
+        Run("type Canvas/TextEntryPopup/Panel/EntryField \"Night Shift\"");
+        Run("click Canvas/TextEntryPopup/Panel/OK");
+        Pump(() => Rows().SequenceEqual(new[] { "General", "engineer", "operator", "Maintenance", "Night Shift" }));
+        int night = engineer.Channels.Single(c => c.Name == "Night Shift").ID;
+
+        Run("click \"Canvas/Collaboration/Scroll/List/Night Shift\"");
+        Pump(() => Rows().SequenceEqual(new[] { "General", "engineer", "Maintenance", "Night Shift", "operator" })
+            && engineer.Users.Single(u => u.Name == "operator").ChannelID == night);
+        Assert.Equal(night, Collab.ChannelID);
+        Assert.Equal("Night Shift", Collab.ChannelName());
+    }
+
+    [Fact]
+    public void VoiceFromAnotherUserPlaysOnTheMainCamera()
+    {
+        CollabClient engineer = Peer("binary", "engineer");
+        Connect("binary");
+        Pump(() => Rows().Length == 4);
+        byte[] frames = new byte[64];
+        AudioSource source = null;
+        Pump(() =>
+        {
+            engineer.SendAudio(frames);
+            return (source = At<AudioSource>("Main Camera")) != null;
+        });
+        Assert.True(source.isPlaying && source.loop);
+        Assert.Equal("Incoming Audio", source.clip.name);
+        Assert.Equal(441000, source.clip.samples);
+        Assert.Contains("Log: Writing out a total of 32 bytes to the audio sample.", Log.ToString());
+    }
+
+    [Theory]
+    [InlineData("binary")]
+    [InlineData("websocket")]
+    public void ADroppedConnectionEmptiesTheList(string kind)
+    {
+        AssetServerFixture own = kind == "binary" ? null : new AssetServerFixture();
+        Connect(kind, own == null ? null : own.Host + "/s/plant");
+        Pump(() => Rows().Contains("operator"));
+        if (own == null) collab.Kill(); else own.Dispose();
+        Pump(() => Rows().Length == 0);
+        Assert.False(Collab.Client.IsConnected);
+    }
+
+    static byte[] Frame(short type, params object[] body)
+    {
+        byte[] b = body.SelectMany(x => x is string ? Encoding.UTF8.GetBytes((string)x) : new[] { Convert.ToByte(x) }).ToArray();
+        return new byte[] { (byte)(type >> 8), (byte)type, 0, 0, (byte)(b.Length >> 8), (byte)b.Length }.Concat(b).ToArray();
+    }
+
+    static byte[] ReadFrame(Stream s)
+    {
+        var reader = new BinaryReader(s);
+        byte[] head = reader.ReadBytes(6);
+        return head.Concat(reader.ReadBytes(head[4] << 8 | head[5])).ToArray();
+    }
+
+    [Fact]
+    public void PacketsAreFramedBothWaysAndTheServersEventsShowInTheListAndChat()
+    {
+        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        Site(((IPEndPoint)server.LocalEndpoint).Port);
+        Connect("binary");
+        Until(() => server.Pending());
+        using (TcpClient client = server.AcceptTcpClient())
+        {
+            Stream s = client.GetStream();
+            Assert.Equal(Frame(2, 0x0A, 8, "operator", 0x12, 6, "secret"), ReadFrame(s));
+            foreach (byte[] f in new[] { Frame(7, 8, 0, 0x1A, 7, "General"), Frame(7, 8, 3, 0x1A, 5, "Maint"), Frame(9, 8, 5, 0x1A, 3, "Bob", 0x28, 3),
+                Frame(9, 8, 7, 0x1A, 8, "operator", 0x28, 0), Frame(5, 8, 7), Frame(11, 8, 5, 0x18, 0, 0x2A, 2, "hi"), Frame(11, 8, 5, 0x10, 7, 0x2A, 4, "psst") })
+                s.Write(f, 0, f.Length);
+            Until(() => Rows().SequenceEqual(new[] { "General", "operator", "Maint", "Bob" }) && ChatLines().Length == 2);
+            Assert.Equal(new[] { "Bob: hi", "Bob (private): psst" }, ChatLines());
+
+            Run("call Core CollabConnection.SendTextMessageToGroup yo");
+            Assert.Equal(Frame(11, 8, 7, 0x18, 0, 0x2A, 2, "yo"), ReadFrame(s));
+            Run("type Canvas/Collaboration/Chat/Entry ok");
+            Run("call Canvas/Collaboration/Scroll/List/Bob CollabContactUI.MessageUser");
+            Assert.Equal(Frame(11, 8, 7, 0x10, 5, 0x2A, 2, "ok"), ReadFrame(s));
+            Run("call Core CollabConnection.JoinGroup 3");
+            Assert.Equal(Frame(9, 8, 7, 0x28, 3), ReadFrame(s));
+
+            foreach (byte[] f in new[] { Frame(8, 8, 5), Frame(6, 8, 3) }) s.Write(f, 0, f.Length);
+            Until(() => Rows().SequenceEqual(new[] { "General", "operator" }));
+        }
+        server.Stop();
+    }
+}
+
+/// <summary>The rules of the wire formats that need no server.</summary>
+public class CollabProtocolTests
+{
+    [Theory]
+    [InlineData(new byte[] { 0x40, 0x05, 0x09 }, 9ul, 1)]
+    [InlineData(new byte[] { 0x40, 0x05, 0x81, 0x02 }, 0x102ul, 2)]
+    public void AVoicePacketsSequenceIsReadAfterItsSession(byte[] packet, ulong sequence, int length)
+    {
+        ulong value;
+        Assert.Equal(length, MumbleNum.getValue(packet, 2, out value));
+        Assert.Equal(sequence, value);
+    }
+
+    [Fact]
+    public void TheChatSocketsChannelTreeNestsGroupsUnderGeneralAndFindsOurOwn()
+    {
+        var chat = new ARDIChatWebSocket();
+        MethodInfo receive = typeof(ARDIChatWebSocket).GetMethod("Socket_MessageReceived", BindingFlags.NonPublic | BindingFlags.Instance);
+        foreach (string xml in new[] { "<loginresponse><user>12</user><session>345</session></loginresponse>",
+            "<channels><c type='channel' name='Maint' id='3'><c type='channel' name='Pumps' id='4'><u type='user' name='Alice' id='12'/></c>" +
+            "<u type='user' name='Bob' id='7'/></c><u type='user' name='Carl' id='9'/></channels>" })
+            receive.Invoke(chat, new object[] { null, new WebSocket4Net.MessageReceivedEventArgs(xml) });
+        Assert.Equal(new[] { "General 0 ", "Maint 3 General", "Pumps 4 Maint" }, chat.Groups.Select(g => g.Name + " " + g.ID + " " + g.Parent?.Name));
+        Assert.Equal(new[] { "Alice Pumps", "Bob Maint", "Carl General" }, chat.Users.Select(u => u.Name + " " + u.Group.Name));
+        Assert.Equal("Pumps", chat.Channel.Name);
+        Assert.Equal(12, chat.UserID);
+    }
+}
