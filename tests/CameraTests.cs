@@ -138,22 +138,18 @@ public class CameraTests : SceneTest
     [Fact]
     public void ToolbarTintMovesTowardsTheInverseOfTheFramesMeanBrightness()
     {
-        CollabConnection.Instance = new GameObject("Collab").AddComponent<CollabConnection>();
-        try
+        Image options = At<Image>("Canvas/Toolbar/OptionsButton");
+        Texture2D frame = At<ARController>("ARController").GetTexture();
+        foreach (byte grey in new byte[] { 51, 230 })
         {
-            Image options = At<Image>("Canvas/Toolbar/OptionsButton");
-            Texture2D frame = At<ARController>("ARController").GetTexture();
-            foreach (byte grey in new byte[] { 51, 230 })
-            {
-                frame.SetPixels32(Enumerable.Repeat(new Color32(grey, grey, grey, 255), frame.width * frame.height).ToArray());
-                Frames(1, 10);
-                Frames(10);
-                Assert.Equal(1 - grey / 255f, options.color.r, 3);
-                Assert.Equal(0.5f, options.color.a);
-                Assert.Equal(options.color, CollabConnection.Instance.IdleColor);
-            }
+            frame.SetPixels32(Enumerable.Repeat(new Color32(grey, grey, grey, 255), frame.width * frame.height).ToArray());
+            Frames(1, 10);
+            Frames(10);
+            Assert.Equal(1 - grey / 255f, options.color.r, 3);
+            Assert.Equal(0.5f, options.color.a);
+            Assert.Equal(options.color, CollabConnection.Instance.IdleColor);
+            Assert.Equal(options.color, At<Image>("Canvas/Toolbar/CollabButton").color);
         }
-        finally { CollabConnection.Instance = null; }
     }
 
     [Fact]
