@@ -10,9 +10,7 @@ public static partial class Scene
     static void BuildMarkers(Options o)
     {
         GameObject origin = new GameObject("OriginPoint");
-        CollabConnection collab = Core.AddComponent<CollabConnection>();
-        CollabConnection.Instance = collab;
-        collab.Overlays = origin;
+        CollabConnection.Instance.Overlays = origin;
 
         MultiTagger tagger = Object.FindObjectOfType<ARController>().gameObject.AddComponent<MultiTagger>();
         tagger.SiteRoot = new GameObject("SiteRoot");

@@ -43,6 +43,7 @@ public static partial class Scene
         BuildConnection(o);
         BuildScript(o);
         BuildCameras(o);
+        BuildCollab(o);
         BuildMarkers(o);
         BuildMaps(o);
     }
