@@ -49,7 +49,7 @@ public class CameraTests : SceneTest
         using (var server = new VideoServerProcess())
         {
             Build("--cameras", server.Connection("camera-pass"));
-            Assert.True(Until(() => CameraSystem.instance.Cameras.Count > 0));
+            Until(() => CameraSystem.instance.Cameras.Count > 0);
             Assert.Equal(new[] { "Loading Bay", "Lobby" }, CameraSystem.instance.Cameras);
             Run("click Canvas/Toolbar/VideoButton");
             Frames(1);
@@ -58,7 +58,7 @@ public class CameraTests : SceneTest
             Assert.True(At("Canvas/VideoFeeds/Status").activeSelf);
             Assert.Equal("Connecting", At<Text>("Canvas/VideoFeeds/Status").text);
             RawImage video = At<RawImage>("Canvas/VideoFeeds/Video");
-            Assert.True(Until(() => video.texture.width == 16));
+            Until(() => video.texture.width == 16);
             Frames(1);
             Assert.False(At("Canvas/VideoFeeds/Status").activeSelf);
             Assert.True(((Texture2D)video.texture).GetPixel(15, 6).b > 0.5f);
@@ -72,7 +72,7 @@ public class CameraTests : SceneTest
     {
         using (VideoServerProcess server = running ? new VideoServerProcess() : null)
         {
-            Build("--cameras", "milestonexp;127.0.0.1:" + (running ? server.Port : FreePort()) + ";viewer;wrong");
+            Build("--cameras", "milestonexp;127.0.0.1:" + (running ? server.Port : AssetServerFixture.FreePort()) + ";viewer;wrong");
             Frames(3);
             Assert.Empty(CameraSystem.instance.Cameras);
             Assert.Contains(why, Log.ToString());
@@ -87,12 +87,12 @@ public class CameraTests : SceneTest
             Build("--cameras", server.Connection("camera-pass"));
             MilestoneCameraTexture screen = At<MilestoneCameraTexture>("VideoWall/Screen");
             Func<Texture2D> shown = () => (Texture2D)screen.GetComponent<Renderer>().material.mainTexture;
-            Assert.True(Until(() => shown() != null && shown().width == 16));
+            Until(() => shown() != null && shown().width == 16);
             Assert.Equal("Loading Bay", At<TextMesh>("VideoWall/Name").text);
             Assert.True(shown().GetPixel(15, 6).g > shown().GetPixel(15, 6).b);
             Texture2D first = shown();
             screen.ID = 1;
-            Assert.True(Until(() => shown() != first && shown().width == 16));
+            Until(() => shown() != first && shown().width == 16);
             Assert.Equal("Lobby", At<TextMesh>("VideoWall/Name").text);
             Assert.True(shown().GetPixel(15, 6).b > shown().GetPixel(15, 6).g);
         }
@@ -238,7 +238,7 @@ public class CameraTests : SceneTest
             XProtectCamSession session = new XProtectCamera { Name = "Door", Guid = "g1", Host = "127.0.0.1", Port = peer.Port, Parent = server }.StartSession();
             session.SetCallback(f => { lock (got) got.Add(f.ImageData); });
             session.StartLive();
-            Assert.True(Until(() => { lock (got) return got.Count > 0 && got.Last()[2] == 3; }));
+            Until(() => { lock (got) return got.Count > 0 && got.Last()[2] == 3; });
             session.Close();
             Assert.Equal(bodies.Skip(3 - expected), got);
             Assert.Contains("<methodname>connect</methodname><username>viewer</username><password>pw</password><cameraid>g1</cameraid><alwaysstdjpeg>yes</alwaysstdjpeg>", peer.Requests[0]);
@@ -282,47 +282,17 @@ public class CameraTests : SceneTest
         Registry.LocalMachine.DeleteSubKeyTree(@"Software\Ixvolix", false);
         Registry.CurrentUser.DeleteSubKeyTree(@"Software\Ixvolix", false);
     }
-
-    // Runs frames until the condition holds: the servers and the feeds' threads work in real time.
-    internal static bool Until(Func<bool> condition)
-    {
-        for (Stopwatch clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 10; Thread.Sleep(10))
-        {
-            Frames(1);
-            if (condition()) return true;
-        }
-        return false;
-    }
-
-    internal static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
 }
 
 /// <summary>The video management server stand-in, run as a process on a free port with the example data.</summary>
 sealed class VideoServerProcess : IDisposable
 {
-    public readonly int Port = CameraTests.FreePort();
+    public readonly int Port = AssetServerFixture.FreePort();
     readonly Process process;
 
     public VideoServerProcess()
     {
-        string dll = Path.Combine(CameraTests.Root, "stubs/server/bin/Debug/net10.0/Server.dll");
-        process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" vms --port " + Port + " --data \"" + CameraTests.Data + "\"")
-            { UseShellExecute = false, RedirectStandardOutput = true });
-        process.BeginOutputReadLine();
-        for (Stopwatch clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 10; Thread.Sleep(50))
-            try
-            {
-                new TcpClient("127.0.0.1", Port).Close();
-                return;
-            }
-            catch (SocketException) { }
+        process = AssetServerFixture.Start("vms", Port, CameraTests.Data);
     }
 
     public string Connection(string password) { return "milestonexp;127.0.0.1:" + Port + ";viewer;" + password; }
