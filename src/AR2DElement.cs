@@ -248,9 +248,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
             }
         }
 
-        // A scan by tag learns the asset ID from the response; with no id node, this stores "0".
-        if (ActiveInfo.ARDIID == "")
+        // A scan by tag learns the asset ID from the response, and so do the live-value messages; a
+        // response with no asset ID leaves it empty, so that a reload asks by the tag again.
+        if (ActiveInfo.ARDIID == "" && ID != 0)
             ActiveInfo.ARDIID = ID.ToString();
+        ARDIID = ActiveInfo.ARDIID;
 
         float multiplier = 1.0f;
 
@@ -666,7 +668,6 @@ public class AR2DElement : MonoBehaviour, IAR2D
                                 Inst.Original = Off;
                                 // Every pointer is recorded in OffsetTracking so OnDestroy can
                                 // remove it together with the card.
-                                numDistant++;
 
                                 GameObject NP = Instantiate<GameObject>(LocationPointer);
                                 NP.transform.SetParent(AB.transform, false);
@@ -702,12 +703,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
             }
         }
 
-        // Exits when every entry but one was placed as a pointer. Otherwise, when there are at
-        // least that many pointers, the card is hidden and the remaining named entry gets a
-        // pointer at the marker itself.
-        if (numDistant == PN.ChildNodes.Count - 1)
-            return;
-
+        // When every entry but one was placed as a pointer, or every entry, the card is hidden and
+        // the remaining named entry gets a pointer at the marker itself.
         if (numDistant >= PN.ChildNodes.Count - 1)
         {
 
@@ -1806,14 +1803,14 @@ public class AR2DElement : MonoBehaviour, IAR2D
                     if (quality == "isolated")
                     {
 
-                        GameObject FieldName = GetTemplateObject(New, "FieldName");
+                        GameObject IsoFieldName = GetTemplateObject(New, "FieldName");
 
-                        Text _FieldName = FieldName.GetComponent<Text>();
-                        _FieldName.text = CleanPropName(PName);
+                        Text _IsoFieldName = IsoFieldName.GetComponent<Text>();
+                        _IsoFieldName.text = CleanPropName(PName);
 
-                        GameObject NewText = GetTemplateObject(New, "Value");
-                        Text _NewText = NewText.GetComponent<Text>();
-                        _NewText.text = "Unknown (Isolation)";
+                        GameObject IsoNewText = GetTemplateObject(New, "Value");
+                        Text _IsoNewText = IsoNewText.GetComponent<Text>();
+                        _IsoNewText.text = "Unknown (Isolation)";
                         curVer -= New.GetComponent<RectTransform>().rect.height;
                         curVer -= 5;
                         continue;
@@ -1972,7 +1969,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                     XmlNode MeasNode = GetXmlNode(X, "state");
                     XmlNode MeasNode2 = MeasNode.Attributes.GetNamedItem("node");
-
+                    GetTemplateObject(New, "PinButton").SetActive(false);
 
                     if (MeasNode2 != null)
                     {
@@ -2180,13 +2177,13 @@ public class AR2DElement : MonoBehaviour, IAR2D
                             }
                             else
                             {
-                                // For a range, the value is compared as a string against both
-                                // ends, and only when the range has at least one step (lo < hi).
-                                // Example: "1-3=Run" with value "2" shows Run. A range bound that
-                                // does not parse as an int throws out of ShowInfo.
+                                // A range covers lo up to hi-1, as in the live format below.
+                                // Example: "1-3=Run" with value "2" shows Run, and with "3" or
+                                // "10" does not. A range bound that does not parse as an int
+                                // throws out of ShowInfo.
                                 for (int i = int.Parse(minNBits2[0]); i < int.Parse(minNBits2[1]); i++)
                                 {
-                                    if (mValue.CompareTo(minNBits2[0]) >= 0 && mValue.CompareTo(minNBits2[1]) <= 0)
+                                    if (mValue == i.ToString())
                                     {
                                         mValue = minNBits[1];
                                     }

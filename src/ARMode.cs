@@ -36,8 +36,22 @@ public class ARMode : MonoBehaviour
 
     }
 
+    /// <summary>
+    /// Builds the cards in view again, as for a marker that has just come into view, so that they show the
+    /// new mode.
+    /// </summary>
     private void ReloadAllMarkers()
     {
+        foreach (AR2DElement E in FindObjectsOfType<AR2DElement>())
+        {
+            // A pinned card's lock holds on to the marker's copy until the new card takes it over.
+            int Marker = E.GetComponent<ARTagInfo>().MarkerID;
+            if (MultiTagger.Locked(Marker))
+                MultiTagger.Lock(Marker, true, E.gameObject);
+            E.StopAllCoroutines();
+            AR2DCanvas.Unregister(E.gameObject);
+            AR2DCanvas.Register(E.gameObject, E);
+        }
     }
 
 }

@@ -92,7 +92,7 @@ public class URLButton : MonoBehaviour
             }
 
               ARDIServer server = DataCore.GetCore().GetComponent<ARDIServer>();
-              string scriptServer = server.WebServerURL.Replace(":80", string.Empty);
+              string scriptServer = server.WebServerURL.Replace(":80/", "/");
 
               string ScriptRoot = "http://" + scriptServer + "/proxy/scriptitem/" + ARDIID + "/";
               ScriptSystem2 ss = ScriptSystem2.Run(ScriptAddonAttach.Instance.gameObject, Doc.InnerXml, ScriptRoot, ARDIID, MarkerID);

@@ -137,11 +137,6 @@ public static class Commands
             case "accel": Input.SetAcceleration(new Vector3(Num(t[1]), Num(t[2]), Num(t[3]))); break;
             case "mouse": Input.SetMousePosition(new Vector3(Num(t[1]), Num(t[2]), 0)); break;
             case "wheel": Input.SetAxis("Mouse ScrollWheel", Num(t[1])); break;
-            // Until the asset cards register their scans: asset ID, named NAME, was scanned; "mapped": it has a map.
-            case "scan":
-                RecentScans.RegisterScan(t[2], int.Parse(t[1]));
-                if (t.Count > 3 && t[3] == "mapped") RecentScans.AssetHasMap(int.Parse(t[1]));
-                break;
             case "frame":
                 if (!GameObject.FindObjectOfType<ARController>().ShowFrame(File.ReadAllBytes(t[1]))) Console.WriteLine("Not an image: " + t[1]);
                 break;

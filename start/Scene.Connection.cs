@@ -8,8 +8,8 @@ public static partial class Scene
     static void BuildConnection(Options o)
     {
         ARDIServer server = Core.AddComponent<ARDIServer>();
-        // The status bar that opens once connected.
-        UITransition connected = Dialog<UITransition>("ServerStatus");
+        // The status bar that opens once connected (its content: Scene.Cards.cs).
+        ServerStatus connected = Dialog<ServerStatus>("ServerStatus");
         ServerBrowser browser = Dialog<ServerBrowser>("ServerBrowser");
         ServerCreator creator = Dialog<ServerCreator>("ServerCreator");
         SiteBrowser sites = Dialog<SiteBrowser>("SiteBrowser");

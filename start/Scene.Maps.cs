@@ -1,6 +1,6 @@
 // The scene's floor maps: the map panel (the map image in a scroll view with its pin template, the loading
 // panel, the level name, and the buttons that change level, focus the pins and close), the recent scans, and
-// toolbar buttons that open the panel and the web map.
+// the toolbar button that opens the panel. The web map opens from the asset cards (Scene.Cards.cs).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -40,7 +40,5 @@ public static partial class Scene
         GameObject open = Place(Button("FloorPlanButton", toolbar), 330, 0);
         Wire(open, panel, "SetActive", true);
         Wire(open, map, "Load");
-        GameObject web = Place(Button("WebMapButton", toolbar), 440, 0);
-        Wire(web, web.AddComponent<MapSceneButton>(), "ShowMap");
     }
 }

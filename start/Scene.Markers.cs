@@ -17,7 +17,7 @@ public static partial class Scene
         MultiTagger tagger = Object.FindObjectOfType<ARController>().gameObject.AddComponent<MultiTagger>();
         tagger.SiteRoot = new GameObject("SiteRoot");
         tagger.OriginPoint = origin;
-        // Blank for now: the asset cards go on it.
+        // The asset cards go on it (Scene.Cards.cs).
         tagger.Target = new GameObject("Target");
         tagger.Target.transform.SetParent(Prefabs.transform, false);
         tagger.LingerTiming = 2;

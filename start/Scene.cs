@@ -45,6 +45,7 @@ public static partial class Scene
         BuildCameras(o);
         BuildMarkers(o);
         BuildMaps(o);
+        BuildCards(o);
     }
 
     // The toolbar with the options and glove buttons; the options list with the AR mode button and a sub-menu.

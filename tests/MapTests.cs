@@ -63,6 +63,13 @@ public class MapTests : SceneTest, IClassFixture<AssetServerFixture>
             .Select(g => g.transform.GetChild(0).GetComponent<Text>().text).ToArray();
     }
 
+    // What an asset card does when it shows: the scan is registered, and marked when the asset has a map.
+    static void Scan(int id, string name, bool mapped)
+    {
+        RecentScans.RegisterScan(name, id);
+        if (mapped) RecentScans.AssetHasMap(id);
+    }
+
     static void Buttons(bool up, bool down)
     {
         Assert.Equal(up, Map.UpButton.interactable);
@@ -72,7 +79,7 @@ public class MapTests : SceneTest, IClassFixture<AssetServerFixture>
     [Fact]
     public void OpeningTheFloorPlanShowsTheAssetsLevelWithItsPinAndTheLastScan()
     {
-        Run("scan 3 \"Valve 3\" mapped");
+        Scan(3, "Valve 3", true);
         Open("works");
         Shows("Ground", "ground.png");
         Assert.Contains("/s/works/api/getmaps?id=8&asset=3", Log.ToString());
@@ -100,7 +107,7 @@ public class MapTests : SceneTest, IClassFixture<AssetServerFixture>
     [Fact]
     public void LevelButtonsAndFocusChangeLevelAndGreyAtTheEnds()
     {
-        Run("scan 3 \"Valve 3\" mapped");
+        Scan(3, "Valve 3", true);
         Open("works");
         Shows("Ground", "ground.png");
         Run("click Canvas/Map/UpButton");
@@ -142,17 +149,6 @@ public class MapTests : SceneTest, IClassFixture<AssetServerFixture>
         Assert.False(At("Canvas/Map").activeSelf);
     }
 
-    [Fact]
-    public void WebMapOpensTheSignedMapUrlHighlightingTheLastOtherMappedScan()
-    {
-        Connect("works");
-        Run("scan 3 \"Valve 3\" mapped");
-        Run("scan 5 \"Fan 5\"");
-        Run("scan 8 \"Pump 8\" mapped");
-        Run("click Canvas/Toolbar/WebMapButton");
-        Assert.Matches("OpenURL: http://" + Regex.Escape(asset.Host) + "/s/works/map\\?id=8&highlight=8_3&token=[0-9a-f]+", Log.ToString());
-    }
-
     [Theory]
     [InlineData("", 0)]
     [InlineData("8m", 0)]
@@ -162,7 +158,7 @@ public class MapTests : SceneTest, IClassFixture<AssetServerFixture>
     public void LastMappedScanIsTheNewestOtherAssetWithAMap(string scans, int expected)
     {
         foreach (string s in scans.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
-            Run("scan " + s.TrimEnd('m') + " Asset" + (s.EndsWith("m") ? " mapped" : ""));
+            Scan(int.Parse(s.TrimEnd('m')), "Asset", s.EndsWith("m"));
         Assert.Equal(expected, Map.RC.GetLastMappedNot(8));
     }
 

@@ -302,6 +302,14 @@ namespace UnityEngine
         {
             get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
         }
+
+        /// <summary>A world point in screen pixels through the camera's perspective; z is its distance ahead.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 p = transform.InverseTransformPoint(position);
+            float f = Screen.height / 2f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+            return new Vector3(Screen.width / 2f + f * p.x / p.z, Screen.height / 2f + f * p.y / p.z, p.z);
+        }
     }
 
     public sealed class Animator : Behaviour

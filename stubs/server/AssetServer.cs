@@ -22,6 +22,7 @@ public static partial class AssetServer
         app.MapGet("/api/connect", (HttpRequest r) => Connect(null, r));
         app.MapGet("/s/{site}/api/connect", (string site, HttpRequest r) => Connect(site, r));
         MapMaps(app);
+        MapCards(app);
         Console.WriteLine("Asset server on http://127.0.0.1:" + port + "/ with the sites in " + data);
         app.Run();
         return 0;

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps this element of a vertical list shown only while a live value is raised (not "0"): when the value
+/// drops to "0" the element leaves the list, and the manager closes the gap.
+/// </summary>
+public class UIVerticalPriorityResponse : MonoBehaviour
+{
+    public string PropertyName;
+    public UIVerticalManager Manager;
+
+    string Shown;
+
+    void Update()
+    {
+        SharedVariable V = InteractionSystem.GetProp(PropertyName) as SharedVariable;
+        if (V == null)
+            return;
+        if (Shown == null)
+            Shown = V.Value;
+        if (V.Value == Shown)
+            return;
+        Shown = V.Value;
+        gameObject.SetActive(V.Value != "0");
+        Manager.Initialise();
+    }
+}
