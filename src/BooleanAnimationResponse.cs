@@ -12,14 +12,9 @@ public class BooleanAnimationResponse : MonoBehaviour
 
     void Update()
     {
-        SharedVariable V = InteractionSystem.GetProp(PropertyName) as SharedVariable;
+        SharedVariable V = InteractionSystem.GetChange(PropertyName, ref Shown);
         if (V == null)
             return;
-        if (Shown == null)
-            Shown = V.Value;
-        if (V.Value == Shown)
-            return;
-        Shown = V.Value;
         GetComponent<Animator>().SetBool(BooleanName, V.Value != "0");
     }
 }

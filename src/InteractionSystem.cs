@@ -20,6 +20,20 @@ public class InteractionSystem : MonoBehaviour
     }
 
     /// <summary>
+    /// The variable of that name when its value is no longer the one in Shown, which then takes it on; the
+    /// first value found counts as shown already. Otherwise null.
+    /// </summary>
+    public static SharedVariable GetChange(string Name, ref string Shown)
+    {
+        SharedVariable V = GetProp(Name) as SharedVariable;
+        if (V == null || V.Value == Shown)
+            return null;
+        bool First = Shown == null;
+        Shown = V.Value;
+        return First ? null : V;
+    }
+
+    /// <summary>
     /// Names the variables under this root; a newer root of the same name takes the names over.
     /// </summary>
     public void UpdateListUnder(GameObject Root)

@@ -30,14 +30,9 @@ public class SpriteUIColourResponse : MonoBehaviour
 
     void Update()
     {
-        SharedVariable V = InteractionSystem.GetProp(VarName) as SharedVariable;
+        SharedVariable V = InteractionSystem.GetChange(VarName, ref Shown);
         if (V == null)
             return;
-        if (Shown == null)
-            Shown = V.Value;
-        if (V.Value == Shown)
-            return;
-        Shown = V.Value;
         State S = States.Find(x => x.Value == V.Value);
         if (S != null)
             ToUpdate.color = S.Colour;

@@ -15,14 +15,9 @@ public class TextUIBoolResponse : MonoBehaviour
 
     void Update()
     {
-        SharedVariable V = InteractionSystem.GetProp(VarName) as SharedVariable;
+        SharedVariable V = InteractionSystem.GetChange(VarName, ref Shown);
         if (V == null)
             return;
-        if (Shown == null)
-            Shown = V.Value;
-        if (V.Value == Shown)
-            return;
-        Shown = V.Value;
         ToUpdate.text = V.Value == "1" ? OneText : ZeroText;
     }
 }

@@ -16,15 +16,9 @@ public class TextUIUpdateResponse : MonoBehaviour
 
     void Update()
     {
-        SharedVariable V = InteractionSystem.GetProp(VarName) as SharedVariable;
+        SharedVariable V = InteractionSystem.GetChange(VarName, ref Shown);
         if (V == null)
             return;
-        // The text already shows the first value.
-        if (Shown == null)
-            Shown = V.Value;
-        if (V.Value == Shown)
-            return;
-        Shown = V.Value;
         ToUpdate.text = Prefix + Formatted(V);
     }
 

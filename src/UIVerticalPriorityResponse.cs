@@ -13,14 +13,9 @@ public class UIVerticalPriorityResponse : MonoBehaviour
 
     void Update()
     {
-        SharedVariable V = InteractionSystem.GetProp(PropertyName) as SharedVariable;
+        SharedVariable V = InteractionSystem.GetChange(PropertyName, ref Shown);
         if (V == null)
             return;
-        if (Shown == null)
-            Shown = V.Value;
-        if (V.Value == Shown)
-            return;
-        Shown = V.Value;
         gameObject.SetActive(V.Value != "0");
         Manager.Initialise();
     }
