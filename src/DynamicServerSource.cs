@@ -60,12 +60,15 @@ public class DynamicServerSource : MonoBehaviour
             string Keys = string.Join(",", Bindings.Select(B => B.Key).Distinct().ToArray());
             WWW www = new WWW(Srv.Sign("http://" + Srv.WebURL + "/api/values?since=" + Last + "&keys=" + Uri.EscapeDataString(Keys)));
             yield return www;
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                Debug.Log("Live values failed: " + www.error);
+                continue;
+            }
             XmlDocument Doc = new XmlDocument();
             Doc.XmlResolver = null;
             try
             {
-                if (!string.IsNullOrEmpty(www.error))
-                    throw new XmlException(www.error);
                 Doc.LoadXml(www.text);
             }
             catch (XmlException e)
