@@ -10,12 +10,11 @@ public static partial class Scene
     static void BuildMarkers(Options o)
     {
         GameObject origin = new GameObject("OriginPoint");
-        CollabConnection.Instance.Overlays = origin;
 
         MultiTagger tagger = Object.FindObjectOfType<ARController>().gameObject.AddComponent<MultiTagger>();
         tagger.SiteRoot = new GameObject("SiteRoot");
         tagger.OriginPoint = origin;
-        // Blank for now: the asset cards go on it.
+        // The asset cards go on it (Scene.Cards.cs).
         tagger.Target = new GameObject("Target");
         tagger.Target.transform.SetParent(Prefabs.transform, false);
         tagger.LingerTiming = 2;

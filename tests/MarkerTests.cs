@@ -285,8 +285,8 @@ public class MarkerTests : SceneTest
     {
         GameObject menu = At("Canvas/ActionMenu");
         menu.SetActive(true);
-        Assert.False(At("OriginPoint").activeSelf);
+        Assert.False(At("Canvas/AR2D").activeSelf);
         menu.SetActive(false);
-        Assert.True(At("OriginPoint").activeSelf);
+        Assert.True(At("Canvas/AR2D").activeSelf);
     }
 }
