@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,7 +9,9 @@ using ColabClient;
 /// and the collaboration button. Each time the asset server connects it connects as the signed-in user,
 /// with the client that UseWebSocket chooses: the binary client to the server that the site's
 /// "collabserver" setting names (host:port), or the chat socket of the asset server's site. The toolbar
-/// sets IdleColor, the colour of the collaboration button while no message waits unread.
+/// sets IdleColor, the colour of the collaboration button while no message waits unread. Shares go in the
+/// chat as "SHARE^" and a share handler's payload: the handlers on Shares, offered in ShareMenu; a share
+/// that arrives shows in the chat as a copy of ShareMessagePrefab, which the user accepts.
 /// </summary>
 public class CollabConnection : MonoBehaviour
 {
@@ -27,6 +30,17 @@ public class CollabConnection : MonoBehaviour
 	public float RowHeight = 40;
 	public TextChatSession TextChat;
 	public GameObject MessagePrefab;
+	public GameObject ShareMessagePrefab;
+	public GameObject Shares;
+	public PopupListMenu ShareMenu;
+	public Image ScreenShotImage;
+
+	public class ShareQueueItem
+	{
+		public IShareHandler Handler;
+		public string Payload;
+		public bool CloseOnAccept;
+	}
 
 	public int ChannelID;
 	public bool ChannelUpdateRequired;
@@ -35,12 +49,18 @@ public class CollabConnection : MonoBehaviour
 	bool Online;
 	bool Unread;
 	List<GameObject> Rows = new List<GameObject>();
-	// Messages as they arrive, from the client's thread, shown in Update.
-	List<string> Arrived = new List<string>();
+	// Messages as they arrive, from the client's thread, shown in Update: each line, with its share if it is one.
+	List<KeyValuePair<string, ShareQueueItem>> Arrived = new List<KeyValuePair<string, ShareQueueItem>>();
+	IShareHandler[] Handlers;
 
 	void Awake()
 	{
 		Instance = this;
+	}
+
+	void Start()
+	{
+		Handlers = Shares.GetComponents<IShareHandler>();
 	}
 
 	void Update()
@@ -62,8 +82,8 @@ public class CollabConnection : MonoBehaviour
 			UpdateChannelList();
 		}
 		lock (Arrived) {
-			foreach (string Line in Arrived) {
-				AddLine(Line);
+			foreach (KeyValuePair<string, ShareQueueItem> Line in Arrived) {
+				AddLine(Line.Key, Line.Value);
 				Unread = true;
 			}
 			Arrived.Clear();
@@ -174,18 +194,38 @@ public class CollabConnection : MonoBehaviour
 		TextChat.Entry.text = string.Empty;
 	}
 
-	// Sharing comes with the share handlers.
+	/// <summary>Offers the share handlers by name; the one chosen sends its share to that user.</summary>
 	public void ShareWith(int ID)
 	{
-		Debug.Log("Nothing to share with " + UserName(ID) + " yet");
+		ShareMenu.Items.Clear();
+		foreach (IShareHandler H in Handlers) {
+			ShareMenu.Items.Add(H.ShareName());
+		}
+		ShareMenu.ClickHandler = (i, Code) => {
+			if (i < Handlers.Length) {
+				Client.SendTextMessageToUser("SHARE^" + Handlers[i].GetPayload(), ID);
+				AddLine(UserName(Client.SessionID) + " (to " + UserName(ID) + "): " + Handlers[i].ShareName());
+			}
+		};
+		ShareMenu.PopupAt(0, 0, PopupListMenu.AppearOnSide.left, ContactList.gameObject, "Share With " + UserName(ID));
 	}
 
-	/// <summary>A message from the user with that id; may come from the client's thread.</summary>
+	/// <summary>
+	/// A message from the user with that id; may come from the client's thread. A share ("SHARE^command^payload")
+	/// for a handler on Shares becomes an entry labelled with the handler's action.
+	/// </summary>
 	public void TextMessageArrived(string Msg, int From, bool IsPrivate)
 	{
 		string Line = UserName(From) + (IsPrivate ? " (private)" : string.Empty) + ": " + Msg;
+		string[] Share = Msg.Split(new[] { '^' }, 3);
+		IShareHandler H = Share.Length == 3 && Share[0] == "SHARE" ? Array.Find(Handlers, x => x.ShareCommand == Share[1]) : null;
+		ShareQueueItem Item = null;
+		if (H != null) {
+			Item = new ShareQueueItem { Handler = H, Payload = Share[2], CloseOnAccept = H.CloseOnAccept() };
+			Line = H.ActionName(UserName(From), Share[2]);
+		}
 		lock (Arrived) {
-			Arrived.Add(Line);
+			Arrived.Add(new KeyValuePair<string, ShareQueueItem>(Line, Item));
 		}
 	}
 
@@ -195,10 +235,13 @@ public class CollabConnection : MonoBehaviour
 		return U == null ? "User " + ID : U.Name;
 	}
 
-	void AddLine(string Line)
+	void AddLine(string Line, ShareQueueItem Share = null)
 	{
-		GameObject G = Instantiate(MessagePrefab);
+		GameObject G = Instantiate(Share == null ? MessagePrefab : ShareMessagePrefab);
 		G.GetComponent<Text>().text = Line;
+		if (Share != null) {
+			G.GetComponent<MessageShareData>().ShareData = Share;
+		}
 		TextChat.AddChatObject(G);
 	}
 

@@ -124,8 +124,10 @@ public class SendScreen : MonoBehaviour {
 				}
 
 					// Enable Shared UI after grabbing screen - for preview
+					if (CollabConnection.Instance != null) {
 					CollabConnection.Instance.CollabButtonImage.enabled = true;
 					CollabConnection.Instance.ScreenShotImage.enabled = true; 
+					}
 				 
 						
 			}
@@ -134,8 +136,7 @@ public class SendScreen : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Requires Instance, set in Start, and CollabConnection.Instance to exist; a null UploadPath
-	/// saves locally without uploading.
+	/// Requires Instance, set in Start; a null UploadPath saves locally without uploading.
 	/// </summary>
 	public static void TakeScreenShot(string UploadPath = null, bool IncludeUI = false)
 	{
@@ -146,8 +147,10 @@ public class SendScreen : MonoBehaviour {
 		}
 
 
+		if (CollabConnection.Instance != null) {
 		CollabConnection.Instance.CollabButtonImage.enabled = false;
 		CollabConnection.Instance.ScreenShotImage.enabled = false; 
+		}
 
 		Instance.UploadWithUI = IncludeUI;
 
@@ -268,10 +271,6 @@ public class SendScreen : MonoBehaviour {
 				}
 				
 				string RealURL = ARDIIP + sr.ReadToEnd();
-				
-				// This already shares the URL with the group, so the caller's own share sends it a
-				// second time.
-				CollabConnection.Instance.SendTextMessageToGroup("SHARE^URL^http://" + RealURL);
 				
 				Debug.Log("Response Stream: " + RealURL);
 				

@@ -9,7 +9,7 @@ public class ShareShowAsset : MonoBehaviour, IShareHandler {
 
     public void HandleShare(string Payload)
     {
-        string Val = Payload.Remove(0, 1);
+        string Val = Payload;
         Debug.Log("SelectAsset Recieved: " + Val);
         MultiTagger.SetCurrentARDIID(Val);
     }

@@ -56,7 +56,7 @@ public class ShareURL : MonoBehaviour, IShareHandler {
     {
         string Payload = "http://www.google.com.au";
 
-        return Payload;
+        return "URL^" + Payload;
     }
     public IShareType GetShareType()
     {

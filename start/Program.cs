@@ -139,6 +139,7 @@ public static class Commands
             case "accel": Input.SetAcceleration(new Vector3(Num(t[1]), Num(t[2]), Num(t[3]))); break;
             case "mouse": Input.SetMousePosition(new Vector3(Num(t[1]), Num(t[2]), 0)); break;
             case "wheel": Input.SetAxis("Mouse ScrollWheel", Num(t[1])); break;
+            case "mousebutton": Input.PressMouseButton(int.Parse(t[1])); break;
             case "frame":
                 if (!GameObject.FindObjectOfType<ARController>().ShowFrame(File.ReadAllBytes(t[1]))) Console.WriteLine("Not an image: " + t[1]);
                 break;

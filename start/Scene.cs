@@ -47,6 +47,7 @@ public static partial class Scene
         BuildMarkers(o);
         BuildMaps(o);
         BuildCards(o);
+        BuildShares(o);
     }
 
     // The toolbar with the options and glove buttons; the options list with the AR mode button and a sub-menu.

@@ -25,6 +25,8 @@ namespace ColabClient
             Socket.onConnected += (s, e) => Connected(Socket.UserID);
             Socket.onGroupsUpdated += (s, e) => GroupsUpdated(Socket);
             Socket.onIncomingMessage += (s, m) => NewTextMessage(m.Content, (uint)m.FromID, m.Private);
+            // Shares come back whole as messages, as the binary client hears them; our own come back too, and are left out.
+            Socket.onIncomingShare += (s, m) => { if (m.FromID != Socket.UserID) NewTextMessage("SHARE^" + m.Name + "^" + m.Payload, (uint)m.FromID, m.Private); };
             Socket.onDisconnected += (s, e) => { if (Socket == Chat) GroupsUpdated(null); };
             return Chat.Connect(server);
         }

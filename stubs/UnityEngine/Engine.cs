@@ -539,4 +539,10 @@ namespace UnityEngine
             return copy;
         }
     }
+
+    /// <summary>A class of the Android Java runtime, which is not here: it only takes the class's name.</summary>
+    public class AndroidJavaClass
+    {
+        public AndroidJavaClass(string className) { }
+    }
 }
