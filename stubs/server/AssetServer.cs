@@ -25,6 +25,7 @@ public static partial class AssetServer
         MapMaps(app);
         MapChat(app);
         MapCards(app);
+        MapShare(app);
         Console.WriteLine("Asset server on http://127.0.0.1:" + port + "/ with the sites in " + data);
         app.Run();
         return 0;
