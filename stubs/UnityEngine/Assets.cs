@@ -289,7 +289,6 @@ namespace UnityEngine
     public sealed class Light : Behaviour
     {
         public Color color = Color.white;
-        public float intensity = 1;
         public float range = 10;
     }
 
@@ -342,12 +341,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool GetData(float[] values, int offsetSamples)
-        {
-            for (int i = 0; i < values.Length; i++)
-                values[i] = data[(offsetSamples * channels + i) % data.Length];
-            return true;
-        }
     }
 
     public sealed class AudioSource : Behaviour

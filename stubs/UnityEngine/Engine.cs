@@ -157,13 +157,10 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     public sealed class Coroutine : YieldInstruction
     {
         readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal readonly IEnumerator Root;
         object waitingFor;
         float resumeAt;
         internal bool Finished;
@@ -171,7 +168,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            Root = routine;
             stack.Push(routine);
         }
 
@@ -240,30 +236,23 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get { return true; } }
-        public float progress { get { return 1; } }
     }
 
     public static class Time
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup { get { return (float)(DateTime.UtcNow - start).TotalSeconds; } }
-        static DateTime start = DateTime.UtcNow;
 
         internal static void Reset()
         {
             time = 0;
             deltaTime = 0;
-            frameCount = 0;
-            start = DateTime.UtcNow;
         }
 
         internal static void Advance(float dt)
         {
             deltaTime = dt;
             time += dt;
-            frameCount++;
         }
     }
 
@@ -349,10 +338,6 @@ namespace UnityEngine
 
         static void Set(string key, string value) { values[key] = value; Save(); }
 
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { values.Remove(key); Save(); }
-        public static void DeleteAll() { values.Clear(); Save(); }
-
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { string v; return values.TryGetValue(key, out v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Set(key, value); }
@@ -360,13 +345,6 @@ namespace UnityEngine
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { int i; return int.TryParse(GetString(key, null), out i) ? i : defaultValue; }
         public static void SetInt(string key, int value) { Set(key, value.ToString()); }
-
-        public static float GetFloat(string key, float defaultValue = 0)
-        {
-            float f;
-            return float.TryParse(GetString(key, null), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f) ? f : defaultValue;
-        }
-        public static void SetFloat(string key, float value) { Set(key, value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
     }
 
     public static class ScreenCapture

@@ -5,13 +5,10 @@ namespace UnityEngine
 {
     public enum KeyCode { None = 0, Tab = 9, Escape = 27 }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     public class Gyroscope
@@ -35,7 +32,6 @@ namespace UnityEngine
         public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
         public static int touchCount { get { return touchList.Length; } }
 
-        public static Touch GetTouch(int index) { return touchList[index]; }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
         public static bool GetMouseButtonDown(int button) { return buttonsDown.Contains(button); }
 
@@ -49,7 +45,6 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) { keysDown.Add(key); }
         public static void PressMouseButton(int button) { buttonsDown.Add(button); }
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
-        public static void SetTouches(params Touch[] list) { touchList = list; }
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
         public static void SetAcceleration(Vector3 value) { acceleration = value; }
 

@@ -101,14 +101,6 @@ namespace UnityEngine
         public Vector4 GetColumn(int index) =>
             new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
 
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-
         public static Matrix4x4 Translate(Vector3 vector)
         {
             Matrix4x4 m = identity;

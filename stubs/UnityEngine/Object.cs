@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
 
-        public int GetInstanceID() { return instanceId; }
-
         internal Object ShallowCopy()
         {
             Object copy = (Object)MemberwiseClone();
@@ -56,10 +54,6 @@ namespace UnityEngine
             if (IsGone(obj)) return;
             Engine.ScheduleDestroy(obj, Time.time + t);
         }
-
-        public static void DestroyImmediate(Object obj) { if (!IsGone(obj)) Engine.DestroyNow(obj); }
-
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 
@@ -162,8 +156,6 @@ namespace UnityEngine
         }
 
         public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
         {
@@ -310,13 +302,6 @@ namespace UnityEngine
             return go;
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null); }
-
-        public void SendMessage(string methodName, object value)
-        {
-            foreach (MonoBehaviour mb in components.OfType<MonoBehaviour>().ToArray())
-                mb.Invoke(methodName, value);
-        }
     }
 
     public class Component : Object
@@ -351,7 +336,6 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
 
-        public void SendMessage(string methodName, object value = null) { owner.SendMessage(methodName, value); }
     }
 
     public class Behaviour : Component
@@ -453,48 +437,12 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = FindMessage(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine == null) return;
-            routine.Stop();
-            coroutines.Remove(routine);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in coroutines.Where(c => c.Root == routine).ToArray()) StopCoroutine(co);
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine co in coroutines.ToArray()) co.Stop();
             coroutines.Clear();
         }
 
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(InvokeLater(methodName, time));
-        }
-
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            CallMessage(methodName);
-        }
-
-        internal void Invoke(string methodName, object value)
-        {
-            MethodInfo m = FindMessage(GetType(), methodName, value == null ? 0 : 1);
-            if (m != null) m.Invoke(this, value == null ? null : new[] { value });
-        }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -21,7 +21,6 @@ namespace UnityEngine
         public string url { get; private set; }
         public bool isDone { get; private set; }
         public override bool keepWaiting { get { return !isDone; } }
-        public float progress { get { return isDone ? 1 : 0; } }
 
         public WWW(string url)
         {
