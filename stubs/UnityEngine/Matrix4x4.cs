@@ -110,15 +110,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static Matrix4x4 Scale(Vector3 vector)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = vector.x;
-            m.m11 = vector.y;
-            m.m22 = vector.z;
-            return m;
-        }
-
         public static Matrix4x4 Rotate(Quaternion q)
         {
             float xx = q.x * q.x, yy = q.y * q.y, zz = q.z * q.z;

@@ -184,8 +184,6 @@ namespace UnityEngine
             return dot > 1f - 1e-6f ? 0f : (float)(2.0 * Math.Acos(dot) * (180.0 / Math.PI));
         }
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             if (Dot(a, b) < 0f)
