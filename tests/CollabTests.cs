@@ -16,81 +16,17 @@ using Xunit;
 /// The collaboration panel against the stand-ins: for each test a site of its own on the shared asset server,
 /// naming a collaboration server of its own, and other users as clients in the test.
 /// </summary>
-public class CollabTests : SceneTest, IClassFixture<AssetServerFixture>, IDisposable
+public class CollabTests : TeamTest
 {
-    readonly AssetServerFixture asset;
-    readonly string site = "team" + Guid.NewGuid().ToString("N").Substring(0, 8);
-    readonly int collabPort = AssetServerFixture.FreePort();
-    readonly Process collab;
-    readonly List<CollabClient> peers = new List<CollabClient>();
-
-    public CollabTests(AssetServerFixture asset)
+    public CollabTests(AssetServerFixture asset) : base(asset)
     {
-        this.asset = asset;
-        Site(collabPort);
-        Directory.CreateDirectory(Path.Combine(Dir, "collab"));
-        File.WriteAllText(Path.Combine(Dir, "collab", "channels.txt"), "Maintenance\n");
-        collab = AssetServerFixture.Start("collab", collabPort, Path.Combine(Dir, "collab"));
-    }
-
-    void Site(int port)
-    {
-        Directory.CreateDirectory(Path.Combine(asset.Data, site));
-        File.WriteAllText(Path.Combine(asset.Data, site, "site.xml"), "<site name='Team'><setting name='collabserver'>127.0.0.1:" + port + "</setting>" +
-            "<user name='operator' password='secret'/><user name='engineer' password='wrench'/><channel name='Maintenance'/></site>");
-    }
-
-    public new void Dispose()
-    {
-        foreach (CollabClient c in peers.Append(CollabConnection.Instance.Client).Where(c => c != null)) c.Disconnect();
-        if (!collab.HasExited) collab.Kill();
-        collab.WaitForExit();
-        base.Dispose();
-    }
-
-    interface IPeer { List<string> Heard { get; } }
-
-    class BinaryPeer : BinaryCollabClient, IPeer
-    {
-        public List<string> Heard { get; } = new List<string>();
-        public override void NewTextMessage(string Msg, uint From, bool IsPrivate) { Heard.Add(Msg + (IsPrivate ? " (private)" : "")); }
-    }
-
-    class WebSocketPeer : WebSocketCollabClient, IPeer
-    {
-        public List<string> Heard { get; } = new List<string>();
-        public override void NewTextMessage(string Msg, uint From, bool IsPrivate) { lock (Heard) Heard.Add(Msg + (IsPrivate ? " (private)" : "")); }
-        public override IncomingVoice CreateIVoice() { return null; }
-        public override void NewSpeexData(byte[] buffer, int offset, ulong Sequence) { }
-    }
-
-    /// <summary>Another user, connected and taken in by the server.</summary>
-    CollabClient Peer(string kind, string user)
-    {
-        CollabClient peer = kind == "binary" ? (CollabClient)new BinaryPeer() : new WebSocketPeer();
-        peers.Add(peer);
-        peer.Connect(kind == "binary" ? "127.0.0.1:" + collabPort : asset.Host + "/s/" + site, user, "");
-        Pump(() => peer.SessionID != 0);
-        return peer;
-    }
-
-    static string[] Heard(CollabClient peer)
-    {
-        List<string> heard = ((IPeer)peer).Heard;
-        lock (heard) return heard.ToArray();
-    }
-
-    void Pump(Func<bool> done)
-    {
-        Until(() => { peers.ForEach(p => p.Update()); return done(); });
+        StartCollabServer();
     }
 
     void Connect(string kind, string server = null)
     {
         Build("--server", "operator:secret@" + (server ?? asset.Host + "/s/" + site), "--collab", kind);
     }
-
-    static CollabConnection Collab { get { return CollabConnection.Instance; } }
 
     // The list's rows, named as the groups and users they show.
     static string[] Rows()
@@ -99,10 +35,6 @@ public class CollabTests : SceneTest, IClassFixture<AssetServerFixture>, IDispos
         return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).name).ToArray();
     }
 
-    static string[] ChatLines()
-    {
-        return Collab.TextChat.ChatObjects.Select(g => g.GetComponent<Text>().text).ToArray();
-    }
 
     [Theory]
     [InlineData("binary")]

@@ -17,79 +17,27 @@ using Xunit;
 /// stand-ins: a site of its own on the shared asset server for each test, whose chat carries the shares unless
 /// a test names the binary client and its server. Screenshots go to a pictures folder of the test's own.
 /// </summary>
-public class ShareTests : SceneTest, IClassFixture<AssetServerFixture>, IDisposable
+public class ShareTests : TeamTest
 {
-    readonly AssetServerFixture asset;
-    readonly string site = "share" + Guid.NewGuid().ToString("N").Substring(0, 8);
-    readonly int collabPort = AssetServerFixture.FreePort();
-    readonly List<CollabClient> peers = new List<CollabClient>();
-    Process collab;
-
-    public ShareTests(AssetServerFixture asset)
+    public ShareTests(AssetServerFixture asset) : base(asset)
     {
-        this.asset = asset;
-        Directory.CreateDirectory(Path.Combine(asset.Data, site));
-        File.WriteAllText(Path.Combine(asset.Data, site, "site.xml"), "<site name='Team'><setting name='collabserver'>127.0.0.1:" + collabPort + "</setting>" +
-            "<user name='operator' password='secret'/><user name='engineer' password='wrench'/><channel name='Maintenance'/></site>");
         Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", Path.Combine(Dir, "pictures"));
         PinList.GetPinList().Clear();
-    }
-
-    public new void Dispose()
-    {
-        foreach (CollabClient c in peers.Append(CollabConnection.Instance == null ? null : CollabConnection.Instance.Client).Where(c => c != null)) c.Disconnect();
-        if (collab != null && !collab.HasExited) collab.Kill();
-        base.Dispose();
-    }
-
-    class BinaryPeer : BinaryCollabClient
-    {
-        public readonly List<string> Heard = new List<string>();
-        public override void NewTextMessage(string Msg, uint From, bool IsPrivate) { lock (Heard) Heard.Add(Msg); }
-    }
-
-    class WebSocketPeer : WebSocketCollabClient
-    {
-        public readonly List<string> Heard = new List<string>();
-        public override void NewTextMessage(string Msg, uint From, bool IsPrivate) { lock (Heard) Heard.Add(Msg); }
-        public override IncomingVoice CreateIVoice() { return null; }
-        public override void NewSpeexData(byte[] buffer, int offset, ulong Sequence) { }
-    }
-
-    static string[] Heard(CollabClient peer)
-    {
-        List<string> heard = peer is BinaryPeer ? ((BinaryPeer)peer).Heard : ((WebSocketPeer)peer).Heard;
-        lock (heard) return heard.ToArray();
     }
 
     /// <summary>The engineer, connected and taken in, then the start's user, in the same group.</summary>
     CollabClient Connect(string kind = "websocket")
     {
         if (kind == "binary")
-        {
-            File.WriteAllText(Path.Combine(Dir, "channels.txt"), "Maintenance\n");
-            collab = AssetServerFixture.Start("collab", collabPort, Dir);
-        }
-        CollabClient peer = kind == "binary" ? (CollabClient)new BinaryPeer() : new WebSocketPeer();
-        peers.Add(peer);
-        peer.Connect(kind == "binary" ? "127.0.0.1:" + collabPort : asset.Host + "/s/" + site, "engineer", "");
-        Pump(() => peer.SessionID != 0);
+            StartCollabServer();
+        CollabClient peer = Peer(kind, "engineer");
         Build("--server", "operator:secret@" + asset.Host + "/s/" + site, "--collab", kind);
         Pump(() => At("Canvas/Collaboration/Scroll/List").transform.Find("engineer") != null && peer.Users.Any(u => u.Name == "operator"));
         Run("click Canvas/Toolbar/CollabButton");
         return peer;
     }
 
-    void Pump(Func<bool> done)
-    {
-        Until(() => { peers.ForEach(p => p.Update()); return done(); });
-    }
-
     static int Id(CollabClient peer, string name) { return peer.Users.Single(u => u.Name == name).ID; }
-
-    static CollabConnection Collab { get { return CollabConnection.Instance; } }
-
-    static string[] Lines() { return Collab.TextChat.ChatObjects.Select(g => g.GetComponent<Text>().text).ToArray(); }
 
     static MessageShareData[] Entries() { return Collab.TextChat.ChatObjects.Select(g => g.GetComponent<MessageShareData>()).Where(m => m != null).ToArray(); }
 
@@ -121,13 +69,13 @@ public class ShareTests : SceneTest, IClassFixture<AssetServerFixture>, IDisposa
         Assert.Equal(Handlers.Append("Cancel"), Menu());
         Choose("Ask To Join Group");
         Pump(() => Heard(engineer).Length == 1);
-        Assert.Equal("SHARE^JOINGROUP^0|General", Heard(engineer)[0]);
-        Assert.Equal("operator (to engineer): Ask To Join Group", Lines().Last());
+        Assert.Equal("SHARE^JOINGROUP^0|General (private)", Heard(engineer)[0]);
+        Assert.Equal("operator (to engineer): Ask To Join Group", ChatLines().Last());
 
         int maintenance = engineer.Channels.Single(c => c.Name == "Maintenance").ID;
         engineer.SendTextMessageToUser("SHARE^JOINGROUP^" + maintenance + "|Maintenance", Id(engineer, "operator"));
         Pump(() => Entries().Length == 1);
-        Assert.Equal("engineer would like you to join the Maintenance group", Lines().Last());
+        Assert.Equal("engineer would like you to join the Maintenance group", ChatLines().Last());
         Run("click Canvas/Collaboration/Chat/Lines/ShareMessage(Clone)/Accept");
         Pump(() => Collab.ChannelID == maintenance);
         Assert.False(ChatOpen);
@@ -146,14 +94,14 @@ public class ShareTests : SceneTest, IClassFixture<AssetServerFixture>, IDisposa
             "SHARE^SENDPINLIST^Pump 8,Running,{0},8,8:83:value", "SHARE^ADDPIN^" };
         Run("call Core CollabConnection.SendTextMessageToGroup done");
         Pump(() => Heard(engineer).Contains("done"));
-        Assert.Equal(shares.Append("done"), Heard(engineer));
+        Assert.Equal(shares.Select(x => x + " (private)").Append("done"), Heard(engineer));
 
         PinList.GetPinList().Clear();
         foreach (string share in shares) engineer.SendTextMessageToUser(share, Id(engineer, "operator"));
         Pump(() => Entries().Length == 6);
         Assert.Equal(new[] { "engineer would like to share a document/web link: ", "engineer would like you to join the General group",
             "engineer would like to show you a specific asset", "engineer would like to show you a specific asset",
-            "engineer is asking to send you a list of pins", "engineer wants to send you a new Pin" }, Lines().Skip(7));
+            "engineer is asking to send you a list of pins", "engineer wants to send you a new Pin" }, ChatLines().Skip(7));
         var closed = new List<bool>();
         foreach (MessageShareData entry in Entries())
         {
@@ -202,7 +150,7 @@ public class ShareTests : SceneTest, IClassFixture<AssetServerFixture>, IDisposa
         Run("call Canvas/Collaboration/Chat/Lines/ShareMessage(Clone) MessageShareData.OnMouseEnterUI");
         Run("mousebutton 1");
         Frames(1);
-        Assert.Equal(new[] { "engineer would like to share a document/web link: " }, Lines());
+        Assert.Equal(new[] { "engineer would like to share a document/web link: " }, ChatLines());
         Assert.Equal(0, ((RectTransform)Collab.TextChat.ChatObjects[0].transform).anchoredPosition.y);
     }
 
@@ -282,7 +230,7 @@ public class ShareTests : SceneTest, IClassFixture<AssetServerFixture>, IDisposa
             Collab.TextMessageArrived(message, Id(Collab.Client, "engineer"), false);
         Frames(1);
         Assert.Equal(new[] { "engineer would like to share a document/web link: ", "engineer: SHARE^NOPE^x", "engineer: SHARE^URL",
-            "engineer: URL^http://h/", "engineer: a^b" }, Lines());
+            "engineer: URL^http://h/", "engineer: a^b" }, ChatLines());
         Assert.Equal("http://h/a^b", Entries().Single().ShareData.Payload);
     }
 }
