@@ -7,6 +7,7 @@ using UnityEngine;
 public class InteractionSystem : MonoBehaviour
 {
     static readonly Dictionary<string, SharedVariable> Props = new Dictionary<string, SharedVariable>();
+    static readonly Dictionary<string, string> Built = new Dictionary<string, string>();
 
     /// <summary>
     /// The variable of that name, or null.
@@ -20,17 +21,19 @@ public class InteractionSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// The variable of that name when its value is no longer the one in Shown, which then takes it on; the
-    /// first value found counts as shown already. Otherwise null.
+    /// The variable of that name when its value is no longer the one in Shown, which then takes it on; until
+    /// a response has looked, it shows the value the variable had when it was named (its row was built with
+    /// it), even when its row was hidden since. Otherwise null.
     /// </summary>
     public static SharedVariable GetChange(string Name, ref string Shown)
     {
         SharedVariable V = GetProp(Name) as SharedVariable;
+        if (V != null && Shown == null)
+            Built.TryGetValue(Name, out Shown);
         if (V == null || V.Value == Shown)
             return null;
-        bool First = Shown == null;
         Shown = V.Value;
-        return First ? null : V;
+        return V;
     }
 
     /// <summary>
@@ -39,6 +42,9 @@ public class InteractionSystem : MonoBehaviour
     public void UpdateListUnder(GameObject Root)
     {
         foreach (SharedVariable V in Root.GetComponentsInChildren<SharedVariable>(true))
+        {
             Props[Root.name + "." + V.Name] = V;
+            Built[Root.name + "." + V.Name] = V.Value;
+        }
     }
 }

@@ -17,6 +17,14 @@ public class UIVerticalManager : MonoBehaviour
         Elements.Add(Element);
     }
 
+    // A hidden row can't run its own priority response, so the manager runs it.
+    void Update()
+    {
+        foreach (GameObject E in Elements.ToArray())
+            if (E != null && !E.activeInHierarchy && E.GetComponent<UIVerticalPriorityResponse>() != null)
+                E.GetComponent<UIVerticalPriorityResponse>().Update();
+    }
+
     public void Initialise()
     {
         Elements.RemoveAll(E => E == null);

@@ -188,6 +188,35 @@ public class CardTests : SceneTest, IClassFixture<AssetServerFixture>
     }
 
     [Fact]
+    public void AHiddenAlertRowShowsWhenItsAlertIsRaisedAndHidesAgainWhenItDrops()
+    {
+        Change("status='1'", "status='0'");
+        Scan("8", "Pump 8");
+        GameObject alert = Row("Alert 31").gameObject;
+        Assert.False(alert.activeSelf);
+        Change("status='0'", "status='1'");
+        Until(() => alert.activeSelf);
+        Until(() => alert.GetComponent<Animator>().GetBool("Active"));
+        Change("status='1'", "status='0'");
+        Until(() => !alert.activeSelf);
+    }
+
+    [Fact]
+    public void ARowInAClosedGroupShowsTheCurrentValueWhenItsHeadingOpens()
+    {
+        Change("class='local'><state", "class='local' group='Drive'><state");
+        Scan("8", "Pump 8");
+        Text running = Row("Running").Find("Value").GetComponent<Text>();
+        Assert.False(running.gameObject.activeInHierarchy);
+        Change("<state node='value'>1", "<state node='value'>0");
+        Until(() => ((SharedVariable)InteractionSystem.GetProp("Pump 8.Running")).Value == "0");
+        // The group's heading is the first object of the row's name.
+        Commands.Click(Card.Find("ScrollRegion/Details/Running").gameObject);
+        Frames(1);
+        Assert.Equal("Stopped", running.text);
+    }
+
+    [Fact]
     public void APinnedValueShowsOnThePinsPanelAndStaysCurrent()
     {
         Scan("8", "Pump 8");
