@@ -86,7 +86,7 @@ public static partial class Scene
         Wire(open, osm, "OpenMenu");
     }
 
-    // The text entry and confirm popups, with the children they look up by name.
+    // The text entry popup, with the children it looks up by name; the group button hands it its handler.
     static void BuildPopups()
     {
         GameObject entry = Panel("TextEntryPopup", Canvas);
@@ -98,20 +98,7 @@ public static partial class Scene
         pte.Canvas = Canvas;
         Wire(Button("OK", panel), pte, "Commit");
         Wire(Button("Cancel", panel), pte, "Cancel");
-        // Until a caller of its own hands it a handler, the popup's result goes to the log.
-        pte.TextHandler = text => Debug.Log("Text entered: " + text);
         entry.SetActive(false);
-
-        GameObject confirm = Panel("ConfirmPopup", Canvas);
-        PopupConfirm pc = confirm.AddComponent<PopupConfirm>();
-        panel = Panel("Panel", confirm);
-        Label("Heading", panel, "");
-        pc.Panel = panel;
-        pc.Canvas = Canvas;
-        Wire(Button("Yes", panel), pc, "Commit");
-        Wire(Button("No", panel), pc, "Cancel");
-        pc.ClickHandler = result => Debug.Log("Confirmed: " + result);
-        confirm.SetActive(false);
     }
 
     // Two fields that Tab moves between, the on-screen keyboard, a web image, a notice, a PLY importer.

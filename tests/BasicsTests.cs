@@ -46,46 +46,33 @@ public class BasicsTests : SceneTest
     }
 
     [Fact]
-    public void TextEntryPopupHandsTheTextToItsHandlerOrCancels()
+    public void TheGroupButtonAsksForANameInTheTextEntryPopupWhichCancelCloses()
     {
         PopupTextEntry popup = At<PopupTextEntry>("Canvas/TextEntryPopup");
-        string got = null;
-        popup.TextHandler = t => got = t;
         popup.EntryField.text = "old";
-        Run("call Canvas/TextEntryPopup PopupTextEntry.PopupAt 10 20 right Canvas/Toolbar/OptionsButton \"New Group\" \"Group name\"");
+        Run("click Canvas/Toolbar/CollabButton");
+        Run("click Canvas/Collaboration/Icons/GroupButton");
         Assert.True(popup.gameObject.activeSelf);
-        Assert.Equal("New Group", At<Text>("Canvas/TextEntryPopup/Panel/Heading").text);
-        Assert.Equal("Group name", At<Text>("Canvas/TextEntryPopup/Panel/EntryField/Placeholder").text);
+        Assert.Equal("Enter a new Group Name:", At<Text>("Canvas/TextEntryPopup/Panel/Heading").text);
+        Assert.Equal("Group Name Here", At<Text>("Canvas/TextEntryPopup/Panel/EntryField/Placeholder").text);
         Assert.Equal("", popup.EntryField.text);
         Assert.Same(popup.EntryField.gameObject, EventSystem.current.currentSelectedGameObject);
-
-        Run("type Canvas/TextEntryPopup/Panel/EntryField Builders");
-        Run("click Canvas/TextEntryPopup/Panel/OK");
-        Assert.Equal("Builders", got);
-        Assert.False(popup.gameObject.activeSelf);
-
-        got = null;
-        popup.PopupAt(0, 0, PopupTextEntry.AppearOnSide.left, At("Canvas/Toolbar/OptionsButton"), "T", "P");
         Run("type Canvas/TextEntryPopup/Panel/EntryField Ignored");
         Run("click Canvas/TextEntryPopup/Panel/Cancel");
-        Assert.Null(got);
         Assert.False(popup.gameObject.activeSelf);
     }
 
     [Fact]
-    public void ConfirmPopupAnswersYesOrNo()
+    public void TheScriptsCancelAsksInTheConfirmPopupAndNoKeepsTheScript()
     {
-        PopupConfirm popup = At<PopupConfirm>("Canvas/ConfirmPopup");
-        var answers = new System.Collections.Generic.List<PopupConfirm.Result>();
-        popup.ClickHandler = r => answers.Add(r);
-        popup.PopupAt(5, 5, PopupConfirm.AppearOnSide.left, At("Canvas/Toolbar/OptionsButton"), "Stop the script?");
-        Assert.Equal("Stop the script?", At<Text>("Canvas/ConfirmPopup/Panel/Heading").text);
-        Assert.Equal(new Vector2(0, 1), ((RectTransform)popup.Panel.transform).pivot);
-        Run("click Canvas/ConfirmPopup/Panel/Yes");
-        Assert.False(popup.gameObject.activeSelf);
-        popup.PopupAt(5, 5, PopupConfirm.AppearOnSide.right, At("Canvas/Toolbar/OptionsButton"), "Again?");
-        Run("click Canvas/ConfirmPopup/Panel/No");
-        Assert.Equal(new[] { PopupConfirm.Result.yes, PopupConfirm.Result.no }, answers.ToArray());
+        ScriptSystem2.Run(null, "<script><indicator name=\"Ind\"/><animate target=\"Ind\" positionframes=\"10,1,0,0\"/></script>", "file://" + Dir);
+        Run("click Canvas/ScriptUI/Cancel");
+        Assert.Equal("Are you sure you wish to cancel?", At<Text>("Canvas/ScriptConfirm/Panel/Heading").text);
+        Assert.Equal(new Vector2(0, 1), ((RectTransform)At("Canvas/ScriptConfirm/Panel").transform).pivot);
+        Run("click Canvas/ScriptConfirm/Panel/No");
+        Frames(1);
+        Assert.False(At("Canvas/ScriptConfirm").activeSelf);
+        Assert.NotNull(ScriptAddonAttach.GetAttachableByName("Ind"));
     }
 
     [Theory]

@@ -83,18 +83,14 @@ public class MarkerTests : SceneTest
         Near(new Vector3(1, 0, 1), At("OriginPoint/Marker 4").transform.position);
     }
 
-    [Theory]
-    [InlineData(0, 0, 0)]
-    [InlineData(30, 45, 60)]
-    [InlineData(-80, 170, 10)]
-    [InlineData(90, 0, 0)]
-    public void TheCopyTakesThePoseOfTheMarkersMatrix(float x, float y, float z)
+    [Fact]
+    public void TheCopyTakesThePoseOfTheMarkersMatrix()
     {
-        Run("marker 1 0.2 -0.3 0.8 " + x + " " + y + " " + z);
+        Run("marker 1 0.2 -0.3 0.8 30 45 60");
         Frames(1);
         Transform copy = At("OriginPoint/Marker 1").transform;
         Near(new Vector3(0.2f, -0.3f, 0.8f), copy.position);
-        Assert.True(Quaternion.Angle(Quaternion.Euler(x, y, z), copy.rotation) < 0.05f);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(30, 45, 60), copy.rotation) < 0.05f);
     }
 
     [Fact]

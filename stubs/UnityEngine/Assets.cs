@@ -6,11 +6,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Trilinear }
 
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureWrapMode { Clamp }
 
-    public enum TextureFormat { RGBA32 = 4, RGB24 = 3 }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public class Texture : Object
     {
@@ -88,19 +88,15 @@ namespace UnityEngine
         public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
 
         public void SetPixels32(Color32[] colors) { pixels = (Color32[])colors.Clone(); }
-
-        public void Apply() { }
     }
 
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture == null ? "" : texture.name };
+            return new Sprite { texture = texture, name = texture == null ? "" : texture.name };
         }
     }
 
@@ -367,8 +363,6 @@ namespace UnityEngine
         }
 
         public void Play() { playStart = Time.time; }
-
-        public void Stop() { startSample = 0; playStart = -1; }
     }
 
     public sealed class TextMesh : Component

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum Space
     {
-        World,
         Self
     }
 
@@ -97,23 +96,6 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
-        public Vector2 normalized
-        {
-            get
-            {
-                Vector2 v = this;
-                v.Normalize();
-                return v;
-            }
-        }
-
-        public void Normalize()
-        {
-            float mag = magnitude;
-            this = mag > 1e-5f ? this / mag : zero;
-        }
-
-        public static float Dot(Vector2 lhs, Vector2 rhs) => lhs.x * rhs.x + lhs.y * rhs.y;
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) =>
@@ -287,7 +269,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Vector4 : IEquatable<Vector4>
+    public struct Vector4
     {
         public float x;
         public float y;
@@ -302,55 +284,11 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public Vector4(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            w = 0f;
-        }
-
-        public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
-
-        public float sqrMagnitude => x * x + y * y + z * z + w * w;
-        public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-
-        public Vector4 normalized
-        {
-            get
-            {
-                float mag = magnitude;
-                return mag > 1e-5f ? this / mag : zero;
-            }
-        }
-
-        public static float Dot(Vector4 a, Vector4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-
-        public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-        public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-        public static Vector4 operator -(Vector4 a) => new Vector4(-a.x, -a.y, -a.z, -a.w);
-        public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        public static Vector4 operator *(float d, Vector4 a) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        public static Vector4 operator /(Vector4 a, float d) => new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
-        public static bool operator ==(Vector4 a, Vector4 b) => (a - b).sqrMagnitude < 1e-10f;
+        public static bool operator ==(Vector4 a, Vector4 b) =>
+            (a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z) + (a.w - b.w) * (a.w - b.w) < 1e-10f;
         public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
 
-        public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
         public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
-
-        public bool Equals(Vector4 other) => x == other.x && y == other.y && z == other.z && w == other.w;
-        public override bool Equals(object other) => other is Vector4 v && Equals(v);
-
-        public override int GetHashCode() =>
-            x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-
-        public override string ToString() => ToString("F1");
-
-        public string ToString(string format) =>
-            "(" + x.ToString(format, CultureInfo.InvariantCulture) + ", " +
-            y.ToString(format, CultureInfo.InvariantCulture) + ", " +
-            z.ToString(format, CultureInfo.InvariantCulture) + ", " +
-            w.ToString(format, CultureInfo.InvariantCulture) + ")";
     }
 
     [Serializable]
@@ -386,12 +324,6 @@ namespace UnityEngine
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
-        public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-        public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-        public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-        public static Color operator *(Color a, float d) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-        public static Color operator *(float d, Color a) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-        public static Color operator /(Color a, float d) => new Color(a.r / d, a.g / d, a.b / d, a.a / d);
         public static bool operator ==(Color lhs, Color rhs) => (Vector4)lhs == (Vector4)rhs;
         public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
 
@@ -440,7 +372,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Rect : IEquatable<Rect>
+    public struct Rect
     {
         private float m_x;
         private float m_y;
@@ -455,92 +387,14 @@ namespace UnityEngine
             m_height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
-        {
-        }
+        public float x => m_x;
+        public float y => m_y;
+        public float width => m_width;
+        public float height => m_height;
 
-        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
-        public float x { get => m_x; set => m_x = value; }
-        public float y { get => m_y; set => m_y = value; }
-        public float width { get => m_width; set => m_width = value; }
-        public float height { get => m_height; set => m_height = value; }
-
-        public Vector2 size
-        {
-            get => new Vector2(m_width, m_height);
-            set
-            {
-                m_width = value.x;
-                m_height = value.y;
-            }
-        }
-
-        // Moving one edge leaves the opposite edge where it was.
-        public float xMin
-        {
-            get => m_x;
-            set
-            {
-                float oldXMax = xMax;
-                m_x = value;
-                m_width = oldXMax - m_x;
-            }
-        }
-
-        public float yMin
-        {
-            get => m_y;
-            set
-            {
-                float oldYMax = yMax;
-                m_y = value;
-                m_height = oldYMax - m_y;
-            }
-        }
-
-        public float xMax
-        {
-            get => m_x + m_width;
-            set => m_width = value - m_x;
-        }
-
-        public float yMax
-        {
-            get => m_y + m_height;
-            set => m_height = value - m_y;
-        }
-
-        public Vector2 min
-        {
-            get => new Vector2(xMin, yMin);
-            set
-            {
-                xMin = value.x;
-                yMin = value.y;
-            }
-        }
-
-        public Vector2 max
-        {
-            get => new Vector2(xMax, yMax);
-            set
-            {
-                xMax = value.x;
-                yMax = value.y;
-            }
-        }
-
-        public static bool operator ==(Rect lhs, Rect rhs) =>
-            lhs.m_x == rhs.m_x && lhs.m_y == rhs.m_y && lhs.m_width == rhs.m_width && lhs.m_height == rhs.m_height;
-
-        public static bool operator !=(Rect lhs, Rect rhs) => !(lhs == rhs);
-
-        public bool Equals(Rect other) => this == other;
-        public override bool Equals(object other) => other is Rect r && Equals(r);
-
-        public override int GetHashCode() =>
-            m_x.GetHashCode() ^ (m_width.GetHashCode() << 2) ^ (m_y.GetHashCode() >> 2) ^ (m_height.GetHashCode() >> 1);
+        public Vector2 size => new Vector2(m_width, m_height);
+        public float xMin => m_x;
+        public float yMin => m_y;
 
         public override string ToString() =>
             "(x:" + m_x.ToString("F2", CultureInfo.InvariantCulture) +

@@ -1,13 +1,11 @@
 // Stand-in for the Unity engine (UnityEngine namespace): value types and maths.
 using System;
-using System.Globalization;
-using System.Text;
 
 namespace UnityEngine
 {
     // Stored column by column; mRC is the element in row R, column C. Points are column vectors.
     [Serializable]
-    public struct Matrix4x4 : IEquatable<Matrix4x4>
+    public struct Matrix4x4
     {
         public float m00;
         public float m10;
@@ -236,46 +234,6 @@ namespace UnityEngine
                 }
             }
             return result;
-        }
-
-        public static Vector4 operator *(Matrix4x4 lhs, Vector4 vector) => new Vector4(
-            lhs.m00 * vector.x + lhs.m01 * vector.y + lhs.m02 * vector.z + lhs.m03 * vector.w,
-            lhs.m10 * vector.x + lhs.m11 * vector.y + lhs.m12 * vector.z + lhs.m13 * vector.w,
-            lhs.m20 * vector.x + lhs.m21 * vector.y + lhs.m22 * vector.z + lhs.m23 * vector.w,
-            lhs.m30 * vector.x + lhs.m31 * vector.y + lhs.m32 * vector.z + lhs.m33 * vector.w);
-
-        public bool Equals(Matrix4x4 other)
-        {
-            for (int i = 0; i < 16; i++)
-                if (!this[i].Equals(other[i]))
-                    return false;
-            return true;
-        }
-
-        public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
-
-        public override int GetHashCode()
-        {
-            int hash = 17;
-            for (int i = 0; i < 16; i++)
-                hash = hash * 31 + this[i].GetHashCode();
-            return hash;
-        }
-
-        public override string ToString()
-        {
-            StringBuilder text = new StringBuilder();
-            for (int row = 0; row < 4; row++)
-            {
-                for (int col = 0; col < 4; col++)
-                {
-                    if (col > 0)
-                        text.Append('\t');
-                    text.Append(this[row, col].ToString("F5", CultureInfo.InvariantCulture));
-                }
-                text.Append('\n');
-            }
-            return text.ToString();
         }
     }
 }

@@ -7,9 +7,9 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace }
 
     public sealed class Canvas : Behaviour
     {
@@ -34,7 +34,6 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase
     {
@@ -79,18 +78,6 @@ namespace UnityEngine.Events
             foreach (UnityAction c in calls.ToArray()) c();
         }
     }
-
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-
-        public void Invoke(T0 arg)
-        {
-            InvokePersistent(new object[] { arg });
-            foreach (UnityAction<T0> c in calls.ToArray()) c(arg);
-        }
-    }
 }
 
 namespace UnityEngine.EventSystems
@@ -108,7 +95,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
     }
 
     public interface IEventSystemHandler { }

@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         internal static readonly List<WWW> Pending = new List<WWW>();
 
@@ -22,11 +22,14 @@ namespace UnityEngine
         public bool isDone { get; private set; }
         public override bool keepWaiting { get { return !isDone; } }
 
+        // Mono's HttpWebRequest waits on thread-pool work; the pool grows by one thread each half second.
+        static WWW() { ThreadPool.SetMinThreads(16, 16); }
+
         public WWW(string url)
         {
             this.url = url;
             lock (Pending) Pending.Add(this);
-            ThreadPool.QueueUserWorkItem(_ => Fetch());
+            new Thread(Fetch) { IsBackground = true }.Start();
         }
 
         // Called by the frame loop: finished downloads become visible to the main thread.
@@ -68,8 +71,6 @@ namespace UnityEngine
             Uri uri = new Uri(url);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
             request.Timeout = 30000;
-            if (!string.IsNullOrEmpty(uri.UserInfo))
-                request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Uri.UnescapeDataString(uri.UserInfo)));
             using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
             using (Stream s = response.GetResponseStream())
             using (MemoryStream ms = new MemoryStream())
@@ -108,7 +109,5 @@ namespace UnityEngine
         }
 
         public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
-
-        public void Dispose() { }
     }
 }

@@ -2,16 +2,12 @@
 // address (/s/<folder>), each with a site.xml: <site name="..."> holding <setting name="...">value</setting>,
 // <service name="..."/>, <user name="..." password="..."/> and <channel name="..."/> (the chat's). The routes
 // are mapped in Run.
-using System.Collections.Concurrent;
 using System.Net;
 using System.Xml.Linq;
 
 public static partial class AssetServer
 {
     static string Data;
-
-    // The sign-in tokens that /api/connect handed out, with the site each is for.
-    static readonly ConcurrentDictionary<string, string> Sessions = new ConcurrentDictionary<string, string>();
 
     public static int Run(int port, string data)
     {
@@ -58,7 +54,6 @@ public static partial class AssetServer
             if (!doc.Elements("user").Any(u => (string)u.Attribute("name") == user && (string)u.Attribute("password") == password))
                 return Xml(new XElement("error", new XElement("message", "Authentication Required")));
             token = Guid.NewGuid().ToString("N");
-            Sessions[token] = site;
         }
         return Xml(new XElement("site", doc.Attribute("name"), new XAttribute("url", site), new XAttribute("token", token),
             doc.Elements("setting"), doc.Elements("service")));
