@@ -43,8 +43,9 @@ public class InteractionSystem : MonoBehaviour
     {
         foreach (SharedVariable V in Root.GetComponentsInChildren<SharedVariable>(true))
         {
-            Props[Root.name + "." + V.Name] = V;
-            Built[Root.name + "." + V.Name] = V.Value;
+            string Name = Root.name + "." + V.Name;
+            Props[Name] = V;
+            Built[Name] = V.Value;
         }
     }
 }

@@ -21,8 +21,11 @@ public class UIVerticalManager : MonoBehaviour
     void Update()
     {
         foreach (GameObject E in Elements.ToArray())
-            if (E != null && !E.activeInHierarchy && E.GetComponent<UIVerticalPriorityResponse>() != null)
-                E.GetComponent<UIVerticalPriorityResponse>().Update();
+        {
+            UIVerticalPriorityResponse R = E == null || E.activeInHierarchy ? null : E.GetComponent<UIVerticalPriorityResponse>();
+            if (R != null)
+                R.Update();
+        }
     }
 
     public void Initialise()
