@@ -30,7 +30,7 @@ public class ServerCreator : UITransition
 			ServerURL = Username.text + ":" + Password.text + "@" + ServerURL;
 		}
 
-		Debug.Log("Validating " + ServerURL);
+		Debug.Log("Validating " + URL.text);
 
 		Image UrlImg = URL.transform.parent.gameObject.GetComponent<Image>();
 		UrlImg.color = new Color(1, 1, 1, 1);

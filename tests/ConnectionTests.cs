@@ -39,7 +39,7 @@ public class ConnectionTests : SceneTest, IClassFixture<AssetServerFixture>
     }
 
     [Fact]
-    public void AddingAServerConnectsSavesItAndClosesBothDialogs()
+    public void AddingAServerConnectsSavesItClosesBothDialogsAndLogsNoPassword()
     {
         Run("click Canvas/ConnectionDetails/ListButton");
         Run("click Canvas/ServerBrowser/AddButton");
@@ -53,6 +53,8 @@ public class ConnectionTests : SceneTest, IClassFixture<AssetServerFixture>
         Until(() => Server.Connected);
         Assert.Equal("1", PlayerPrefs.GetString("ServerNameCount"));
         Assert.Equal(plant, PlayerPrefs.GetString("AddressList0"));
+        Assert.Contains("Validating " + host + "/s/plant", Log.ToString());
+        Assert.DoesNotContain("secret", Log.ToString());
     }
 
     [Theory]
