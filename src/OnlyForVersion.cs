@@ -10,10 +10,10 @@ public class OnlyForVersion : MonoBehaviour
         {
             string V = Svr.GetSetting("version", "0.9.7");
 
-            // This is an ordinal string comparison, so multi-digit parts compare wrongly; for
-            // example, "0.10.0" sorts before "0.9.8". If the server is not connected, the object
-            // stays visible.
-            if (V.CompareTo(TargetVersion) < 0)
+            // Versions compare part by part as numbers, so "0.10.0" is newer than "0.9.8"; one that
+            // does not parse, or a server that is not connected, leaves the object visible.
+            System.Version Ver;
+            if (System.Version.TryParse(V, out Ver) && Ver < new System.Version(TargetVersion))
             {
                 gameObject.SetActive(false);
             }

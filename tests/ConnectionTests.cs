@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -13,11 +14,13 @@ public class ConnectionTests : SceneTest, IClassFixture<AssetServerFixture>
 {
     readonly string host;
     readonly string plant;
+    readonly string data;
     static readonly Color Pink = new Color(1, 0.6f, 0.6f, 1);
 
     public ConnectionTests(AssetServerFixture asset)
     {
         host = asset.Host;
+        data = asset.Data;
         plant = "operator:secret@" + host + "/s/plant";
     }
 
@@ -180,12 +183,21 @@ public class ConnectionTests : SceneTest, IClassFixture<AssetServerFixture>
         Assert.Equal(host + "/s/office", PlayerPrefs.GetString("AddressList0"));
     }
 
+    // A version with a two-digit part is newer than 0.9.8: the site for it is there only while connecting.
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void AnOptionForNewerServersHidesWhenTheServerIsOlder(bool newer)
+    [InlineData(false, null)]
+    [InlineData(true, null)]
+    [InlineData(true, "0.10.0")]
+    public void AnOptionForNewerServersHidesWhenTheServerIsOlder(bool newer, string version)
     {
-        Connect(newer ? plant : host + "/s/office");
+        string site = Path.Combine(data, "newer");
+        if (version != null)
+        {
+            Directory.CreateDirectory(site);
+            File.WriteAllText(Path.Combine(site, "site.xml"), "<site name='Newer'><setting name='version'>" + version + "</setting></site>");
+        }
+        Connect(version != null ? host + "/s/newer" : newer ? plant : host + "/s/office");
+        if (version != null) Directory.Delete(site, true);
         Assert.True(Server.Connected);
         Run("click Canvas/Toolbar/OptionsButton");
         Frames(1);
