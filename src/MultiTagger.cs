@@ -381,6 +381,13 @@ public class MultiTagger : MonoBehaviour
 
 	private void FakeScanID(string ARDIID)
 	{
+		// The history, the lock and the card's request take the ID as a number, so an ID that is
+		// no number leaves the current scan as it is.
+		int ID;
+		if (!int.TryParse(ARDIID, out ID))
+		{
+			return;
+		}
 		Toggles.Escape();
 		if (FakeMarker != null)
 		{
@@ -404,8 +411,6 @@ public class MultiTagger : MonoBehaviour
 		ARTagInfo Info = FakeMarker.AddComponent<ARTagInfo>();
 		Info.ARDIID = ARDIID;
 		Info.Fake = true;
-		// int.Parse throws on a non-numeric ID after FakeMarker is created, leaving it without a
-		// lock; the history entry above was silently skipped.
 		Lock(int.Parse(ARDIID),true, FakeMarker);
 		FakeMarker.SetActive(true);
 		FakeMarkerID = ARDIID;

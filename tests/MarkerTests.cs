@@ -113,6 +113,19 @@ public class MarkerTests : SceneTest
     }
 
     [Fact]
+    public void AnAssetScanByAnIdThatIsNoNumberLeavesTheCurrentScan()
+    {
+        Run("click Canvas/FakeScans/ScanAsset");
+        Frames(1);
+        Run("call - MultiTagger.SetCurrentARDIID Pump");
+        Frames(1);
+        Assert.Equal("8", At<ARTagInfo>("OriginPoint/Target(Clone)").ARDIID);
+        Assert.Equal(1, At("OriginPoint").transform.childCount);
+        Assert.Equal("8", MultiTagger.GetCurrentARDIID());
+        Assert.True(MultiTagger.Locked(8));
+    }
+
+    [Fact]
     public void BackReplaysThePreviousMarkerOrAssetScanThenClearsThePins()
     {
         At<MultiTagger>("ARController").ClearHistory();
