@@ -1166,10 +1166,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
         string FullName = string.Empty;
         int numProps = 0, rdyProps = 0;
 
-        // Both collections are cleared on every info build so that a refreshed card starts its
-        // bindings fresh.
+        // The collections are cleared on every info build so that a refreshed card starts its
+        // bindings and its property rows fresh.
         VariableNames.Clear();
         DontAnimate.Clear();
+        POb.Clear();
 
         Dictionary<string, GameObject> Tmplt = new Dictionary<string, GameObject>();
 
