@@ -30,7 +30,7 @@ public class WebSpriteLoader : MonoBehaviour
                 tex.filterMode = FilterMode.Trilinear;
                 tex.anisoLevel = 0;
                 Sprite.sprite = UnityEngine.Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
-                WebSpriteCache.Add(URL, Sprite.sprite);
+                WebSpriteCache[URL] = Sprite.sprite;
             }
         }
     }
