@@ -74,9 +74,9 @@ public class PopupConfirm : MonoBehaviour {
 
 		// Check we don't flow out of the screen area...
 		Vector2 Limit=new Vector2(Screen.width,Screen.height);
-		// The height limit uses the width ratio, so it matches canvas units only when the screen
-		// is 4:3.
-		float Ymod=800f/Screen.width;
+		// The limits take the same canvas units as JPos.
+		float Ymod=600f/Screen.height;
+		Limit.x*=800f/Screen.width;
 		Limit.y*=Ymod;
 		Vector2 Nsd=-prt.anchoredPosition+prt.sizeDelta;
 		Vector2 Adj=Vector2.zero;

@@ -160,7 +160,7 @@ public class PopupListMenu : MonoBehaviour {
         // Check we don't flow out of the screen area...
         Vector2 Limit=new Vector2(Screen.width,Screen.height);
 		float Ymod=800f/Screen.width;
-		Limit.y*=Ymod;
+		Limit*=Ymod;
 		Vector2 Nsd=-prt.anchoredPosition+prt.sizeDelta;
 		Vector2 Adj=Vector2.zero;
 		if (Mathf.Abs(Nsd.x)>Limit.x) {

@@ -89,7 +89,8 @@ public class PopupTextEntry : MonoBehaviour {
 
 		// Check we don't flow out of the screen area...
 		Vector2 Limit=new Vector2(Screen.width,Screen.height);
-		float Ymod=800f/Screen.width;
+		float Ymod=600f/Screen.height;
+		Limit.x*=800f/Screen.width;
 		Limit.y*=Ymod;
 		// Unlike the other popups, Nsd adds the anchored position here instead of negating it.
 		Vector2 Nsd=prt.anchoredPosition+prt.sizeDelta;
