@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Shows server floor plans with pins for the scanned asset and the last scan, and handles level
@@ -77,7 +78,8 @@ public class MapLoader : MonoBehaviour
 
     /// <summary>
     /// Fetches the map list for AssetID, adding the last other mapped asset if there is one.
-    /// BaseServer keeps only the host, so a WebServerURL of "host:8080/s/x" gives "host".
+    /// BaseServer keeps only the host, with its scheme if it has one, so a WebServerURL of
+    /// "host:8080/s/x" gives "host" and one of "http://host:8080/s/x" gives "http://host".
     /// </summary>
     IEnumerator LoadMapSet()
     {
@@ -86,13 +88,15 @@ public class MapLoader : MonoBehaviour
 
         TmpServer = Svr.WebServerURL;
         BaseServer = TmpServer;
-        int ps = BaseServer.IndexOf(':');
+        int hs = BaseServer.IndexOf("://");
+        hs = hs == -1 ? 0 : hs + 3;
+        int ps = BaseServer.IndexOf(':', hs);
         if (ps != -1)
         {
             BaseServer = BaseServer.Substring(0, ps);
         }
 
-        ps = BaseServer.IndexOf('/');
+        ps = BaseServer.IndexOf('/', hs);
         if (ps != -1)
         {
             BaseServer = BaseServer.Substring(0, ps);
@@ -165,13 +169,13 @@ public class MapLoader : MonoBehaviour
         }
         else
         {
-            Maps[MapTransDest].Texture = query.texture;
+            L.Texture = query.texture;
             // The user may have moved to another level during the download, so the sprite is only
             // swapped when this map is still current.
-            if (CurrentMap == Maps[MapTransDest])
+            if (CurrentMap == L)
             {
 
-                MapPanel.sprite = Sprite.Create(Maps[MapTransDest].Texture, new Rect(0, 0, Maps[MapTransDest].Texture.width, Maps[MapTransDest].Texture.height), new Vector2(0, 0));            } 
+                MapPanel.sprite = Sprite.Create(L.Texture, new Rect(0, 0, L.Texture.width, L.Texture.height), new Vector2(0, 0));            } 
 
             LoadingPanel.SetActive(false);
             MapPanel.color = new Color(1, 1, 1);
@@ -330,10 +334,10 @@ public class MapLoader : MonoBehaviour
 
 
             Nodes = XML.GetElementsByTagName("bounds");
-            Vector3 Vc = new Vector3(float.Parse(Nodes[0].Attributes["minx"].Value), float.Parse(Nodes[0].Attributes["miny"].Value), 0);
+            Vector3 Vc = new Vector3(float.Parse(Nodes[0].Attributes["minx"].Value, CultureInfo.InvariantCulture), float.Parse(Nodes[0].Attributes["miny"].Value, CultureInfo.InvariantCulture), 0);
             Vector2 Tl = new Vector2(Vc.x, Vc.y);
 
-            Vector3 Vc2 = new Vector3(float.Parse(Nodes[0].Attributes["width"].Value), float.Parse(Nodes[0].Attributes["height"].Value), 0);
+            Vector3 Vc2 = new Vector3(float.Parse(Nodes[0].Attributes["width"].Value, CultureInfo.InvariantCulture), float.Parse(Nodes[0].Attributes["height"].Value, CultureInfo.InvariantCulture), 0);
             MinValues = Tl;
             MaxValues = Tl + new Vector2(Vc2.x, Vc2.y);
 
@@ -354,10 +358,10 @@ public class MapLoader : MonoBehaviour
                 // it is the first map.
                 if (Node.Attributes.GetNamedItem("tlx") != null)
                 {
-                    Tl.x = float.Parse(Node.Attributes["tlx"].Value);
-                    Tl.y = float.Parse(Node.Attributes["tly"].Value);
-                    Vc2.x = float.Parse(Node.Attributes["brx"].Value) - Tl.x;
-                    Vc2.y = float.Parse(Node.Attributes["bry"].Value) - Tl.y;
+                    Tl.x = float.Parse(Node.Attributes["tlx"].Value, CultureInfo.InvariantCulture);
+                    Tl.y = float.Parse(Node.Attributes["tly"].Value, CultureInfo.InvariantCulture);
+                    Vc2.x = float.Parse(Node.Attributes["brx"].Value, CultureInfo.InvariantCulture) - Tl.x;
+                    Vc2.y = float.Parse(Node.Attributes["bry"].Value, CultureInfo.InvariantCulture) - Tl.y;
 
                }
 
@@ -383,7 +387,7 @@ public class MapLoader : MonoBehaviour
                 MapAsset A = new MapAsset();
                 A.Name = Node.Attributes["name"].Value;
                 A.ID = int.Parse(Node.Attributes["id"].Value);
-                A.Position = new Vector2(float.Parse(Node.Attributes["x"].Value), float.Parse(Node.Attributes["y"].Value));
+                A.Position = new Vector2(float.Parse(Node.Attributes["x"].Value, CultureInfo.InvariantCulture), float.Parse(Node.Attributes["y"].Value, CultureInfo.InvariantCulture));
                 A.OnLevel = int.Parse(Node.Attributes["onlevel"].Value);
                 Assets.Add(A);
             }
@@ -461,8 +465,8 @@ public class MapLoader : MonoBehaviour
 
 
     /// <summary>
-    /// Restarts the viewer. All pins are destroyed, the map list is emptied, the panel pivot,
-    /// position and size are reset, and then the map set is reloaded.
+    /// Restarts the viewer. All pins are destroyed, the map list is emptied, the loading panel shows,
+    /// the panel pivot, position and size are reset, and then the map set is reloaded.
     /// </summary>
     public void Load()
     {
@@ -477,6 +481,8 @@ public class MapLoader : MonoBehaviour
         Assets.Clear();
         Maps.Clear();
         CurrentMap = null;
+        LevelNumber = 0;
+        LoadingPanel.SetActive(true);
         TotalZoom = 1;
         MainMapLoading = false;
         ActiveMapLoading = false;

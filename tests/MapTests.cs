@@ -1,7 +1,10 @@
 using System;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -76,11 +79,16 @@ public class MapTests : SceneTest, IClassFixture<AssetServerFixture>
         Assert.Equal(down, Map.DownButton.interactable);
     }
 
-    [Fact]
-    public void OpeningTheFloorPlanShowsTheAssetsLevelWithItsPinAndTheLastScan()
+    // The server's address as connected, and with a scheme.
+    [Theory]
+    [InlineData("")]
+    [InlineData("http://")]
+    public void OpeningTheFloorPlanShowsTheAssetsLevelWithItsPinAndTheLastScan(string scheme)
     {
         Scan(3, "Valve 3", true);
-        Open("works");
+        Connect("works");
+        Server.WebServerURL = scheme + Server.WebServerURL;
+        Run("click Canvas/Toolbar/FloorPlanButton");
         Shows("Ground", "ground.png");
         Assert.Contains("/s/works/api/getmaps?id=8&asset=3", Log.ToString());
         Assert.False(Map.LoadingPanel.activeSelf);
@@ -102,6 +110,39 @@ public class MapTests : SceneTest, IClassFixture<AssetServerFixture>
         Until(() => shown.text != "Loading Maps");
         Assert.Equal(message, shown.text);
         Assert.True(Map.LoadingPanel.activeSelf);
+    }
+
+    [Fact]
+    public void ReopeningForASiteWithoutMapsSaysSoWithBothLevelButtonsGrey()
+    {
+        Open("works");
+        Shows("Ground", "ground.png");
+        Run("click Canvas/Map/CloseButton");
+        Frames(30);
+        Connect("empty");
+        Run("click Canvas/Toolbar/FloorPlanButton");
+        Text shown = At<Text>("Canvas/Map/LoadingPanel/Message");
+        Until(() => shown.text == "No Maps Available");
+        Assert.True(Map.LoadingPanel.activeSelf);
+        Buttons(false, false);
+    }
+
+    [Fact]
+    public void AMapThatArrivesAfterTheUserMovedOnStaysWithItsLevel()
+    {
+        Scan(3, "Valve 3", true);
+        Site("yard", "<bounds minx='0' miny='0' width='100' height='50'/><map name='Top' image='top.png'/><map name='Middle' image='middle.png'/><map name='Bottom' image='bottom.png'/>",
+            "<asset id='8' name='Pump 8' x='25' y='10' level='Top'/><asset id='3' name='Valve 3' x='70' y='40' level='Bottom'/>");
+        Open("yard");
+        Shows("Top", "top.png");
+        // To the last scan's level and straight back while its map downloads.
+        Run("click Canvas/Map/LastScanButton");
+        Run("click Canvas/Map/AssetButton");
+        for (Stopwatch clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < 1000; Thread.Sleep(5))
+            Frames(1);
+        Assert.Equal("top.png", Map.MapPanel.sprite.name);
+        Run("click Canvas/Map/LastScanButton");
+        Assert.Equal("bottom.png", Map.MapPanel.sprite.name);
     }
 
     [Fact]
@@ -177,13 +218,20 @@ public class MapTests : SceneTest, IClassFixture<AssetServerFixture>
     }
 
     [Theory]
-    [InlineData("minx='0' miny='0' width='100' height='50'", 25, 10, 256, -102.4)]
-    [InlineData("minx='-50' miny='100' width='200' height='100'", 50, 150, 512, -256)]
-    public void PinsGoFromWorldToMapByTheBounds(string bounds, float x, float y, float mapX, float mapY)
+    [InlineData("minx='0' miny='0' width='100' height='50'", 25, 10, 256, -102.4, "")]
+    [InlineData("minx='-50' miny='100' width='200' height='100'", 50, 150, 512, -256, "")]
+    [InlineData("minx='0.5' miny='0.5' width='100' height='50'", 25.5, 10.5, 256, -102.4, "de-DE")]
+    public void PinsGoFromWorldToMapByTheBounds(string bounds, float x, float y, float mapX, float mapY, string culture)
     {
-        Site("yard", "<bounds " + bounds + "/><map name='Ground' image='ground.png'/>", "<asset id='8' name='Pump 8' x='" + x + "' y='" + y + "' level='Ground'/>");
-        Open("yard");
-        Shows("Ground", "ground.png");
+        Site("yard", "<bounds " + bounds + "/><map name='Ground' image='ground.png'/>", "<asset id='8' name='Pump 8' x='" + x.ToString(CultureInfo.InvariantCulture) + "' y='" + y.ToString(CultureInfo.InvariantCulture) + "' level='Ground'/>");
+        CultureInfo was = Thread.CurrentThread.CurrentCulture;
+        if (culture != "") Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+        try
+        {
+            Open("yard");
+            Shows("Ground", "ground.png");
+        }
+        finally { Thread.CurrentThread.CurrentCulture = was; }
         Vector2 pin = ((RectTransform)Image.Find("Pointer(Clone)")).anchoredPosition;
         Assert.Equal(mapX, pin.x, 3);
         Assert.Equal(mapY, pin.y, 3);
