@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System;
 using System.Linq;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -47,6 +48,12 @@ public class OBJFile{
 		foreach(string S in Lines){
 			ProcessLine(S.Trim());
 		}
+		// No "o" line follows the last named object, so one is read here to end it; the empty object
+		// that it starts is dropped.
+		if(ObjectName != string.Empty){
+			ProcessLine("o");
+			Objects.RemoveAt(Objects.Count - 1);
+		}
 	}
 
 	public void InvertYAxis(){
@@ -63,8 +70,8 @@ public class OBJFile{
 		// MidY is the centre of the Y range, e.g. lows of 0 and highs of 4 give 2.
 		float MidY = (Highy + Lowy) / 2.0f;
 		for(int i=0;i<Verticies.Count;i++){
-			// Each y becomes 2y - MidY, e.g. with MidY 2 a y of 4 becomes 6 and 0 becomes -2.
-			Verticies[i].y -= (MidY - Verticies[i].y);
+			// Each y becomes 2*MidY - y, e.g. with MidY 2 a y of 4 becomes 0 and 0 becomes 4.
+			Verticies[i].y = 2.0f * MidY - Verticies[i].y;
 		}
 	}
 	bool Smoothing = true;
@@ -75,9 +82,9 @@ public class OBJFile{
 		if(S.Length > 0){
 			if(S[0] == '#'){return;}
 		}
-		// Splitting on single spaces means doubled spaces yield empty parts and shift the token
-		// positions.
-		string[] Parts = S.Split(new char[]{' '});
+		// Empty parts from doubled spaces are dropped, so the token positions stay the same.
+		string[] Parts = S.Split(new char[]{' '}, StringSplitOptions.RemoveEmptyEntries);
+		if(Parts.Length == 0){return;}
 
 		if(Parts[0] == "s"){
 			if(Parts[1] == "on"){Smoothing = true;}else{Smoothing = false;}
@@ -99,8 +106,8 @@ public class OBJFile{
 				Anchor A = new Anchor();
 				A.Name = ObjectName;
 				A.Radius = Dist;
-				// Uses the normal of corner a only, so a face written without normals fails here.
-				A.Direction = Normals[F.anm-1];
+				// Uses the normal of corner a only; a face written without normals leaves Direction unset.
+				if(F.anm > 0){A.Direction = Normals[F.anm-1];}
 				A.Position = new Vertex();
 				A.Position.x = xp;
 				A.Position.y = yp;
@@ -128,47 +135,48 @@ public class OBJFile{
 			}
 			Vertex V = new Vertex();
 			// TryParse leaves 0 on a bad number instead of failing the whole load.
-			float.TryParse(Parts[1],out V.x);
-			float.TryParse(Parts[2],out V.y);
-			float.TryParse(Parts[3],out V.z);
+			float.TryParse(Parts[1],NumberStyles.Float,CultureInfo.InvariantCulture,out V.x);
+			float.TryParse(Parts[2],NumberStyles.Float,CultureInfo.InvariantCulture,out V.y);
+			float.TryParse(Parts[3],NumberStyles.Float,CultureInfo.InvariantCulture,out V.z);
 			Verticies.Add(V);
 		}
 		if(Parts[0] == "vt"){
 			UV U = new UV();
-			float.TryParse(Parts[1],out U.u);
-			float.TryParse(Parts[2],out U.v);
+			float.TryParse(Parts[1],NumberStyles.Float,CultureInfo.InvariantCulture,out U.u);
+			float.TryParse(Parts[2],NumberStyles.Float,CultureInfo.InvariantCulture,out U.v);
 			if(Parts.Length >= 4){
-				float.TryParse(Parts[3],out U.w);
+				float.TryParse(Parts[3],NumberStyles.Float,CultureInfo.InvariantCulture,out U.w);
 			}
 			UVs.Add(U);
 		}
 		if(Parts[0] == "vn"){
 			Vertex N = new Vertex();
-			float.TryParse(Parts[1],out N.x);
-			float.TryParse(Parts[2],out N.y);
-			float.TryParse(Parts[3],out N.z);
+			float.TryParse(Parts[1],NumberStyles.Float,CultureInfo.InvariantCulture,out N.x);
+			float.TryParse(Parts[2],NumberStyles.Float,CultureInfo.InvariantCulture,out N.y);
+			float.TryParse(Parts[3],NumberStyles.Float,CultureInfo.InvariantCulture,out N.z);
 			Normals.Add(N);
 		}
-		// Only the first three corners are read, so quads and larger polygons lose their extra
-		// corners.
+		// Quads and larger polygons become a fan of triangles from their first corner.
 		if(Parts[0] == "f"){
-			Face F = new Face();
-			ObjectFaces++;
-			FaceBits FB = ParseFB(Parts[1]);
-			F.a = FB.vindex;
-			F.auv = FB.uvindex;
-			F.anm = FB.nmindex;
-			FB = ParseFB(Parts[2]);
-			F.b = FB.vindex;
-			F.buv = FB.uvindex;
-			F.bnm = FB.nmindex;
-			FB = ParseFB(Parts[3]);
-			F.c = FB.vindex;
-			F.cuv = FB.uvindex;
-			F.cnm = FB.nmindex;
-			F.Smooth = true;
-			F.ObjectID = Objects.Count - 1;
-			Faces.Add(F);
+			for(int k=3;k<Parts.Length;k++){
+				Face F = new Face();
+				ObjectFaces++;
+				FaceBits FB = ParseFB(Parts[1]);
+				F.a = FB.vindex;
+				F.auv = FB.uvindex;
+				F.anm = FB.nmindex;
+				FB = ParseFB(Parts[k-1]);
+				F.b = FB.vindex;
+				F.buv = FB.uvindex;
+				F.bnm = FB.nmindex;
+				FB = ParseFB(Parts[k]);
+				F.c = FB.vindex;
+				F.cuv = FB.uvindex;
+				F.cnm = FB.nmindex;
+				F.Smooth = true;
+				F.ObjectID = Objects.Count - 1;
+				Faces.Add(F);
+			}
 		}
 		// Color lines with a bad index or missing numbers are swallowed here so loading continues.
 		try{
@@ -267,10 +275,10 @@ public class OBJFile{
 
 		public bool Smooth = true;
 		public void CalculateFaceNormal(OBJFile F){
-			// Indexes a, b, c directly although they are 1-based everywhere else.
-			Vector3 Vert0 = F.Verticies[a].ToVec3();
-			Vector3 Vert1 = F.Verticies[b].ToVec3();
-			Vector3 Vert2 = F.Verticies[c].ToVec3();
+			// a, b and c are 1-based, as everywhere else.
+			Vector3 Vert0 = F.Verticies[a-1].ToVec3();
+			Vector3 Vert1 = F.Verticies[b-1].ToVec3();
+			Vector3 Vert2 = F.Verticies[c-1].ToVec3();
 			Vector3 Va = Vert1 - Vert0;
 			Vector3 Vb = Vert2 - Vert0;
 			FaceNormal = Vector3.Cross(Va,Vb);

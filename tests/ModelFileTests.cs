@@ -1,6 +1,8 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -44,6 +46,14 @@ public class ModelFileTests : SceneTest
         Assert.Equal(0, At("Model").transform.childCount);
     }
 
+    // Runs the work in a culture ("" for the current one), then restores the current one.
+    static T In<T>(string culture, System.Func<T> work)
+    {
+        CultureInfo was = Thread.CurrentThread.CurrentCulture;
+        if (culture != "") Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+        try { return work(); } finally { Thread.CurrentThread.CurrentCulture = was; }
+    }
+
     [Fact]
     public void ObjFileGivesVerticesNormalsUvsFacesAndObjects()
     {
@@ -55,23 +65,53 @@ public class ModelFileTests : SceneTest
         Assert.Equal(0.5f, obj.UVs[1].w);
         Assert.Equal(new[] { "Base", "Lid" }, obj.Objects.Select(o => o.Name));
         Assert.Equal(3, obj.Objects[1].StartingVert);
-        Assert.Equal(4, obj.Faces.Count);
-        OBJFile.Face plain = obj.Faces[0], withUv = obj.Faces[1], withNormal = obj.Faces[2], negative = obj.Faces[3];
+        Assert.Equal(5, obj.Faces.Count);
+        OBJFile.Face plain = obj.Faces[0], withUv = obj.Faces[1], withNormal = obj.Faces[2], negative = obj.Faces[3], rest = obj.Faces[4];
         Assert.Equal(new[] { 1, 2, 3, 0, 0 }, new[] { plain.a, plain.b, plain.c, plain.auv, plain.anm });
         Assert.Equal(new[] { 3, 1, 0 }, new[] { withUv.c, withUv.cuv, withUv.cnm });
         Assert.Equal(new[] { 3, 0, 1 }, new[] { withNormal.b, withNormal.buv, withNormal.bnm });
         Assert.Equal(new[] { 1, 2, 4, 1 }, new[] { negative.a, negative.b, negative.c, negative.ObjectID });
+        Assert.Equal(new[] { 1, 4, 2 }, new[] { rest.a, rest.b, rest.c });
     }
 
-    [Fact]
-    public void ObjObjectWithOneFaceBecomesAnAnchor()
+    // A marker with and without normals, followed by another object or last.
+    [Theory]
+    [InlineData("vn 0 0 1\nf 1//1 2//1 3//1\no Body\nv 0 0 1\r\n")]
+    [InlineData("f 1 2 3\no Body\nv 0 0 1\n")]
+    [InlineData("vn 0 0 1\nf 1//1 2//1 3//1\n")]
+    [InlineData("f 1 2 3")]
+    public void ObjObjectWithOneFaceBecomesAnAnchor(string rest)
     {
         OBJFile obj = new OBJFile();
-        obj.LoadFromText("o Marker\nv 0 0 0\nv 3 0 0\nv 0 3 0\nvn 0 0 1\nf 1//1 2//1 3//1\no Body\nv 0 0 1\r\n");
+        obj.LoadFromText("o Marker\nv 0 0 0\nv 3 0 0\nv 0 3 0\n" + rest);
         OBJFile.Anchor anchor = obj.Anchors.Single();
         Assert.Equal("Marker", anchor.Name);
         Assert.Equal(1, anchor.Position.x);
         Assert.Equal(Mathf.Sqrt(18), anchor.Radius, 4);
+        Assert.Equal(rest.StartsWith("vn"), anchor.Direction != null);
         Assert.Empty(obj.Faces);
+    }
+
+    // The vertices (x,y,z) and triangles (a,b,c) read, each list joined by spaces.
+    [Theory]
+    [InlineData("v  1 2 3\nv  4  5 6\nv 7 8 9\nf  1 2  3\n", "", "1,2,3 4,5,6 7,8,9", "1,2,3")]
+    [InlineData("v 0.5 -1.25 2\nv 1 0 0\nv 0 1 0\nf 1 2 3", "de-DE", "0.5,-1.25,2 1,0,0 0,1,0", "1,2,3")]
+    [InlineData("v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nv 0 0 1\nf 1 2 3 4 5\n", "", "0,0,0 1,0,0 1,1,0 0,1,0 0,0,1", "1,2,3 1,3,4 1,4,5")]
+    public void ObjLinesGiveVerticesAndTriangles(string text, string culture, string vertices, string faces)
+    {
+        OBJFile obj = In(culture, () => { OBJFile o = new OBJFile(); o.LoadFromText(text); return o; });
+        Assert.Equal(vertices, string.Join(" ", obj.Verticies.Select(v => v.x.ToString(CultureInfo.InvariantCulture) + "," + v.y.ToString(CultureInfo.InvariantCulture) + "," + v.z.ToString(CultureInfo.InvariantCulture))));
+        Assert.Equal(faces, string.Join(" ", obj.Faces.Select(f => f.a + "," + f.b + "," + f.c)));
+    }
+
+    [Fact]
+    public void ObjYAxisMirrorsAndFaceNormalsUseTheFacesCorners()
+    {
+        OBJFile obj = new OBJFile();
+        obj.LoadFromText("v 0 0 0\nv 1 4 0\nv 0 1 0\nf 1 2 3");
+        obj.Faces[0].CalculateFaceNormal(obj);
+        Assert.Equal(new Vector3(0, -1, 0), obj.Faces[0].FaceNormal);
+        obj.InvertYAxis();
+        Assert.Equal(new[] { 4f, 0, 3 }, obj.Verticies.Select(v => v.y));
     }
 }
