@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Imports ascii PLY data (from streaming assets or a memory buffer) and builds Unity meshes from it
@@ -260,7 +261,7 @@ public class importPLY : MonoBehaviour
                 {
                     case propertyType.Float:
                         {
-                            float tempvalue = float.Parse(readValues[j]);
+                            float tempvalue = float.Parse(readValues[j], CultureInfo.InvariantCulture);
                             switch (properties[j].prop)
                             {
                                 case property.x:
@@ -283,12 +284,12 @@ public class importPLY : MonoBehaviour
                                     tempNormal.z = tempvalue;
                                     break;
 
-                                // The s value is written to the UV y component and t to x.
+                                // The s value is the UV x component and t is y.
                                 case property.s:
-                                    tempUV.y = tempvalue;
+                                    tempUV.x = tempvalue;
                                     break;
                                 case property.t:
-                                    tempUV.x = tempvalue;
+                                    tempUV.y = tempvalue;
                                     break;
                             }
                             break;
@@ -485,8 +486,7 @@ public class importPLY : MonoBehaviour
         string whitespaceChar = " ";
         string bufferstring;
 
-        // The path is joined with a backslash.
-        StreamReader readPlyFile = File.OpenText(Application.streamingAssetsPath + "\\" + fileName);
+        using StreamReader readPlyFile = File.OpenText(Path.Combine(Application.streamingAssetsPath, fileName));
         bufferstring = readPlyFile.ReadLine();
 
         // This can be changed in the generation of the algorithm
@@ -611,7 +611,7 @@ public class importPLY : MonoBehaviour
                 {
                     case propertyType.Float:
                         {
-                            float tempvalue = float.Parse(readValues[j]);
+                            float tempvalue = float.Parse(readValues[j], CultureInfo.InvariantCulture);
                             switch (properties[j].prop)
                             {
                                 case property.x:
@@ -635,10 +635,10 @@ public class importPLY : MonoBehaviour
                                     break;
 
                                 case property.s:
-                                    tempUV.y = tempvalue;
+                                    tempUV.x = tempvalue;
                                     break;
                                 case property.t:
-                                    tempUV.x = tempvalue;
+                                    tempUV.y = tempvalue;
                                     break;
                             }
                             break;
@@ -810,7 +810,7 @@ public class importPLY : MonoBehaviour
         string whitespaceChar = " ";
         string bufferstring;
 
-        StreamReader readPlyFile = File.OpenText(Application.streamingAssetsPath + "\\" + fileName);
+        using StreamReader readPlyFile = File.OpenText(Path.Combine(Application.streamingAssetsPath, fileName));
 
         bufferstring = readPlyFile.ReadLine();
 
@@ -940,7 +940,7 @@ public class importPLY : MonoBehaviour
                 {
                     case propertyType.Float:
                         {
-                            float tempvalue = float.Parse(readValues[j]);
+                            float tempvalue = float.Parse(readValues[j], CultureInfo.InvariantCulture);
                             switch (properties[j].prop)
                             {
                                 case property.x:
@@ -964,10 +964,10 @@ public class importPLY : MonoBehaviour
                                     break;
 
                                 case property.s:
-                                    tempUV.y = tempvalue;
+                                    tempUV.x = tempvalue;
                                     break;
                                 case property.t:
-                                    tempUV.x = tempvalue;
+                                    tempUV.y = tempvalue;
                                     break;
                             }
                             break;

@@ -54,6 +54,24 @@ public class ModelFileTests : SceneTest
         try { return work(); } finally { Thread.CurrentThread.CurrentCulture = was; }
     }
 
+    [Theory]
+    [InlineData("buffer", "")]
+    [InlineData("buffer", "de-DE")]
+    [InlineData("file", "de-DE")]
+    [InlineData("chunks", "de-DE")]
+    public void PlyGivesDecimalPositionsAndSAndTAsUAndV(string how, string culture)
+    {
+        string ply = "ply\nformat ascii 1.0\ncomment uv\nelement vertex 3\nproperty float x\nproperty float y\nproperty float z\nproperty float s\nproperty float t\n" +
+            "element face 1\nproperty list uchar int vertex_indices\nend_header\n0.5 0 0 0.25 0.75\n1.5 0 0 1 0.75\n0.5 1 0 0.25 0\n3 0 1 2\n";
+        File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "uv.ply"), ply);
+        Mesh mesh = In(culture, () =>
+            how == "buffer" ? importPLY.GetMesh(Encoding.ASCII.GetBytes(ply)).GetComponent<MeshFilter>().sharedMesh
+            : how == "file" && importPLY.Instance.generateMesh("uv", "uv.ply") ? At<MeshFilter>("Model").sharedMesh
+            : importPLY.Instance.generateMeshSeparate("uv", "uv.ply", 3) ? importPLY.Instance.obj.GetComponent<MeshFilter>().sharedMesh : null);
+        Assert.Equal(new Vector3(1.5f, 0, 0), mesh.vertices[1]);
+        Assert.Equal(new Vector2(0.25f, 0.75f), mesh.uv[0]);
+    }
+
     [Fact]
     public void ObjFileGivesVerticesNormalsUvsFacesAndObjects()
     {
