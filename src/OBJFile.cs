@@ -39,6 +39,7 @@ public class OBJFile{
 		string Data = string.Empty;
 		TextReader Tr = File.OpenText(F);
 		Data = Tr.ReadToEnd();
+		Tr.Close();
 		LoadFromText(Data);
 	}
 
