@@ -188,11 +188,21 @@ public class CollabProtocolTests
     [Theory]
     [InlineData(new byte[] { 0x40, 0x05, 0x09 }, 9ul, 1)]
     [InlineData(new byte[] { 0x40, 0x05, 0x81, 0x02 }, 0x102ul, 2)]
+    [InlineData(new byte[] { 0x40, 0x05, 0xF0, 0x12, 0x34, 0x56, 0x78 }, 0x12345678ul, 5)]
+    [InlineData(new byte[] { 0x40, 0x05, 0xF4, 0, 0, 0, 0x12, 0x34, 0x56, 0x78, 0x9A }, 0x123456789Aul, 9)]
     public void AVoicePacketsSequenceIsReadAfterItsSession(byte[] packet, ulong sequence, int length)
     {
         ulong value;
         Assert.Equal(length, MumbleNum.getValue(packet, 2, out value));
         Assert.Equal(sequence, value);
+    }
+
+    [Theory]
+    [InlineData(0x4000ul, new byte[] { 0xF0, 0, 0, 0x40, 0 })]
+    [InlineData(0x123456789Aul, new byte[] { 0xF4, 0, 0, 0, 0x12, 0x34, 0x56, 0x78, 0x9A })]
+    public void LargeNumbersAreWrittenWithTheirValue(ulong value, byte[] bytes)
+    {
+        Assert.Equal(bytes, MumbleNum.getBytes(value, false));
     }
 
     [Fact]

@@ -191,8 +191,12 @@ namespace ColabClient
             }
             else if ((v & 0xF0) == 0xF0)
             {
+                // 0xF0 and a 4-byte value, 0xF4 and an 8-byte one, big-endian.
+                int n = (v & 0x04) == 0 ? 4 : 8;
                 seq = 0;
-                return 5;
+                for (int i = 1; i <= n; i++)
+                    seq = (seq << 8) | buf[offset + i];
+                return n + 1;
             }
             seq = 0;
             return 9;
@@ -220,11 +224,15 @@ namespace ColabClient
             {
                 byte[] ret = new byte[5];
                 ret[0] = 0xF0;
+                for (int i = 1; i < 5; i++)
+                    ret[i] = (byte)(Value >> (8 * (4 - i)));
                 return ret;
             }
 
             byte[] retbla = new byte[9];
             retbla[0] = 0xF4;
+            for (int i = 1; i < 9; i++)
+                retbla[i] = (byte)(Value >> (8 * (8 - i)));
             return retbla;
         }
     }
