@@ -180,6 +180,37 @@ public class CollabTests : TeamTest
         }
         server.Stop();
     }
+
+    [Fact]
+    public void PacketsThatAreNotReadAreSkippedWholeWhenTheyComeInPiecesOrAreLarge()
+    {
+        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        Site(((IPEndPoint)server.LocalEndpoint).Port);
+        Connect("binary");
+        Until(() => server.Pending());
+        using (TcpClient client = server.AcceptTcpClient())
+        {
+            Stream s = client.GetStream();
+            ReadFrame(s);
+            byte[] codec = Frame(21, 8, 1, 0x10, 2);
+            byte[] large = new byte[6 + 1250000];
+            large[1] = 24;
+            BitConverter.GetBytes(IPAddress.HostToNetworkOrder(1250000)).CopyTo(large, 2);
+            byte[] rest = codec.Skip(8).Concat(large).Concat(Frame(11, 8, 5, 0x18, 0, 0x2A, 2, "hi")).ToArray();
+            s.Write(codec, 0, 8);
+            // The rest comes later, while the client reads, and then the server closes, so a client out of step ends.
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Threading.Thread.Sleep(500);
+                s.Write(rest, 0, rest.Length);
+                client.Client.Shutdown(SocketShutdown.Send);
+            });
+            Until(() => ChatLines().Length == 1);
+            Assert.Equal(new[] { "User 5: hi" }, ChatLines());
+        }
+        server.Stop();
+    }
 }
 
 /// <summary>The rules of the wire formats that need no server.</summary>

@@ -153,10 +153,11 @@ namespace ColabClient
             lock (SSL)
             {
                 int MessageBytes = IPAddress.NetworkToHostOrder(Rdr.ReadInt32());
-                if (MessageBytes < 1200000)
+                // Skipped in pieces of at most 1200000 bytes, each read whole; the end of the connection ends it.
+                while (MessageBytes > 0)
                 {
-                    byte[] unimplemented = new byte[MessageBytes];
-                    Rdr.Read(unimplemented, 0, MessageBytes);
+                    byte[] unimplemented = Rdr.ReadBytes(Math.Min(MessageBytes, 1200000));
+                    MessageBytes = unimplemented.Length > 0 ? MessageBytes - unimplemented.Length : 0;
                     unimplemented = null;
                 }
             }
