@@ -44,7 +44,6 @@ class UnityMumbleCollabClient : BinaryCollabClient
     public override void NewSpeexData(byte[] buffer, int offset, ulong Sequence)
     {
         Debug.LogError("NEWSPEEXDATA");
-                System.Random R = new System.Random();
         // Note this line as it is the basis of which decoder mode
         // should be used. You need to make sure that you know
         // whether you've used wide band (sampleRate = 16000), 
@@ -53,7 +52,7 @@ class UnityMumbleCollabClient : BinaryCollabClient
         // then it should be narrow band (sampleRate = 8000).
         if (Decoder == null)
         {
-            BandMode Mode = GetBandMode(44100);
+            BandMode Mode = GetBandMode(32000);
             Decoder = new SpeexDecoder(Mode, true);
         }
 
@@ -63,15 +62,14 @@ class UnityMumbleCollabClient : BinaryCollabClient
         if (AC == null)
         {
             AudioLoopPoint = 441000;
-            AC = AudioClip.Create("Incoming Audio", AudioLoopPoint, 1, 44100, false);
+            AC = AudioClip.Create("Incoming Audio", AudioLoopPoint, 1, 32000, false);
         }
 
         float[] outb = new float[len];
 
         for (int i = 0; i < len; i++)
         {
-             outb[i] =(short)( ((float)DecodeBuffer[i])/32767f);
-            outb[i] = (float)R.NextDouble() * 2 - 1;
+             outb[i] = ((float)DecodeBuffer[i])/32767f;
         }
 
 

@@ -48,7 +48,6 @@ class UnityWebSocketCollabClient : WebSocketCollabClient
     public override void NewSpeexData(byte[] buffer, int offset, ulong Sequence)
     {
         Debug.LogError("NEWSPEEXDATA");
-        System.Random R = new System.Random();
         // Note this line as it is the basis of which decoder mode
         // should be used. You need to make sure that you know
         // whether you've used wide band (sampleRate = 16000), 
@@ -57,7 +56,7 @@ class UnityWebSocketCollabClient : WebSocketCollabClient
         // then it should be narrow band (sampleRate = 8000).
         if (Decoder == null)
         {
-            BandMode Mode = GetBandMode(44100);
+            BandMode Mode = GetBandMode(32000);
             Decoder = new SpeexDecoder(Mode, true);
         }
 
@@ -67,15 +66,14 @@ class UnityWebSocketCollabClient : WebSocketCollabClient
         if (AC == null)
         {
             AudioLoopPoint = 441000;
-            AC = AudioClip.Create("Incoming Audio", AudioLoopPoint, 1, 44100, false);
+            AC = AudioClip.Create("Incoming Audio", AudioLoopPoint, 1, 32000, false);
         }
 
         float[] outb = new float[len];
 
         for (int i = 0; i < len; i++)
         {
-            outb[i] = (short)(((float)DecodeBuffer[i]) / 32767f);
-            outb[i] = (float)R.NextDouble() * 2 - 1;
+            outb[i] = ((float)DecodeBuffer[i]) / 32767f;
         }
 
         Debug.Log("Writing out a total of " + len + " bytes to the audio sample.");

@@ -126,6 +126,26 @@ public class CollabTests : TeamTest
     [Theory]
     [InlineData("binary")]
     [InlineData("websocket")]
+    public void IncomingVoiceIsWrittenToTheClipAsItsSamplesAtTheDecodersRate(string kind)
+    {
+        byte[] frames = { 0x00, 0x40, 0x01, 0x80, 0xCC, 0x0C }; // the samples 16384, -32767 and 3276 to the stand-in decoder
+        CollabClient engineer = kind == "binary" ? Peer(kind, "engineer") : null;
+        Connect(kind);
+        Pump(() => Rows().Length == (kind == "binary" ? 4 : 3));
+        AudioSource source = null;
+        Pump(() =>
+        {
+            if (engineer != null) engineer.SendAudio(frames); else Collab.Client.NewSpeexData(frames, 0, 0);
+            return (source = At<AudioSource>("Main Camera")) != null;
+        });
+        float[] samples = (float[])typeof(AudioClip).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(source.clip);
+        Assert.Equal(new[] { 16384 / 32767f, -1f, 3276 / 32767f }, samples.Take(3));
+        Assert.Equal(32000, source.clip.frequency);
+    }
+
+    [Theory]
+    [InlineData("binary")]
+    [InlineData("websocket")]
     public void ADroppedConnectionEmptiesTheList(string kind)
     {
         AssetServerFixture own = kind == "binary" ? null : new AssetServerFixture();
