@@ -22,6 +22,7 @@ public class ARDIChatWebSocket
     /// </summary>
     public bool Connect(string ServerName)
     {
+        Close();
         m_Socket = new WebSocket("ws://" + ServerName + "/ws");
 
         m_Socket.Opened += Socket_Opened;
@@ -218,6 +219,11 @@ public class ARDIChatWebSocket
 
     private void Socket_Error(object sender, ErrorEventArgs e)
     {
+        // A socket that Connect has replaced is no longer ours.
+        if (sender != m_Socket)
+        {
+            return;
+        }
 
         if (m_Disconnected != null)
         {
@@ -454,6 +460,11 @@ public class ARDIChatWebSocket
 
     private void Socket_Closed(object sender, EventArgs e)
     {
+        // A socket that Connect has replaced is no longer ours.
+        if (sender != m_Socket)
+        {
+            return;
+        }
         if (m_Disconnected != null)
         {
             m_Disconnected(this, new EventArgs());
@@ -476,22 +487,38 @@ public class ARDIChatWebSocket
 
     public void SendMessageToChannel(string S)
     {
-        m_Socket.Send("{ \"request\": \"message\", \"content\": \"" + EscapeJson(S) + "\" }");
+        WebSocket Socket = m_Socket;
+        if (Socket != null)
+        {
+            Socket.Send("{ \"request\": \"message\", \"content\": \"" + EscapeJson(S) + "\" }");
+        }
     }
 
     public void SendMessageToUser(string S, int ID)
     {
-        m_Socket.Send("{ \"request\": \"message\", \"content\": \"" + EscapeJson(S) + "\", \"user\": " + ID + " }");
+        WebSocket Socket = m_Socket;
+        if (Socket != null)
+        {
+            Socket.Send("{ \"request\": \"message\", \"content\": \"" + EscapeJson(S) + "\", \"user\": " + ID + " }");
+        }
     }
 
     public void ChangeChannel(int ID)
     {
-        m_Socket.Send("{ \"request\": \"channel\", \"channel\": " + ID + " }");
+        WebSocket Socket = m_Socket;
+        if (Socket != null)
+        {
+            Socket.Send("{ \"request\": \"channel\", \"channel\": " + ID + " }");
+        }
     }
 
     public void AddChannel(string Name)
     {
-        m_Socket.Send("{ \"request\": \"addchannel\", \"channel\": \"" + EscapeJson(Name) + "\" }");
+        WebSocket Socket = m_Socket;
+        if (Socket != null)
+        {
+            Socket.Send("{ \"request\": \"addchannel\", \"channel\": \"" + EscapeJson(Name) + "\" }");
+        }
     }
 
     private static string EscapeJson(string S)

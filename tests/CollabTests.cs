@@ -143,6 +143,22 @@ public class CollabTests : TeamTest
         Assert.Equal(32000, source.clip.frequency);
     }
 
+    [Fact]
+    public void AfterTheChatSocketDropsWhatIsSentGoesNowhere()
+    {
+        AssetServerFixture own = new AssetServerFixture();
+        Connect("websocket", own.Host + "/s/plant");
+        Pump(() => Rows().Contains("operator"));
+        own.Dispose();
+        Pump(() => Rows().Length == 0 && !Collab.Client.IsConnected);
+        Run("click Canvas/Toolbar/CollabButton");
+        Run("type Canvas/Collaboration/Chat/Entry \"anyone there?\"");
+        Run("click Canvas/Collaboration/Chat/Send");
+        Run("call Core CollabConnection.JoinGroup 0");
+        Run("call - CollabConnection.AddGroup Spare");
+        Assert.Equal("", At<InputField>("Canvas/Collaboration/Chat/Entry").text);
+    }
+
     [Theory]
     [InlineData("binary")]
     [InlineData("websocket")]
