@@ -126,6 +126,42 @@ public class CollabTests : TeamTest
     [Theory]
     [InlineData("binary")]
     [InlineData("websocket")]
+    public void IncomingVoiceIsWrittenToTheClipAsItsSamplesAtTheDecodersRate(string kind)
+    {
+        byte[] frames = { 0x00, 0x40, 0x01, 0x80, 0xCC, 0x0C }; // the samples 16384, -32767 and 3276 to the stand-in decoder
+        CollabClient engineer = kind == "binary" ? Peer(kind, "engineer") : null;
+        Connect(kind);
+        Pump(() => Rows().Length == (kind == "binary" ? 4 : 3));
+        AudioSource source = null;
+        Pump(() =>
+        {
+            if (engineer != null) engineer.SendAudio(frames); else Collab.Client.NewSpeexData(frames, 0, 0);
+            return (source = At<AudioSource>("Main Camera")) != null;
+        });
+        float[] samples = (float[])typeof(AudioClip).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(source.clip);
+        Assert.Equal(new[] { 16384 / 32767f, -1f, 3276 / 32767f }, samples.Take(3));
+        Assert.Equal(32000, source.clip.frequency);
+    }
+
+    [Fact]
+    public void AfterTheChatSocketDropsWhatIsSentGoesNowhere()
+    {
+        AssetServerFixture own = new AssetServerFixture();
+        Connect("websocket", own.Host + "/s/plant");
+        Pump(() => Rows().Contains("operator"));
+        own.Dispose();
+        Pump(() => Rows().Length == 0 && !Collab.Client.IsConnected);
+        Run("click Canvas/Toolbar/CollabButton");
+        Run("type Canvas/Collaboration/Chat/Entry \"anyone there?\"");
+        Run("click Canvas/Collaboration/Chat/Send");
+        Run("call Core CollabConnection.JoinGroup 0");
+        Run("call - CollabConnection.AddGroup Spare");
+        Assert.Equal("", At<InputField>("Canvas/Collaboration/Chat/Entry").text);
+    }
+
+    [Theory]
+    [InlineData("binary")]
+    [InlineData("websocket")]
     public void ADroppedConnectionEmptiesTheList(string kind)
     {
         AssetServerFixture own = kind == "binary" ? null : new AssetServerFixture();
@@ -180,6 +216,37 @@ public class CollabTests : TeamTest
         }
         server.Stop();
     }
+
+    [Fact]
+    public void PacketsThatAreNotReadAreSkippedWholeWhenTheyComeInPiecesOrAreLarge()
+    {
+        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        Site(((IPEndPoint)server.LocalEndpoint).Port);
+        Connect("binary");
+        Until(() => server.Pending());
+        using (TcpClient client = server.AcceptTcpClient())
+        {
+            Stream s = client.GetStream();
+            ReadFrame(s);
+            byte[] codec = Frame(21, 8, 1, 0x10, 2);
+            byte[] large = new byte[6 + 1250000];
+            large[1] = 24;
+            BitConverter.GetBytes(IPAddress.HostToNetworkOrder(1250000)).CopyTo(large, 2);
+            byte[] rest = codec.Skip(8).Concat(large).Concat(Frame(11, 8, 5, 0x18, 0, 0x2A, 2, "hi")).ToArray();
+            s.Write(codec, 0, 8);
+            // The rest comes later, while the client reads, and then the server closes, so a client out of step ends.
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                System.Threading.Thread.Sleep(500);
+                s.Write(rest, 0, rest.Length);
+                client.Client.Shutdown(SocketShutdown.Send);
+            });
+            Until(() => ChatLines().Length == 1);
+            Assert.Equal(new[] { "User 5: hi" }, ChatLines());
+        }
+        server.Stop();
+    }
 }
 
 /// <summary>The rules of the wire formats that need no server.</summary>
@@ -188,11 +255,21 @@ public class CollabProtocolTests
     [Theory]
     [InlineData(new byte[] { 0x40, 0x05, 0x09 }, 9ul, 1)]
     [InlineData(new byte[] { 0x40, 0x05, 0x81, 0x02 }, 0x102ul, 2)]
+    [InlineData(new byte[] { 0x40, 0x05, 0xF0, 0x12, 0x34, 0x56, 0x78 }, 0x12345678ul, 5)]
+    [InlineData(new byte[] { 0x40, 0x05, 0xF4, 0, 0, 0, 0x12, 0x34, 0x56, 0x78, 0x9A }, 0x123456789Aul, 9)]
     public void AVoicePacketsSequenceIsReadAfterItsSession(byte[] packet, ulong sequence, int length)
     {
         ulong value;
         Assert.Equal(length, MumbleNum.getValue(packet, 2, out value));
         Assert.Equal(sequence, value);
+    }
+
+    [Theory]
+    [InlineData(0x4000ul, new byte[] { 0xF0, 0, 0, 0x40, 0 })]
+    [InlineData(0x123456789Aul, new byte[] { 0xF4, 0, 0, 0, 0x12, 0x34, 0x56, 0x78, 0x9A })]
+    public void LargeNumbersAreWrittenWithTheirValue(ulong value, byte[] bytes)
+    {
+        Assert.Equal(bytes, MumbleNum.getBytes(value, false));
     }
 
     [Fact]
