@@ -190,6 +190,15 @@ namespace ColabClient
                 seq = (ulong)r;
                 return 2;
             }
+            else if ((v & 0xF0) != 0xF0)
+            {
+                // 110 and 1110 lead 3- and 4-byte numbers: the first byte's low bits, then 2 or 3 bytes, big-endian.
+                int n = (v & 0x20) == 0 ? 2 : 3;
+                seq = (ulong)(v & (n == 2 ? 0x1F : 0x0F));
+                for (int i = 1; i <= n; i++)
+                    seq = (seq << 8) | buf[offset + i];
+                return n + 1;
+            }
             else if ((v & 0xF0) == 0xF0)
             {
                 // 0xF0 and a 4-byte value, 0xF4 and an 8-byte one, big-endian.
