@@ -138,6 +138,8 @@ public class XProtectCamSession {
 											if (RemainingBytes < ReadSize)
 												Read = RemainingBytes;
 											Read = Communications.Read (ImageBuffer, CopyPos, Read);
+											if (Read == 0)
+												throw new EndOfStreamException ();
 											CopyPos += Read;
 											RemainingBytes -= Read;
 										}
@@ -200,6 +202,7 @@ public class XProtectCamSession {
 												}
 											}
 										}
+										SessionStatus = ConnStatus.ToString ();
 									}
 									if (ResponseMessage.DocumentElement.Name == "methodresponse") {
 										// Take Note of a "Goto" response when already playing back
@@ -223,12 +226,14 @@ public class XProtectCamSession {
 										}
 									}
 								}
+								continue;
 							}
 						} else {
 							SeekPos = 0;
 						}
 						CurPos++;
-					}
+					} else
+						throw new EndOfStreamException ();
 				} catch (IOException IOE) {
 					Debug.LogWarning ("Camera Thread Terminated - " + IOE.Message + " / " + IOE.StackTrace);
 					return;
@@ -387,7 +392,7 @@ public class XProtectCamSession {
 		Command.Append("<methodname>" + Method + "</methodname>");
 		if (Params != null) {
 			foreach (KeyValuePair<string, string> KVP in Params) {
-				Command.Append("<" + KVP.Key + ">" + KVP.Value + "</"+KVP.Key+">");
+				Command.Append("<" + KVP.Key + ">" + System.Security.SecurityElement.Escape (KVP.Value) + "</"+KVP.Key+">");
 			}
 		}
 		Command.Append("</methodcall>");
@@ -413,7 +418,7 @@ public class XProtectCamSession {
 		Command.Append("<methodname>" + Method + "</methodname>");
 		if (Params != null) {
 			foreach (KeyValuePair<string, string> KVP in Params) {
-				Command.Append("<" + KVP.Key + ">" + KVP.Value + "</"+KVP.Key+">");
+				Command.Append("<" + KVP.Key + ">" + System.Security.SecurityElement.Escape (KVP.Value) + "</"+KVP.Key+">");
 			}
 		}
 		Command.Append("</methodcall>");
@@ -433,7 +438,7 @@ public class XProtectCamSession {
 		Command.Append("<methodname>" + Method + "</methodname>");
 		if (Params != null) {
 			foreach (KeyValuePair<string, string> KVP in Params) {
-				Command.Append("<" + KVP.Key + ">" + KVP.Value + "</"+KVP.Key+">");
+				Command.Append("<" + KVP.Key + ">" + System.Security.SecurityElement.Escape (KVP.Value) + "</"+KVP.Key+">");
 			}
 		}
 		Command.Append("</methodcall>");
@@ -468,7 +473,7 @@ public class XProtectCamSession {
 		Params.Add ("cameraid", Cam.Guid);
 		Params.Add ("alwaysstdjpeg", "yes");
 		if (Srv.AuthMethod != XProtectServerAuthMethod.Basic)
-			Params.Add ("connectparam", "id=" + Cam.Guid + "&amp;connectiontoken=" + Srv.AuthToken);
+			Params.Add ("connectparam", "id=" + Cam.Guid + "&connectiontoken=" + Srv.AuthToken);
 		string Response = CallMethodTextResponse ("connect", Params);
 
 		Console.WriteLine ("Connection Response: " + Response);
@@ -508,7 +513,8 @@ public class XProtectCamSession {
 						SeekPos = 0;
 					}
 					CurPos++;
-				}
+				} else
+					return null;
 			} catch {
 				return null;
 			}

@@ -7,6 +7,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
 using Microsoft.Win32;
 using UnityEngine;
 using UnityEngine.UI;
@@ -246,6 +248,60 @@ public class CameraTests : SceneTest
         }
     }
 
+    [Fact]
+    public void ConnectCarriesTheUserAndPasswordAsGiven()
+    {
+        using (var peer = new Peer(ConnectReply))
+        {
+            XProtectCamera camera = Camera(peer.Port);
+            camera.Parent.Username = "R&D viewer";
+            camera.Parent.Password = "<p&w>";
+            camera.StartSession().Close();
+            var call = new XmlDocument();
+            call.LoadXml(peer.Requests[0]);
+            Assert.Equal("R&D viewer", call.GetElementsByTagName("username")[0].InnerText);
+            Assert.Equal("<p&w>", call.GetElementsByTagName("password")[0].InnerText);
+        }
+    }
+
+    [Fact]
+    public void StatusPackageSetsTheSessionStatusAndTheFrameAfterItIsRead()
+    {
+        byte[] status = Ascii("<?xml version=\"1.0\"?><livepackage><status><statusitem id=\"1\" value=\"1\" description=\"Live feed started\"/>"
+            + "<statusitem id=\"2\" value=\"0\"/><statusitem id=\"3\" value=\"1\"/></status></livepackage>\r\n\r\n");
+        var got = new List<byte[]>();
+        using (var peer = new Peer(ConnectReply, status.Concat(Frame("Content-length", new byte[] { 0xFF, 0xD8, 1 })).ToArray()))
+        {
+            XProtectCamSession session = Camera(peer.Port).StartSession();
+            session.SetCallback(f => { lock (got) got.Add(f.ImageData); });
+            session.StartLive();
+            Until(() => { lock (got) return got.Count > 0; });
+            session.Close();
+            Assert.Equal("Live feed started / Recording", session.SessionStatus);
+        }
+    }
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("ImageRes")]
+    [InlineData("ImageResponse\r\nContent-length: 9\r\n\r\nJPEG")]
+    public void ServerClosingTheConnectionEndsTheSession(string afterLive)
+    {
+        byte[][] answers = afterLive == null ? new[] { new byte[0] } : new[] { ConnectReply, Ascii(afterLive) };
+        using (var peer = new Peer(true, answers))
+        {
+            Assert.True(Task.Run(() => { XProtectCamSession s = Camera(peer.Port).StartSession(); if (afterLive != null) s.StartLive(); }).Wait(5000));
+            Until(() => Log.ToString().Contains("Camera Thread Terminated - " + new EndOfStreamException().Message));
+        }
+    }
+
+    static readonly byte[] ConnectReply = Ascii("<?xml version=\"1.0\"?><methodresponse><connected>yes</connected></methodresponse>\r\n\r\n");
+
+    static XProtectCamera Camera(int port)
+    {
+        return new XProtectCamera { Name = "Door", Guid = "g1", Host = "127.0.0.1", Port = port, Parent = new XProtectServer { Username = "viewer", Password = "pw" } };
+    }
+
     static GameObject CameraButton(string label)
     {
         return At("Canvas/VideoFeeds/Cameras/Scroller/Content").GetComponentsInChildren<Text>().First(t => t.text == label).transform.parent.gameObject;
@@ -318,7 +374,10 @@ sealed class Peer : IDisposable
 
     public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
-    public Peer(params byte[][] answers)
+    public Peer(params byte[][] answers) : this(false, answers) { }
+
+    /// <summary>With close, the peer closes the connection after its last answer.</summary>
+    public Peer(bool close, params byte[][] answers)
     {
         listener.Start();
         new Thread(() =>
@@ -337,6 +396,7 @@ sealed class Peer : IDisposable
                 lock (Requests) Requests.Add(request.ToString());
                 s.Write(answer, 0, answer.Length);
             }
+            if (close) client.Close();
         }) { IsBackground = true }.Start();
     }
 
