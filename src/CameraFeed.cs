@@ -79,7 +79,7 @@ public abstract class CameraFeed
         Stop();
         HistoryFeedUpdateFunction = Upd;
         CurrentTime = Dt.ToUniversalTime();
-        if (Dt < RangeStart && Dt > RangeEnd)
+        if (Dt < RangeStart || Dt > RangeEnd)
         {
             RangeStart = DateTime.MinValue;
             RangeEnd = DateTime.MinValue;

@@ -119,10 +119,19 @@ public class XProtectCamSession {
 								if (ResponseLines[0] == "ImageResponse")
 								{
 									PendingGoTo = DateTime.MinValue;
+									Int64 TimePos = 0;
+									Int64 TimePosN = 0;
+									Int64 TimePosP = 0;
 									foreach (string L in ResponseLines) {
 										string[] KVP = L.Split (':');
 										if (KVP [0].Trim () == "Content-length")
 											MessageLength = int.Parse (KVP [1].Trim ());
+										if (KVP [0].Trim () == "Prev")
+											TimePosP = Int64.Parse (KVP [1].Trim ());
+										if (KVP [0].Trim () == "Current")
+											TimePos = Int64.Parse (KVP [1].Trim ());
+										if (KVP [0].Trim () == "Next")
+											TimePosN = Int64.Parse (KVP [1].Trim ());
 									}
 
 									if (MessageLength > 0) {
@@ -147,7 +156,9 @@ public class XProtectCamSession {
 										// Process the new image wait
 										FrameData FD = new FrameData ();
 										FD.ImageData = ImageBuffer;
-
+										FD.Next = TimePosN;
+										FD.Prev = TimePosP;
+										FD.Current = TimePos;
 
 										try {
 											Callback.Invoke (FD);
@@ -711,6 +722,8 @@ class MilestoneFeedWrapper : CameraFeed {
 	}
 
 	public override string GetStatus() {
+		if (Sess == null)
+			return "Connection Failed";
 		return Sess.SessionStatus;
 	}
 
@@ -732,6 +745,8 @@ class MilestoneFeedWrapper : CameraFeed {
 	/// <returns><c>true</c>, if feed started, <c>false</c> otherwise.</returns>
 	public override bool Start(CameraFeed.FeedUpdate Upd = null) {
 		// In XProtect, this is Start Live
+		if (Sess == null)
+			return false;
 		Playback = true;
 		if (Upd != null) {
 			FrameCallback = Upd;
@@ -746,7 +761,8 @@ class MilestoneFeedWrapper : CameraFeed {
 	/// </summary>
 	public override void Close() {
 		// Stop the background thread
-		Sess.Close();
+		if (Sess != null)
+			Sess.Close();
 	}
 
 	/// <summary>
@@ -756,7 +772,8 @@ class MilestoneFeedWrapper : CameraFeed {
 	public override bool Stop() {
 		// In XProtect, this is Stop Live
 		Playback = false;
-		Sess.StopLive ();
+		if (Sess != null)
+			Sess.StopLive ();
 		return true;
 	}
 
@@ -766,6 +783,8 @@ class MilestoneFeedWrapper : CameraFeed {
 	/// <param name="DT">Requested time.</param>
 	/// <param name="Upd">Update.</param>
 	public override bool FrameAt(DateTime DT, CameraFeed.HistoryFeedUpdate Upd) {
+		if (Sess == null)
+			return false;
 		// Check to see if we're already processing this request
 		if (WorkingRequest == DT)
 			return true;
@@ -778,6 +797,7 @@ class MilestoneFeedWrapper : CameraFeed {
 			// If our work timer is less than 1 second, don't perform another request.
 			if (Time.time - LastRequestTime > 1) {
 				LastRequestTime = -1;
+				QueuedNextRequest = DT;
 				if (QueuedNextRequest != DateTime.MinValue) {
 					// Perform the newest request only
 					Debug.Log ("Queueing Additional Request...");
@@ -791,6 +811,7 @@ class MilestoneFeedWrapper : CameraFeed {
 		} else {
 			Sess.GetFrameNear (DT);
 			QueuedNextRequest = DateTime.MinValue;
+			LastRequestTime = Time.time;
 		}
 		WorkingRequest = DT;
 		return true;

@@ -249,6 +249,26 @@ public class CameraTests : SceneTest
     }
 
     [Fact]
+    public void UnreachableCameraShowsTheFailureAndCancelStillCloses()
+    {
+        using (var server = new VideoServerProcess())
+        {
+            Build("--cameras", server.Connection("camera-pass"));
+            Until(() => CameraSystem.instance.Cameras.Count > 0);
+            Scene.Core.GetComponent<MilestoneCameras>().Server.Cameras.First(c => c.Name == "Lobby").Port = AssetServerFixture.FreePort();
+            Run("click Canvas/Toolbar/VideoButton");
+            Frames(1);
+            Commands.Click(CameraButton("Lobby"));
+            Frames(2);
+            Assert.Equal("Connection Failed", At<Text>("Canvas/VideoFeeds/Status").text);
+            Commands.Click(CameraButton("Cancel"));
+            Frames(1);
+            Assert.False(At("Canvas/VideoFeeds").activeSelf);
+            Assert.DoesNotContain("NullReference", Log.ToString());
+        }
+    }
+
+    [Fact]
     public void ConnectCarriesTheUserAndPasswordAsGiven()
     {
         using (var peer = new Peer(ConnectReply))
@@ -292,6 +312,26 @@ public class CameraTests : SceneTest
         {
             Assert.True(Task.Run(() => { XProtectCamSession s = Camera(peer.Port).StartSession(); if (afterLive != null) s.StartLive(); }).Wait(5000));
             Until(() => Log.ToString().Contains("Camera Thread Terminated - " + new EndOfStreamException().Message));
+        }
+    }
+
+    [Fact]
+    public void HistoryRequestsWithinASecondWaitForTheNewestAndItsFrameCarriesItsTimes()
+    {
+        var t = new DateTime(2023, 11, 14, 22, 13, 20, DateTimeKind.Utc);
+        byte[] frame = Ascii("ImageResponse\r\nPrev: 1700000003000\r\nCurrent: 1700000004000\r\nNext: 1700000005000\r\nContent-length: 2\r\n\r\nJP\r\n\r\n");
+        var got = new List<DateTime>();
+        using (var peer = new Peer(ConnectReply, new byte[0], frame))
+        {
+            CameraFeed feed = new MilestoneCameraWrapper(Camera(peer.Port)).GetFeed();
+            for (int i = 1; i <= 3; i++) feed.FrameAt(t.AddSeconds(i), null);
+            Frames(1, 1.5f);
+            feed.FrameAt(t.AddSeconds(4), (data, from, to) => { lock (got) got.AddRange(new[] { from, to }); });
+            Until(() => { lock (got) return got.Count == 2; });
+            Assert.Contains("<time>1700000001000</time>", peer.Requests[1]);
+            Assert.Contains("<time>1700000004000</time>", peer.Requests[2]);
+            Assert.Equal(new[] { t.AddSeconds(3), t.AddSeconds(5) }, got);
+            feed.Close();
         }
     }
 
