@@ -32,6 +32,7 @@ public class MilestoneCameraTexture : MonoBehaviour {
 	void OnDestroy() {
 		if (Session != null) {
 			Session.StopLive ();
+			Session.Close ();
 		}
 	}
 
@@ -39,7 +40,7 @@ public class MilestoneCameraTexture : MonoBehaviour {
 	void Update () {
 
 		if (Session == null) {
-			if (Master.Server.Cameras.Count > 0) {
+			if (Master.Server.Cameras.Count > ID) {
 				Session = Master.Server.Cameras [ID].StartSession ();
 
 				if (Session != null) {
@@ -58,7 +59,7 @@ public class MilestoneCameraTexture : MonoBehaviour {
 				LastID = ID;
 			}
 		} else {
-			if (LastID != ID) {
+			if (LastID != ID && Master.Server.Cameras.Count > ID) {
 				// Stop the old LivePlayer
 				if (Session != null) {
 					Session.StopLive ();

@@ -43,7 +43,7 @@ public class XProtectServer
 		//create webrequest object
 		string ReqURI = ServerURL;
 		int SlashPos = ServerURL.LastIndexOf ('/');
-		if (SlashPos > 5)
+		if (SlashPos > 7)
 		{
 			ReqURI = ServerURL.Substring (0, SlashPos);
 		}

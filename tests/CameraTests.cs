@@ -249,6 +249,24 @@ public class CameraTests : SceneTest
     }
 
     [Fact]
+    public void ScreenWithAnIdPastTheCameraListStartsNothingAndKeepsItsCamera()
+    {
+        using (var server = new VideoServerProcess())
+        {
+            Build("--cameras", server.Connection("camera-pass"));
+            MilestoneCameraTexture screen = At<MilestoneCameraTexture>("VideoWall/Screen");
+            Until(() => screen.Session != null);
+            MilestoneCameraTexture spare = GameObject.CreatePrimitive(PrimitiveType.Quad).AddComponent<MilestoneCameraTexture>();
+            spare.Master = screen.Master;
+            screen.ID = 2;
+            Frames(3);
+            Assert.DoesNotContain("OutOfRange", Log.ToString());
+            Assert.Null(spare.Session);
+            Assert.Equal("Loading Bay", At<TextMesh>("VideoWall/Name").text);
+        }
+    }
+
+    [Fact]
     public void UnreachableCameraShowsTheFailureAndCancelStillCloses()
     {
         using (var server = new VideoServerProcess())
@@ -265,6 +283,19 @@ public class CameraTests : SceneTest
             Frames(1);
             Assert.False(At("Canvas/VideoFeeds").activeSelf);
             Assert.DoesNotContain("NullReference", Log.ToString());
+        }
+    }
+
+    [Fact]
+    public void DomainUserAsksTheServerAtItsAddressForItsToken()
+    {
+        string soap = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><LoginResponse><LoginResult><Token>TOKEN#abc#</Token></LoginResult></LoginResponse></soap:Body></soap:Envelope>";
+        using (var peer = new Peer(Ascii("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + soap.Length + "\r\nConnection: close\r\n\r\n" + soap)))
+        {
+            var server = new XProtectServer { ServerURL = "http://127.0.0.1:" + peer.Port, Username = @"SITE\viewer", Password = "pw" };
+            server.GetLoginToken();
+            Assert.Equal("TOKEN#abc#", server.AuthToken);
+            Assert.StartsWith("POST /ServerAPI/ServerCommandService.asmx ", peer.Requests[0]);
         }
     }
 
@@ -395,7 +426,7 @@ sealed class VideoServerProcess : IDisposable
 
     public void Dispose()
     {
-        // The sessions close before the server goes: the in-world screen keeps its session open when destroyed.
+        // The sessions close before the server goes.
         MilestoneCameraTexture[] screens = UnityEngine.Object.FindObjectsOfType<MilestoneCameraTexture>();
         Engine.Reset();
         foreach (MilestoneCameraTexture screen in screens)
