@@ -48,6 +48,7 @@ public class CameraSystemSprite : MonoBehaviour
                 MTex.LoadImage(IncomingImage); 
                 
                 UnityEngine.UI.Image RI = gameObject.GetComponent<UnityEngine.UI.Image>();
+                Destroy(RI.sprite);
                 RI.sprite = Sprite.Create(MTex, new Rect(0, 0, MTex.width, MTex.height), new Vector3(0, 0));
 
                 ImageChanged = false;

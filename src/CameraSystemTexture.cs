@@ -160,7 +160,7 @@ public class CameraSystemTexture : MonoBehaviour
 			}
 			else
 			{
-				float diff = Rect.sizeDelta.y - ChangeY;
+				float diff = Rect.sizeDelta.y / ImageAspect - Rect.sizeDelta.x;
 				R.offsetMin = new Vector2 (- (diff / 2), 0);
 				R.offsetMax = new Vector2 ((diff / 2), 0);
 			}

@@ -287,6 +287,35 @@ public class CameraTests : SceneTest
     }
 
     [Fact]
+    public void SpriteDestroysTheSpriteOfTheFrameBefore()
+    {
+        Build("--cameras", "local;" + Data + "/Lobby;30");
+        GameObject go = Scene.Panel("Sprite", Scene.Canvas);
+        Image image = go.AddComponent<Image>();
+        go.AddComponent<CameraSystemSprite>().Feed = CameraSystem.instance.GetFeed("Couldn't Help It");
+        Frames(5);
+        Sprite before = image.sprite;
+        Until(() => image.sprite != before);
+        Frames(1);
+        Assert.True(before == null);
+    }
+
+    [Fact]
+    public void AspectRatioNarrowsAnImageTallerThanThePanel()
+    {
+        Build("--screen", "1920x1080", "--cameras", "local;" + Data + "/Lobby;30");
+        GameObject go = Scene.Panel("Kept", Scene.Canvas);
+        go.AddComponent<RawImage>();
+        CameraSystemTexture kept = go.AddComponent<CameraSystemTexture>();
+        kept.MaintainAspectRatio = true;
+        kept.Feed = CameraSystem.instance.GetFeed("Couldn't Help It");
+        Frames(5);
+        // A 4:3 image at the panel's full height of 1080 is 1440 wide.
+        Assert.Equal(new Vector2(240, 0), ((RectTransform)go.transform).offsetMin);
+        Assert.Equal(new Vector2(-240, 0), ((RectTransform)go.transform).offsetMax);
+    }
+
+    [Fact]
     public void DomainUserAsksTheServerAtItsAddressForItsToken()
     {
         string soap = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><LoginResponse><LoginResult><Token>TOKEN#abc#</Token></LoginResult></LoginResponse></soap:Body></soap:Envelope>";
