@@ -154,7 +154,7 @@ public class LocalImageFeed : MonoBehaviour
 
 	void Update ()
 	{
-		if (Feeders.Count > 0 && (Time.time - LastUpdate) > (1.0f / FPS))
+		if (Feeders.Count > 0 && FileList.Count > 0 && (Time.time - LastUpdate) > (1.0f / FPS))
 		{
 			FileIndex++;
 			if (FileIndex >= FileList.Count)

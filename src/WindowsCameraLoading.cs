@@ -13,12 +13,12 @@ public class WindowsCameraLoading : MonoBehaviour
 	void Start()
 	{
 		Microsoft.Win32.RegistryKey Key = null;
-		// Opened for writing; the machine-wide key wins and the per-user key is used only when it
+		// Opened for reading only; the machine-wide key wins and the per-user key is used only when it
 		// is absent.
-		Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Ixvolix\ARDI-AR", true);
+		Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Ixvolix\ARDI-AR", false);
 		if (Key == null)
 		{
-			Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Ixvolix\ARDI-AR", true);
+			Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Ixvolix\ARDI-AR", false);
 		}
 		if (Key != null)
 		{
