@@ -7,6 +7,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
 using Microsoft.Win32;
 using UnityEngine;
 using UnityEngine.UI;
@@ -246,6 +248,160 @@ public class CameraTests : SceneTest
         }
     }
 
+    [Fact]
+    public void ScreenWithAnIdPastTheCameraListStartsNothingAndKeepsItsCamera()
+    {
+        using (var server = new VideoServerProcess())
+        {
+            Build("--cameras", server.Connection("camera-pass"));
+            MilestoneCameraTexture screen = At<MilestoneCameraTexture>("VideoWall/Screen");
+            Until(() => screen.Session != null);
+            MilestoneCameraTexture spare = GameObject.CreatePrimitive(PrimitiveType.Quad).AddComponent<MilestoneCameraTexture>();
+            spare.Master = screen.Master;
+            screen.ID = 2;
+            Frames(3);
+            Assert.DoesNotContain("OutOfRange", Log.ToString());
+            Assert.Null(spare.Session);
+            Assert.Equal("Loading Bay", At<TextMesh>("VideoWall/Name").text);
+        }
+    }
+
+    [Fact]
+    public void UnreachableCameraShowsTheFailureAndCancelStillCloses()
+    {
+        using (var server = new VideoServerProcess())
+        {
+            Build("--cameras", server.Connection("camera-pass"));
+            Until(() => CameraSystem.instance.Cameras.Count > 0);
+            Scene.Core.GetComponent<MilestoneCameras>().Server.Cameras.First(c => c.Name == "Lobby").Port = AssetServerFixture.FreePort();
+            Run("click Canvas/Toolbar/VideoButton");
+            Frames(1);
+            Commands.Click(CameraButton("Lobby"));
+            Frames(2);
+            Assert.Equal("Connection Failed", At<Text>("Canvas/VideoFeeds/Status").text);
+            Commands.Click(CameraButton("Cancel"));
+            Frames(1);
+            Assert.False(At("Canvas/VideoFeeds").activeSelf);
+            Assert.DoesNotContain("NullReference", Log.ToString());
+        }
+    }
+
+    [Fact]
+    public void SpriteDestroysTheSpriteOfTheFrameBefore()
+    {
+        Build("--cameras", "local;" + Data + "/Lobby;30");
+        GameObject go = Scene.Panel("Sprite", Scene.Canvas);
+        Image image = go.AddComponent<Image>();
+        go.AddComponent<CameraSystemSprite>().Feed = CameraSystem.instance.GetFeed("Couldn't Help It");
+        Frames(5);
+        Sprite before = image.sprite;
+        Until(() => image.sprite != before);
+        Frames(1);
+        Assert.True(before == null);
+    }
+
+    [Fact]
+    public void AspectRatioNarrowsAnImageTallerThanThePanel()
+    {
+        Build("--screen", "1920x1080", "--cameras", "local;" + Data + "/Lobby;30");
+        GameObject go = Scene.Panel("Kept", Scene.Canvas);
+        go.AddComponent<RawImage>();
+        CameraSystemTexture kept = go.AddComponent<CameraSystemTexture>();
+        kept.MaintainAspectRatio = true;
+        kept.Feed = CameraSystem.instance.GetFeed("Couldn't Help It");
+        Frames(5);
+        // A 4:3 image at the panel's full height of 1080 is 1440 wide.
+        Assert.Equal(new Vector2(240, 0), ((RectTransform)go.transform).offsetMin);
+        Assert.Equal(new Vector2(-240, 0), ((RectTransform)go.transform).offsetMax);
+    }
+
+    [Fact]
+    public void DomainUserAsksTheServerAtItsAddressForItsToken()
+    {
+        string soap = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><LoginResponse><LoginResult><Token>TOKEN#abc#</Token></LoginResult></LoginResponse></soap:Body></soap:Envelope>";
+        using (var peer = new Peer(Ascii("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + soap.Length + "\r\nConnection: close\r\n\r\n" + soap)))
+        {
+            var server = new XProtectServer { ServerURL = "http://127.0.0.1:" + peer.Port, Username = @"SITE\viewer", Password = "pw" };
+            server.GetLoginToken();
+            Assert.Equal("TOKEN#abc#", server.AuthToken);
+            Assert.StartsWith("POST /ServerAPI/ServerCommandService.asmx ", peer.Requests[0]);
+        }
+    }
+
+    [Fact]
+    public void ConnectCarriesTheUserAndPasswordAsGiven()
+    {
+        using (var peer = new Peer(ConnectReply))
+        {
+            XProtectCamera camera = Camera(peer.Port);
+            camera.Parent.Username = "R&D viewer";
+            camera.Parent.Password = "<p&w>";
+            camera.StartSession().Close();
+            var call = new XmlDocument();
+            call.LoadXml(peer.Requests[0]);
+            Assert.Equal("R&D viewer", call.GetElementsByTagName("username")[0].InnerText);
+            Assert.Equal("<p&w>", call.GetElementsByTagName("password")[0].InnerText);
+        }
+    }
+
+    [Fact]
+    public void StatusPackageSetsTheSessionStatusAndTheFrameAfterItIsRead()
+    {
+        byte[] status = Ascii("<?xml version=\"1.0\"?><livepackage><status><statusitem id=\"1\" value=\"1\" description=\"Live feed started\"/>"
+            + "<statusitem id=\"2\" value=\"0\"/><statusitem id=\"3\" value=\"1\"/></status></livepackage>\r\n\r\n");
+        var got = new List<byte[]>();
+        using (var peer = new Peer(ConnectReply, status.Concat(Frame("Content-length", new byte[] { 0xFF, 0xD8, 1 })).ToArray()))
+        {
+            XProtectCamSession session = Camera(peer.Port).StartSession();
+            session.SetCallback(f => { lock (got) got.Add(f.ImageData); });
+            session.StartLive();
+            Until(() => { lock (got) return got.Count > 0; });
+            session.Close();
+            Assert.Equal("Live feed started / Recording", session.SessionStatus);
+        }
+    }
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("ImageRes")]
+    [InlineData("ImageResponse\r\nContent-length: 9\r\n\r\nJPEG")]
+    public void ServerClosingTheConnectionEndsTheSession(string afterLive)
+    {
+        byte[][] answers = afterLive == null ? new[] { new byte[0] } : new[] { ConnectReply, Ascii(afterLive) };
+        using (var peer = new Peer(true, answers))
+        {
+            Assert.True(Task.Run(() => { XProtectCamSession s = Camera(peer.Port).StartSession(); if (afterLive != null) s.StartLive(); }).Wait(5000));
+            Until(() => Log.ToString().Contains("Camera Thread Terminated - " + new EndOfStreamException().Message));
+        }
+    }
+
+    [Fact]
+    public void HistoryRequestsWithinASecondWaitForTheNewestAndItsFrameCarriesItsTimes()
+    {
+        var t = new DateTime(2023, 11, 14, 22, 13, 20, DateTimeKind.Utc);
+        byte[] frame = Ascii("ImageResponse\r\nPrev: 1700000003000\r\nCurrent: 1700000004000\r\nNext: 1700000005000\r\nContent-length: 2\r\n\r\nJP\r\n\r\n");
+        var got = new List<DateTime>();
+        using (var peer = new Peer(ConnectReply, new byte[0], frame))
+        {
+            CameraFeed feed = new MilestoneCameraWrapper(Camera(peer.Port)).GetFeed();
+            for (int i = 1; i <= 3; i++) feed.FrameAt(t.AddSeconds(i), null);
+            Frames(1, 1.5f);
+            feed.FrameAt(t.AddSeconds(4), (data, from, to) => { lock (got) got.AddRange(new[] { from, to }); });
+            Until(() => { lock (got) return got.Count == 2; });
+            Assert.Contains("<time>1700000001000</time>", peer.Requests[1]);
+            Assert.Contains("<time>1700000004000</time>", peer.Requests[2]);
+            Assert.Equal(new[] { t.AddSeconds(3), t.AddSeconds(5) }, got);
+            feed.Close();
+        }
+    }
+
+    static readonly byte[] ConnectReply = Ascii("<?xml version=\"1.0\"?><methodresponse><connected>yes</connected></methodresponse>\r\n\r\n");
+
+    static XProtectCamera Camera(int port)
+    {
+        return new XProtectCamera { Name = "Door", Guid = "g1", Host = "127.0.0.1", Port = port, Parent = new XProtectServer { Username = "viewer", Password = "pw" } };
+    }
+
     static GameObject CameraButton(string label)
     {
         return At("Canvas/VideoFeeds/Cameras/Scroller/Content").GetComponentsInChildren<Text>().First(t => t.text == label).transform.parent.gameObject;
@@ -299,7 +455,7 @@ sealed class VideoServerProcess : IDisposable
 
     public void Dispose()
     {
-        // The sessions close before the server goes: the in-world screen keeps its session open when destroyed.
+        // The sessions close before the server goes.
         MilestoneCameraTexture[] screens = UnityEngine.Object.FindObjectsOfType<MilestoneCameraTexture>();
         Engine.Reset();
         foreach (MilestoneCameraTexture screen in screens)
@@ -318,7 +474,10 @@ sealed class Peer : IDisposable
 
     public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
-    public Peer(params byte[][] answers)
+    public Peer(params byte[][] answers) : this(false, answers) { }
+
+    /// <summary>With close, the peer closes the connection after its last answer.</summary>
+    public Peer(bool close, params byte[][] answers)
     {
         listener.Start();
         new Thread(() =>
@@ -337,6 +496,7 @@ sealed class Peer : IDisposable
                 lock (Requests) Requests.Add(request.ToString());
                 s.Write(answer, 0, answer.Length);
             }
+            if (close) client.Close();
         }) { IsBackground = true }.Start();
     }
 
