@@ -6,12 +6,17 @@ using UnityEngine;
 public class rulesystem : ScriptStep {
     public string On = "yes";
 
+    // The object as last found, since GameObject.Find does not see it while it is hidden.
+    static GameObject Rules;
+
     public override void Begin()
     {
 
-        // GameObject.Find only sees active objects, so once hidden it can't be found to switch
-        // back on.
+        // GameObject.Find only sees active objects, so a hidden one is the one found before.
         GameObject Go = GameObject.Find("Plant Rules");
+        if (Go == null)
+            Go = Rules;
+        Rules = Go;
 
         if (Go != null)
         {

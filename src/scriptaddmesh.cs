@@ -97,7 +97,7 @@ public class scriptaddmesh : ScriptStep {
 				// the bounds.
 				Vector3 RectMin = ScriptStep.ParseVector3(MinMaxRect[0]) * ScriptAddonAttach.WorldScale  / 10;
 				Vector3 RectMax = ScriptStep.ParseVector3(MinMaxRect[1]) * ScriptAddonAttach.WorldScale / 10;
-				RectBounds = new Bounds();
+				RectBounds = new Bounds(RectMin, Vector3.zero);
 				RectBounds.Encapsulate(RectMin);
 				RectBounds.Encapsulate(RectMax);
 				// Multiplying the centre back by 10 undoes the divide, e.g. corners 0,0,0 and
@@ -108,7 +108,7 @@ public class scriptaddmesh : ScriptStep {
 
 			if(!this.Found){
 				Found = new ScriptAddonAttach.Attachable();
-				if(Name == string.Empty){
+				if(string.IsNullOrEmpty(Name)){
 					Found.Name = nameid;
 				}else{
 					Found.Name = Name;

@@ -11,7 +11,7 @@ public class scriptaddshape : ScriptStep {
 	public string AttachTo;
 	public string Color;
 	public string Name;
-	public string Extrude;
+	public string Extrude = "0";
 	public string Texture;
 	public string Transparent = "false";
 	public string TopAndBottom = "true";
@@ -32,6 +32,7 @@ public class scriptaddshape : ScriptStep {
 		
 		Debug.Log("Begin Adding Shape");		
 		if (Shape == null) {
+			Finished();
 			return;
 		}
 		// Lowercasing here means "Polygon" and "POLYGON" both select the polygon path below.
@@ -42,10 +43,11 @@ public class scriptaddshape : ScriptStep {
 		Vector3 vMid = Vector3.zero;
 		if ((Shape != null) && (Shape != "polygon")) {
 			Debug.Log("Getting Shape Primitive");
-			// GetShape returns null for an unknown name, so the Debug.Log on the next line would
-			// throw before the null check further down is reached.
+			// GetShape returns null for an unknown name, which the null check further down skips.
 			theObject = GetShape(Shape);
-			Debug.Log("Shape gotten "+theObject.name);
+			if (theObject != null) {
+				Debug.Log("Shape gotten "+theObject.name);
+			}
 		}
 		else if ((Shape != null) && (Shape == "polygon")) {
 			bool bTab = BoolActive(TopAndBottom);
@@ -124,17 +126,18 @@ public class scriptaddshape : ScriptStep {
 					}
 				}
 			}
-			// An "empty" shape has no MeshRenderer, so GetComponent returns null here and the
-			// assignment throws.
-			theObject.GetComponent<MeshRenderer>().material = meshMaterial;
+			// An "empty" shape has no MeshRenderer, and so no material.
+			if (theObject.GetComponent<MeshRenderer>() != null) {
+				theObject.GetComponent<MeshRenderer>().material = meshMaterial;
+			}
 		}
 		
 		
 		
 		
-		// Without a texture the step ends at once; otherwise it stays running and OnUpdate polls
-		// the download.
-		if (Texture == null) {
+		// Without a texture, or a renderer to show it on, the step ends at once; otherwise it stays
+		// running and OnUpdate polls the download.
+		if (Texture == null || theObject == null || theObject.GetComponent<MeshRenderer>() == null) {
 			Finished();
 		}
 		else {
@@ -258,8 +261,7 @@ public class scriptaddshape : ScriptStep {
 			Vector3 vLast = vertList[0];
 			float uStart = 0;
 			
-			// Extrude must be set for polygons: the side walls read the top ring, and a missing
-			// value throws here.
+			// Without an Extrude value the polygon is flat: the top ring lies on the bottom one.
 			float uDivide = 1.0f/float.Parse(Extrude);
 			for (int i = 0; i < numPoints; i++) {
 				int temppoint;

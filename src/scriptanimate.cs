@@ -114,6 +114,8 @@ public class scriptanimate : ScriptStep {
 			// The scale end time is stored in TotalTimePos, where a later position set overwrites
 			// it.
 			TotalTimePos = GetTotalTime(ScFrames);
+			// The attachable's scale offset when it has one, else the object's own scale.
+			CurrentScale = AttachObject.ScaleOffset != Vector3.zero ? AttachObject.ScaleOffset : AttachObject.Object.transform.localScale;
 		}
 		if (PositionFrames != string.Empty) {
 			//This is where parsing and ordering should be done (so uses less CPU)
@@ -170,8 +172,6 @@ public class scriptanimate : ScriptStep {
 			TimeLeft = ScFrames[CurrentFrameScale].TimeOffset - LastOffsetScale;
 			
 			ScalePerc = ScaleElapsed / TimeLeft;
-			// CurrentScale starts at zero rather than the object's scale, so the first scale key
-			// grows from zero.
 			AttachObject.ScaleOffset = Vector3.Lerp(CurrentScale, ScFrames[CurrentFrameScale].Value * ScriptAddonAttach.WorldScale, ScalePerc);
 			if (ScalePerc >= 1.0f) {
 				CurrentScale = ScFrames[CurrentFrameScale].Value * ScriptAddonAttach.WorldScale;

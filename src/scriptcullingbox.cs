@@ -13,8 +13,6 @@ public class scriptcullingbox : ScriptStep {
 		//Work out scale, center and position of cube
 		float sX, sZ, sY;
 		
-		GameObject testCube = GameObject.CreatePrimitive(PrimitiveType.Cube);
-		testCube.name = "TESTCUBE";
 		Vector3 vPos = Vector3.zero;
 		string[] Dims = Dimensions.Split(new char[] {','});
 		Vector2 v1 = ParseVector2(Dims[0]+","+Dims[1]);

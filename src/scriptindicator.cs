@@ -45,7 +45,8 @@ public class scriptindicator : ScriptStep {
 
 
 		bool Create=false;
-		// AtName is built here, but the lookup below matches on Name alone.
+		// An unnamed indicator is named AtName, e.g. "-3" on marker 3, so a later unnamed one does
+		// not match it below.
 		string AtName=Name+"-"+MarkerIS;
 		ScriptAddonAttach.Attachable ExistingAttach=null;
 		foreach (ScriptAddonAttach.Attachable At in ScriptAddonAttach.Instance.Attachables) {
@@ -79,7 +80,7 @@ public class scriptindicator : ScriptStep {
 				Base="BubbleIndicatorBottom";
 				break;
 			}
-			ExistingAttach.Name=Name;
+			ExistingAttach.Name=(Name==string.Empty)?AtName:Name;
 			GameObject tAn=(GameObject)Resources.Load("ScriptSystem/Indicators/2D/"+Base);
 			if (tAn==null) {
 				Debug.LogError("Indicator object not found - please check your Resources folder");
@@ -125,6 +126,7 @@ public class scriptindicator : ScriptStep {
 			cvec=new Vector3(float.Parse(spl[0]),float.Parse(spl[1]),float.Parse(spl[2]));
 		}
 		catch {
+			cvec=Vector3.one;
 		}
 
 		Image [] im=An.GetComponentsInChildren<Image>();

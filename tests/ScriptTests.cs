@@ -142,6 +142,34 @@ public class ScriptTests : SceneTest
         Near(new Vector3(5, 1, 0), ball.position);
     }
 
+    [Theory]
+    [InlineData("<addshape/>")]
+    [InlineData("<addshape shape=\"cone\" texture=\"t.png\"/>")]
+    [InlineData("<addshape shape=\"empty\" name=\"E\" texture=\"t.png\"/>")]
+    [InlineData("<addshape shape=\"polygon\" name=\"P\" points=\"0 0,1 0,0 1\"/>")]
+    public void AddShapeWithoutAShapeOrARendererOrAHeightEndsAndTheScriptWithIt(string step)
+    {
+        File.WriteAllBytes(Path.Combine(Dir, "t.png"), new Texture2D(4, 2).EncodeToPNG());
+        Script(step);
+        Until(() => Log.ToString().Contains("Closing UI..."));
+        Assert.DoesNotContain("Trouble Running Script", Log.ToString());
+    }
+
+    [Fact]
+    public void AddMeshFitsItsRectAndUnnamedMeshesAndIndicatorsEachKeepTheirOwn()
+    {
+        File.WriteAllText(Path.Combine(Dir, "tri.obj"), Obj);
+        Script("<addmesh file=\"tri.obj\" target=\"!2\" rect=\"2,0,2 4,0,4\"/><block/><addmesh file=\"tri.obj\" target=\"!3\"/>" +
+            "<indicator text=\"A\" target=\"!4\"/><indicator text=\"B\" target=\"!5\"/><animate target=\"-5\" positionframes=\"1000,1,0,0\"/>");
+        Until(() => ScriptAddonAttach.Instance.Attachables.Any(x => x.MarkerID == 3));
+        ScriptAddonAttach.Attachable a = Attached("-2");
+        Near(new Vector3(3, 0, 3), a.Offset);
+        Near(new Vector3(0.2f, 0, 0.2f), a.Object.transform.localScale);
+        Assert.Equal(3, Attached("-3").MarkerID);
+        Assert.Equal("A", Attached("-4").Object.GetComponentInChildren<Text>(true).text);
+        Assert.Equal("B", Attached("-5").Object.GetComponentInChildren<Text>(true).text);
+    }
+
     [Fact]
     public void TriangulatorCoversAConcavePolygonWithItsOwnWinding()
     {
@@ -213,7 +241,7 @@ public class ScriptTests : SceneTest
         ScriptAddonAttach.Attachable a = Attached("Ind");
         Frames(15);
         Near(new Vector3(1, 0, 0), a.Offset);
-        Near(new Vector3(1, 1, 1), a.ScaleOffset);
+        Near(new Vector3(1.5f, 1.5f, 1.5f), a.ScaleOffset);
         Frames(15);
         Near(new Vector3(2, 2, 2), a.ScaleOffset);
         Frames(15);
@@ -228,6 +256,7 @@ public class ScriptTests : SceneTest
     public void CullingStepsSwitchTheMarkerToManualCullingUntilCleanup()
     {
         Script("<cullingbox/><animate target=\"CullingBox\" positionframes=\"1,0,0,10\"/>");
+        Assert.Null(GameObject.Find("TESTCUBE"));
         ScriptAddonAttach.Attachable a = Attached("CullingBox");
         Assert.Equal(1, a.MarkerID);
         Near(new Vector3(0, 0, 10), a.Offset);
@@ -263,6 +292,8 @@ public class ScriptTests : SceneTest
             Near(pump.transform.position, shaft.transform.position);
             Near(new Vector3(1, 3, 2), GameObject.Find("Pump2").transform.position);
             Assert.False(At("Plant Rules").activeSelf);
+            Script("<rulesystem on=\"yes\"/>");
+            Assert.True(At("Plant Rules").activeSelf);
             Assert.Equal(0.5f, ScriptAddonAttach.WorldScale);
             Assert.Contains("Ind successfully removed", Log.ToString());
             Assert.Contains("Failed to remove: Nope", Log.ToString());
