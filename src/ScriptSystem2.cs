@@ -253,9 +253,10 @@ public class ScriptSystem2 : MonoBehaviour
     }
 
     /// <summary>
-    /// A name without "//" is treated as a local path. Backslashes become '/', and the name gets a
-    /// "file///" prefix. Example: "C:\s\a.xml" becomes "file///C:/s/a.xml" with Folder
-    /// "file///C:/s". Resources fetched later resolve against Folder.
+    /// A name without "//" is treated as a local path, relative to the working folder if it is not
+    /// absolute. Backslashes become '/', and the full path gets a "file:///" prefix. Example:
+    /// "C:\s\a.xml" becomes "file:///C:/s/a.xml" with Folder "file:///C:/s", and "/s/a.xml" becomes
+    /// "file:///s/a.xml". Resources fetched later resolve against Folder.
     /// </summary>
     public static ScriptSystem2 RunFile(GameObject GO, string Filename)
     {
@@ -267,7 +268,7 @@ public class ScriptSystem2 : MonoBehaviour
         if (Indx == -1)
         {
             Type = "file";
-            newFN += Type + "///" + Filename.Replace("\\", "/");
+            newFN += Type + ":///" + System.IO.Path.GetFullPath(Filename).Replace("\\", "/").TrimStart('/');
         }
         else
         {
@@ -975,6 +976,8 @@ public class ScriptSystem2 : MonoBehaviour
     /// </summary>
     public void Stop()
     {
+        // RunScript and the downloads end here, so nothing runs on with the steps cleaned up below.
+        StopAllCoroutines();
 
         foreach (ScriptStep S in Steps)
         {
@@ -1001,6 +1004,8 @@ public class ScriptSystem2 : MonoBehaviour
 
         UI.CloseAll();
         Steps.Clear();
+        WaitingOn.Clear();
+        isPlaying = false;
 
 
     }
@@ -1054,9 +1059,9 @@ public class ScriptSystem2 : MonoBehaviour
         if (UI == null)
             UI = DataCore.GetCore().GetComponent<ScriptSystemNewUI>();
         UI.ActiveScript = this;
-        foreach (ScriptStep S in Steps)
+        for (CurrentStep = 0; CurrentStep < Steps.Count; CurrentStep++)
         {
-            ScriptStep Current = S;
+            ScriptStep Current = Steps[CurrentStep];
 
             bool Skip = false;
             foreach (ScriptStep SS in SkipSteps)
@@ -1196,9 +1201,12 @@ public class ScriptSystem2 : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The step runs next, after the one running now.
+    /// </summary>
     public void InsertStep(ScriptStep Step)
     {
-        Steps.Insert(CurrentStep - 1, Step);
+        Steps.Insert(CurrentStep + 1, Step);
     }
 
 }

@@ -348,6 +348,23 @@ public class ScriptTests : SceneTest
     }
 
     [Fact]
+    public void AStepInsertedWhileTheScriptWaitsRunsNextAndStopEndsTheRun()
+    {
+        ScriptSystem2 s = Script("<indicator name=\"Ind\"/><animate target=\"Ind\" positionframes=\"1,1,0,0\"/><block/><addshape shape=\"cube\" name=\"B\"/>");
+        s.InsertStep(new scriptaddshape { Shape = "cube", Name = "Late" });
+        Until(() => GameObject.Find("B") != null);
+        Assert.NotNull(GameObject.Find("Late"));
+
+        s = Script("<indicator name=\"Ind2\"/><animate target=\"Ind2\" positionframes=\"1,1,1,0\"/><block/><addshape shape=\"cube\" name=\"C\"/>");
+        ScriptAddonAttach.Attachable a = Attached("Ind2");
+        s.Stop();
+        Frames(40);
+        Near(new Vector3(1, 0, 0), a.Offset);
+        Assert.False(s.Playing);
+        Assert.DoesNotContain("Exception", Log.ToString());
+    }
+
+    [Fact]
     public void CancelPanelStopsTheScriptOfTheLostItem()
     {
         Script("<indicator name=\"Ind\"/><animate target=\"Ind\" positionframes=\"10,1,0,0\"/>");

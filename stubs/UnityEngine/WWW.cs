@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine namespace): WWW downloads. http(s) goes through HttpWebRequest,
-// local files through file:// (and the "file///" form); the download runs off the main thread and isDone
-// turns true on a later frame.
+// local files through file://; the download runs off the main thread and isDone turns true on a later frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,7 +48,7 @@ namespace UnityEngine
             try
             {
                 string lower = url.ToLowerInvariant();
-                if (lower.StartsWith("file://") || lower.StartsWith("file///"))
+                if (lower.StartsWith("file://"))
                     data = File.ReadAllBytes(Uri.UnescapeDataString(url.Substring(7)));
                 else
                     data = Download();
