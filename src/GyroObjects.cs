@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -89,7 +90,7 @@ public class GyroObjects : MonoBehaviour
             var item = node.Attributes.GetNamedItem("orientation");
             if (item != null)
             {
-                MarkerMountingAngle = float.Parse(item.Value);
+                MarkerMountingAngle = float.Parse(item.Value, CultureInfo.InvariantCulture);
             }
 
 
@@ -114,7 +115,7 @@ public class GyroObjects : MonoBehaviour
                 if (ChildNode.Name == "position")
                 {
                     string[] SplitInfo = ChildNode.InnerText.Split(',');
-                    vo.Position = new Vector3(float.Parse(SplitInfo[0].Trim()), float.Parse(SplitInfo[2].Trim()), float.Parse(SplitInfo[1].Trim()));
+                    vo.Position = new Vector3(float.Parse(SplitInfo[0].Trim(), CultureInfo.InvariantCulture), float.Parse(SplitInfo[2].Trim(), CultureInfo.InvariantCulture), float.Parse(SplitInfo[1].Trim(), CultureInfo.InvariantCulture));
                 }
             }
             Objects.Add(vo);
@@ -140,7 +141,7 @@ public class GyroObjects : MonoBehaviour
         vo.Name = Name;
         vo.Description = Description;
         string[] SplitInfo = Position.Split(',');
-        vo.Position = new Vector3(float.Parse(SplitInfo[2].Trim()), float.Parse(SplitInfo[1].Trim()), float.Parse(SplitInfo[0].Trim()));
+        vo.Position = new Vector3(float.Parse(SplitInfo[2].Trim(), CultureInfo.InvariantCulture), float.Parse(SplitInfo[1].Trim(), CultureInfo.InvariantCulture), float.Parse(SplitInfo[0].Trim(), CultureInfo.InvariantCulture));
 
         Instance.Objects.Add(vo);
         Instance.Refresh();
@@ -290,7 +291,10 @@ public class GyroObjects : MonoBehaviour
             Debug.Log("Gyroscope Not Found");
             return;
         }
-        NoGyroUI.SetActive(false);
+        if (NoGyroUI != null)
+        {
+            NoGyroUI.SetActive(false);
+        }
         CompassBase.SetActive(true);
         CompassReference.SetActive(true);
         BaseRotation = GetRotation();
@@ -308,7 +312,10 @@ public class GyroObjects : MonoBehaviour
             Destroy(go);
         }
         CreatedItems.Clear();
-        NoGyroUI.SetActive(false);
+        if (NoGyroUI != null)
+        {
+            NoGyroUI.SetActive(false);
+        }
         CompassBase.SetActive(false);
         CompassReference.SetActive(false);
         POI.gameObject.SetActive(false);
@@ -346,6 +353,11 @@ public class GyroObjects : MonoBehaviour
 
     private void Start()
     {
+        // OnEnable may have run it already; the engine's own call then leaves the setup as it is.
+        if (Initialised)
+        {
+            return;
+        }
         if (ParentScript != null)
         {
             RunFromScript = true;

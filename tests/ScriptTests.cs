@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -441,6 +442,39 @@ public class ScriptTests : SceneTest
         Assert.Equal(180, strip.anchoredPosition.x, 1);
         Assert.False(gyro.InfoImage.gameObject.activeSelf);
         Until(() => gyro.Objects.Count == 1);
+    }
+
+    [Fact]
+    public void GyroPointsReadDotDecimalsInAnyLocaleAndAGyroViewSetsUpOnceWithOrWithoutANotice()
+    {
+        File.WriteAllText(Path.Combine(Dir, "assets", "GyroPoints.xml"), "<points><marker orientation=\"90\"/><point name=\"Tank\" position=\"0,2.5,0\"/></points>");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try { Build(); } finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        Assert.Equal(new Vector3(0, 0, 2.5f), GyroObjects.Instance.Objects[0].Position);
+
+        GameObject go = At("Gyro");
+        go.SetActive(false);
+        go.GetComponent<GyroObjects>().NoGyroUI = null;
+        go.GetComponent<GyroObjects>().PositionOffset = new Vector3(1, 0, 0);
+        GameObject copy = UnityEngine.Object.Instantiate(go);
+        copy.SetActive(true);
+        Frames(2);
+        Near(new Vector3(0, 0, -1), copy.GetComponent<GyroObjects>().PositionOffset);
+        Assert.True(At("Canvas/Compass").activeSelf);
+        copy.SetActive(false);
+        Assert.False(At("Canvas/Compass").activeSelf);
+    }
+
+    [Fact]
+    public void AGyroPointStepShowsTheHiddenGyroView()
+    {
+        GameObject go = At("Gyro");
+        go.SetActive(false);
+        GyroObjects.Instance = null;
+        Script("<gyroobject name=\"Gate\" position=\"1,2,3\"/><animate target=\"x\"/>");
+        Assert.True(go.activeSelf);
+        Assert.Equal("Gate", GyroObjects.Instance.Objects.Last().Name);
     }
 
     [Fact]
