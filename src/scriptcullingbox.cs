@@ -13,6 +13,10 @@ public class scriptcullingbox : ScriptStep {
 		//Work out scale, center and position of cube
 		float sX, sZ, sY;
 		
+		GameObject testCube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		testCube.name = "TESTCUBE";
+		// Nothing uses the test cube, so it goes at once rather than staying at the origin.
+		Object.Destroy(testCube);
 		Vector3 vPos = Vector3.zero;
 		string[] Dims = Dimensions.Split(new char[] {','});
 		Vector2 v1 = ParseVector2(Dims[0]+","+Dims[1]);

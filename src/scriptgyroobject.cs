@@ -11,8 +11,8 @@ public class scriptgyroobject : ScriptStep {
 		base.Begin();
 		//Check if the gyroobjects exists, and is setup
 		if (GyroObjects.Instance == null) {
-			// FindObjectOfType skips inactive objects, and the gyro view may be hidden until now.
-			GyroObjects gyro = Resources.FindObjectsOfTypeAll<GyroObjects>()[0];
+			// The gyro view may be hidden until now, so inactive objects are searched too.
+			GyroObjects gyro = GameObject.FindObjectOfType<GyroObjects>(true);
 			gyro.ParentScript = Parent;
 			gyro.gameObject.SetActive(true);
 			gyro.enabled = true;

@@ -311,12 +311,6 @@ namespace UnityEngine
         public static Object Load(string path) { return Engine.LoadResource(path); }
         public static T Load<T>(string path) where T : Object { return Engine.LoadResource(path) as T; }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
-
-        /// <summary>The components of type T on every object, active or not, enabled or not.</summary>
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object
-        {
-            return Engine.Roots.ToArray().SelectMany(r => r.SelfAndDescendants(true)).SelectMany(g => g.components.OfType<T>()).ToArray();
-        }
     }
 
     public static class PlayerPrefs

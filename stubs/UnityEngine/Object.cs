@@ -77,21 +77,21 @@ namespace UnityEngine
             return Cloner.CloneAsset(original);
         }
 
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+        public static T FindObjectOfType<T>(bool includeInactive = false) where T : Object { return (T)FindObjectsOfType(typeof(T), includeInactive).FirstOrDefault(); }
 
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 
-        public static Object[] FindObjectsOfType(Type type)
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)
         {
             var found = new List<Object>();
             foreach (GameObject root in Engine.Roots.ToArray())
-                foreach (GameObject go in root.SelfAndDescendants(false))
+                foreach (GameObject go in root.SelfAndDescendants(includeInactive))
                 {
                     if (type.IsAssignableFrom(typeof(GameObject))) found.Add(go);
                     foreach (Component c in go.components)
-                        if (type.IsInstanceOfType(c) && (!(c is Behaviour) || ((Behaviour)c).enabled)) found.Add(c);
+                        if (type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour) || ((Behaviour)c).enabled)) found.Add(c);
                 }
             return found.ToArray();
         }
