@@ -45,7 +45,7 @@ public class ScriptStep
     public static float ParseFloat(string S, string BindPoint = "", MonoBehaviour MB = null, string BindField = "")
     {
         float F;
-        return float.TryParse(S, out F) ? F : 0;
+        return float.TryParse(S, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out F) ? F : 0;
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Xml;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Static helpers for reading attribute strings and finding scene objects. Every parser returns a
@@ -63,8 +64,8 @@ public static class ScriptStepUtils
         try
         {
             if (SPl.Length > 3)
-                return new Color(float.Parse(SPl[0]), float.Parse(SPl[1]), float.Parse(SPl[2]), float.Parse(SPl[3]));
-            return new Color(float.Parse(SPl[0]), float.Parse(SPl[1]), float.Parse(SPl[2]), 1.0f);
+                return new Color(float.Parse(SPl[0], CultureInfo.InvariantCulture), float.Parse(SPl[1], CultureInfo.InvariantCulture), float.Parse(SPl[2], CultureInfo.InvariantCulture), float.Parse(SPl[3], CultureInfo.InvariantCulture));
+            return new Color(float.Parse(SPl[0], CultureInfo.InvariantCulture), float.Parse(SPl[1], CultureInfo.InvariantCulture), float.Parse(SPl[2], CultureInfo.InvariantCulture), 1.0f);
 
         }
         catch
@@ -116,7 +117,7 @@ public static class ScriptStepUtils
         try
         {
             string[] Dimensions = S.Split(',');
-            Vector3 Ret = new Vector3(float.Parse(Dimensions[0]), float.Parse(Dimensions[1]), float.Parse(Dimensions[2]));
+            Vector3 Ret = new Vector3(float.Parse(Dimensions[0], CultureInfo.InvariantCulture), float.Parse(Dimensions[1], CultureInfo.InvariantCulture), float.Parse(Dimensions[2], CultureInfo.InvariantCulture));
             return Ret;
         }
         catch
@@ -133,7 +134,7 @@ public static class ScriptStepUtils
         try
         {
             string[] Dimensions = S.Split(',');
-            Vector3 Ret = new Vector3(float.Parse(Dimensions[0]), float.Parse(Dimensions[1]));
+            Vector3 Ret = new Vector3(float.Parse(Dimensions[0], CultureInfo.InvariantCulture), float.Parse(Dimensions[1], CultureInfo.InvariantCulture));
             return (Vector2)Ret;
         }
         catch
@@ -150,7 +151,7 @@ public static class ScriptStepUtils
         try
         {
             string[] Dimensions = S.Split(',');
-            Vector3 Ret = new Vector3(float.Parse(Dimensions[0]), float.Parse(Dimensions[2]), float.Parse(Dimensions[1]));
+            Vector3 Ret = new Vector3(float.Parse(Dimensions[0], CultureInfo.InvariantCulture), float.Parse(Dimensions[2], CultureInfo.InvariantCulture), float.Parse(Dimensions[1], CultureInfo.InvariantCulture));
             return Ret;
         }
         catch
@@ -572,10 +573,10 @@ public class ScriptSystem2 : MonoBehaviour
                                             switch (FI.FieldType.Name)
                                             {
                                                 case "Single":
-                                                    FI.SetValue(O, float.Parse(Att.InnerText));
+                                                    FI.SetValue(O, float.Parse(Att.InnerText, CultureInfo.InvariantCulture));
                                                     break;
                                                 case "Double":
-                                                    FI.SetValue(O, double.Parse(Att.InnerText));
+                                                    FI.SetValue(O, double.Parse(Att.InnerText, CultureInfo.InvariantCulture));
                                                     break;
                                                 case "Int32":
                                                     FI.SetValue(O, int.Parse(Att.InnerText));
@@ -666,10 +667,10 @@ public class ScriptSystem2 : MonoBehaviour
                                                 switch (FI.FieldType.Name)
                                                 {
                                                     case "Single":
-                                                        FI.SetValue(Od, float.Parse(Att.InnerText));
+                                                        FI.SetValue(Od, float.Parse(Att.InnerText, CultureInfo.InvariantCulture));
                                                         break;
                                                     case "Double":
-                                                        FI.SetValue(Od, double.Parse(Att.InnerText));
+                                                        FI.SetValue(Od, double.Parse(Att.InnerText, CultureInfo.InvariantCulture));
                                                         break;
                                                     case "Int32":
                                                         FI.SetValue(Od, int.Parse(Att.InnerText));
@@ -775,10 +776,10 @@ public class ScriptSystem2 : MonoBehaviour
                                 switch (FI.FieldType.Name)
                                 {
                                     case "Single":
-                                        FI.SetValue(O1, float.Parse(Att.InnerText));
+                                        FI.SetValue(O1, float.Parse(Att.InnerText, CultureInfo.InvariantCulture));
                                         break;
                                     case "Double":
-                                        FI.SetValue(O1, double.Parse(Att.InnerText));
+                                        FI.SetValue(O1, double.Parse(Att.InnerText, CultureInfo.InvariantCulture));
                                         break;
                                     case "Int32":
                                         FI.SetValue(O1, int.Parse(Att.InnerText));

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 public class scriptaddbeacon : ScriptStep {
 
@@ -65,16 +66,16 @@ public class scriptaddbeacon : ScriptStep {
                 Color TheColor = new Color();
                 if(ColorMap.Length == 4)
                 {
-                    TheColor.r = float.Parse(ColorMap[0]);
-                    TheColor.g = float.Parse(ColorMap[1]);
-                    TheColor.b = float.Parse(ColorMap[2]);
-                    TheColor.a = float.Parse(ColorMap[3]);
+                    TheColor.r = float.Parse(ColorMap[0], CultureInfo.InvariantCulture);
+                    TheColor.g = float.Parse(ColorMap[1], CultureInfo.InvariantCulture);
+                    TheColor.b = float.Parse(ColorMap[2], CultureInfo.InvariantCulture);
+                    TheColor.a = float.Parse(ColorMap[3], CultureInfo.InvariantCulture);
                 }
                 else if(ColorMap.Length == 3)
                 {
-                    TheColor.r = float.Parse(ColorMap[0]);
-                    TheColor.g = float.Parse(ColorMap[1]);
-                    TheColor.b = float.Parse(ColorMap[2]);
+                    TheColor.r = float.Parse(ColorMap[0], CultureInfo.InvariantCulture);
+                    TheColor.g = float.Parse(ColorMap[1], CultureInfo.InvariantCulture);
+                    TheColor.b = float.Parse(ColorMap[2], CultureInfo.InvariantCulture);
                     TheColor.a = 0.1f;
                 }
 

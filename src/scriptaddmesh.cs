@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 /// <summary>
 /// Loads a downloaded OBJ or FBX model and attaches it to a marker as a persistent object.
@@ -89,7 +90,7 @@ public class scriptaddmesh : ScriptStep {
 			Vector3 WorldOffset = Vector3.zero;
 			if(Rect == string.Empty){
 				string[] OffXYZ = Offset.Split(',');
-	            WorldOffset = new Vector3(float.Parse(OffXYZ[0]), float.Parse(OffXYZ[1]), float.Parse(OffXYZ[2]));
+	            WorldOffset = new Vector3(float.Parse(OffXYZ[0], CultureInfo.InvariantCulture), float.Parse(OffXYZ[1], CultureInfo.InvariantCulture), float.Parse(OffXYZ[2], CultureInfo.InvariantCulture));
 	            WorldOffset *= ScriptAddonAttach.WorldScale;
 			}else{
 				string[] MinMaxRect = Rect.Split(new char[]{' '});
@@ -218,12 +219,12 @@ public class scriptaddmesh : ScriptStep {
                         // Fewer than three values leave the colour white.
                         if (SplitCols.Length > 2)
                         {
-                            r = float.Parse(SplitCols[0]);
-                            g = float.Parse(SplitCols[1]);
-                            b = float.Parse(SplitCols[2]);
+                            r = float.Parse(SplitCols[0], CultureInfo.InvariantCulture);
+                            g = float.Parse(SplitCols[1], CultureInfo.InvariantCulture);
+                            b = float.Parse(SplitCols[2], CultureInfo.InvariantCulture);
                             if (SplitCols.Length > 3)
                             {
-                                a = float.Parse(SplitCols[3]);
+                                a = float.Parse(SplitCols[3], CultureInfo.InvariantCulture);
                             }
                             else
                             {
@@ -262,7 +263,7 @@ public class scriptaddmesh : ScriptStep {
 					// Rotation is reset first so the Euler angles are applied from identity.
 					NewAnchor.Object.transform.rotation = Quaternion.identity;
 					
-					OffsetAngle = new Vector3( float.Parse(theRotation[0]),float.Parse(theRotation[1]),float.Parse(theRotation[2]) );
+					OffsetAngle = new Vector3( float.Parse(theRotation[0], CultureInfo.InvariantCulture),float.Parse(theRotation[1], CultureInfo.InvariantCulture),float.Parse(theRotation[2], CultureInfo.InvariantCulture) );
 					NewAnchor.Object.transform.localRotation = Quaternion.Euler(OffsetAngle);
 					NewAnchor.Object.SetActive(true);
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 /// <summary>
 /// Creates a primitive or an extruded polygon mesh from string fields, optionally parents it,
 /// positions, names and colours it, then optionally downloads a texture before finishing.
@@ -75,7 +76,7 @@ public class scriptaddshape : ScriptStep {
 						string[] Pos = Position.Split(new char[] {','});
 						// Position must be "x,y,z"; fewer than three parts throws IndexOutOfRange
 						// and non-numbers throw FormatException.
-						vPosition = new Vector3(float.Parse(Pos[0]), float.Parse(Pos[1]), float.Parse(Pos[2]));
+						vPosition = new Vector3(float.Parse(Pos[0], CultureInfo.InvariantCulture), float.Parse(Pos[1], CultureInfo.InvariantCulture), float.Parse(Pos[2], CultureInfo.InvariantCulture));
 						theObject.transform.localPosition = vPosition;
 					}
 				}
@@ -83,7 +84,7 @@ public class scriptaddshape : ScriptStep {
 				if (Position != null) {
 					Debug.Log("Position being set");
 					string[] Pos = Position.Split(new char[] {','});
-					vPosition = new Vector3(float.Parse(Pos[0]), float.Parse(Pos[1]), float.Parse(Pos[2]));
+					vPosition = new Vector3(float.Parse(Pos[0], CultureInfo.InvariantCulture), float.Parse(Pos[1], CultureInfo.InvariantCulture), float.Parse(Pos[2], CultureInfo.InvariantCulture));
 					theObject.transform.position = vPosition; 				
 				}
 			}
@@ -113,11 +114,11 @@ public class scriptaddshape : ScriptStep {
 				string[] tC = Color.Split(new char[] {','});
 				// Fewer than three parts leaves the material at its shader default colour.
 				if (tC.Length > 2) {
-					tR = float.Parse(tC[0]); 
-					tG = float.Parse(tC[1]);
-					tB = float.Parse(tC[2]);
+					tR = float.Parse(tC[0], CultureInfo.InvariantCulture); 
+					tG = float.Parse(tC[1], CultureInfo.InvariantCulture);
+					tB = float.Parse(tC[2], CultureInfo.InvariantCulture);
 					if (tC.Length > 3) {
-						tA = float.Parse(tC[3]);
+						tA = float.Parse(tC[3], CultureInfo.InvariantCulture);
 					}
 					if (BoolActive(Transparent)) {
 						meshMaterial.SetColor("_TintColor", new Color(tR, tG, tB, tA));
@@ -211,8 +212,8 @@ public class scriptaddshape : ScriptStep {
 			List<Vector2> vecList = new List<Vector2>();
 			for (int i = 0; i < sPoints.Length; i++) {
 				string[] tC = sPoints[i].Split(new char[] {' '});
-				vertList.Add(new Vector3(float.Parse(tC[0]), 0, float.Parse(tC[1])));
-				vecList.Add(new Vector2(float.Parse(tC[0]), float.Parse(tC[1])));
+				vertList.Add(new Vector3(float.Parse(tC[0], CultureInfo.InvariantCulture), 0, float.Parse(tC[1], CultureInfo.InvariantCulture)));
+				vecList.Add(new Vector2(float.Parse(tC[0], CultureInfo.InvariantCulture), float.Parse(tC[1], CultureInfo.InvariantCulture)));
 				// Bottom ring UVs step by half a unit per point, so the fourth point gets u = 1.5.
 				uvList.Add(new Vector2(i/2f, 0));
 			}
@@ -220,12 +221,12 @@ public class scriptaddshape : ScriptStep {
 			
 			//If we use extrude, we need to go and make some more points
 			if (Extrude != null) {
-				float fExtrude = float.Parse(Extrude);
+				float fExtrude = float.Parse(Extrude, CultureInfo.InvariantCulture);
 				for (int i = 0; i < sPoints.Length; i++) {
 					string[] tC = sPoints[i].Split(' ');
 					// The top ring repeats the points at height Extrude, so vertex i+numPoints
 					// sits directly above vertex i.
-					vertList.Add(new Vector3(float.Parse(tC[0]), fExtrude, float.Parse(tC[1])));
+					vertList.Add(new Vector3(float.Parse(tC[0], CultureInfo.InvariantCulture), fExtrude, float.Parse(tC[1], CultureInfo.InvariantCulture)));
 					uvList.Add(new Vector2(i/2f, 1));
 				}	
 			}
@@ -262,7 +263,7 @@ public class scriptaddshape : ScriptStep {
 			float uStart = 0;
 			
 			// Without an Extrude value the polygon is flat: the top ring lies on the bottom one.
-			float uDivide = 1.0f/float.Parse(Extrude);
+			float uDivide = 1.0f/float.Parse(Extrude, CultureInfo.InvariantCulture);
 			for (int i = 0; i < numPoints; i++) {
 				int temppoint;
 				temppoint = i+1;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 /// <summary>
 /// Moves, rotates and scales a named attachable through timed keyframes, each channel interpolating
 /// from its previous keyframe to the next.
@@ -60,8 +61,8 @@ public class scriptanimate : ScriptStep {
 			}
 			string[] kFrames = sPart.Split(',');
 			Keyframe kFrame = new Keyframe();
-			kFrame.TimeOffset = float.Parse(kFrames[0]);
-			kFrame.Value = new Vector3(float.Parse(kFrames[1]), float.Parse(kFrames[2]), float.Parse(kFrames[3]));
+			kFrame.TimeOffset = float.Parse(kFrames[0], CultureInfo.InvariantCulture);
+			kFrame.Value = new Vector3(float.Parse(kFrames[1], CultureInfo.InvariantCulture), float.Parse(kFrames[2], CultureInfo.InvariantCulture), float.Parse(kFrames[3], CultureInfo.InvariantCulture));
 			switch (type) {
 			case Keyframe.KeyframeType.position :
 				//Add and sort the position keyframes

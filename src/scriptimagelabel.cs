@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 /// <summary>
 /// Shows a downloaded image on a quad attached to a marker, reusing any attachable with the same
 /// Name.
@@ -70,14 +71,14 @@ public class scriptimagelabel : ScriptStep {
 		// Rect gives two corners; the label is centred between them and sized to their span.
 		if (Rect != string.Empty) {
 			Pos = Rect.Split(new char[] {','});
-			V1 = new Vector2(float.Parse(Pos[0]),float.Parse(Pos[1]));
-			V2 = new Vector2(float.Parse(Pos[2]),float.Parse(Pos[3]));
+			V1 = new Vector2(float.Parse(Pos[0], CultureInfo.InvariantCulture),float.Parse(Pos[1], CultureInfo.InvariantCulture));
+			V2 = new Vector2(float.Parse(Pos[2], CultureInfo.InvariantCulture),float.Parse(Pos[3], CultureInfo.InvariantCulture));
 			Mid = (V1 + V2)/2.0f;
 			relPos = new Vector3(Mid.x, Mid.y, 0);
 		}
 		else {
 			Pos = Offset.Split(new char[] {','});
-			relPos = new Vector3(float.Parse(Pos[0]), float.Parse(Pos[1]), float.Parse(Pos[2]));
+			relPos = new Vector3(float.Parse(Pos[0], CultureInfo.InvariantCulture), float.Parse(Pos[1], CultureInfo.InvariantCulture), float.Parse(Pos[2], CultureInfo.InvariantCulture));
 		}
 		if (!Existing) {
 			ExistAttachment = new ScriptAddonAttach.Attachable();
@@ -94,7 +95,7 @@ public class scriptimagelabel : ScriptStep {
 		Pos = Facing.Split(new char[] {','});
 		//We're going to generally be facing -z
 		goImageObject.transform.rotation = Quaternion.identity;
-		OffsetAngle = new Vector3(float.Parse(Pos[0]),float.Parse(Pos[1]),float.Parse(Pos[2]));
+		OffsetAngle = new Vector3(float.Parse(Pos[0], CultureInfo.InvariantCulture),float.Parse(Pos[1], CultureInfo.InvariantCulture),float.Parse(Pos[2], CultureInfo.InvariantCulture));
 		// Adding 180 to the facing yaw turns the quad round, so its front faces the other way.
 		OffsetAngle.y+=180;
 		goImageObject.transform.localRotation = Quaternion.Euler(OffsetAngle);
@@ -133,7 +134,7 @@ public class scriptimagelabel : ScriptStep {
 		if (Colour != string.Empty) {
 			try {
 				Pos = Colour.Split(new char[] {','});
-				TintColour = new Color(float.Parse(Pos[0]),float.Parse(Pos[1]),float.Parse(Pos[2]));
+				TintColour = new Color(float.Parse(Pos[0], CultureInfo.InvariantCulture),float.Parse(Pos[1], CultureInfo.InvariantCulture),float.Parse(Pos[2], CultureInfo.InvariantCulture));
 			}
 			catch {
 			}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using System.Globalization;
 
 
 public class scriptindicator : ScriptStep {
@@ -61,7 +62,7 @@ public class scriptindicator : ScriptStep {
 		// Position offset by vector
 		string [] spl=Offset.Split(',');
 		// Offset must hold three comma-separated floats, or float.Parse throws.
-		Vector3 cvec=new Vector3(float.Parse(spl[0]),float.Parse(spl[1]),float.Parse(spl[2]));
+		Vector3 cvec=new Vector3(float.Parse(spl[0], CultureInfo.InvariantCulture),float.Parse(spl[1], CultureInfo.InvariantCulture),float.Parse(spl[2], CultureInfo.InvariantCulture));
 		if (!Create) {
 			// Need to create/clone from prefab and see if we can attach
 			ExistingAttach=new ScriptAddonAttach.Attachable();
@@ -100,13 +101,13 @@ public class scriptindicator : ScriptStep {
 		// Facing offset by angle
 		spl=Facing.Split(',');
 		An.transform.rotation=Quaternion.identity;
-		OffsetAngle=new Vector3(float.Parse(spl[0]),float.Parse(spl[1]),float.Parse(spl[2]));
+		OffsetAngle=new Vector3(float.Parse(spl[0], CultureInfo.InvariantCulture),float.Parse(spl[1], CultureInfo.InvariantCulture),float.Parse(spl[2], CultureInfo.InvariantCulture));
 		An.transform.localRotation=Quaternion.Euler(OffsetAngle);
 		An.SetActive(true);
 		float sci=1;
 		// A Scale that fails to parse keeps 1.
 		try {
-			sci=float.Parse(Scale);
+			sci=float.Parse(Scale, CultureInfo.InvariantCulture);
 		}
 		catch {
 			// 1
@@ -123,7 +124,7 @@ public class scriptindicator : ScriptStep {
 		// Text color
 		try {
 			spl=Colour.Split(',');
-			cvec=new Vector3(float.Parse(spl[0]),float.Parse(spl[1]),float.Parse(spl[2]));
+			cvec=new Vector3(float.Parse(spl[0], CultureInfo.InvariantCulture),float.Parse(spl[1], CultureInfo.InvariantCulture),float.Parse(spl[2], CultureInfo.InvariantCulture));
 		}
 		catch {
 			cvec=Vector3.one;

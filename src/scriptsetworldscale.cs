@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Script step that sets the world scale to the reciprocal of Scale, so "34" gives about 0.0294.
@@ -16,7 +17,7 @@ public class scriptsetworldscale : ScriptStep
         {
             // A value that fails to parse only logs an error, and the step still finishes. "0"
             // parses and gives an infinite scale.
-            float NewScale = float.Parse(Scale);
+            float NewScale = float.Parse(Scale, CultureInfo.InvariantCulture);
             ScriptAddonAttach.WorldScale = 1f/NewScale ;
         } catch
         {

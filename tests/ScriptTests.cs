@@ -257,6 +257,7 @@ public class ScriptTests : SceneTest
     public void CullingStepsSwitchTheMarkerToManualCullingUntilCleanup()
     {
         Script("<cullingbox/><animate target=\"CullingBox\" positionframes=\"1,0,0,10\"/>");
+        Frames(1);
         Assert.Null(GameObject.Find("TESTCUBE"));
         ScriptAddonAttach.Attachable a = Attached("CullingBox");
         Assert.Equal(1, a.MarkerID);
@@ -464,6 +465,23 @@ public class ScriptTests : SceneTest
         Assert.True(At("Canvas/Compass").activeSelf);
         copy.SetActive(false);
         Assert.False(At("Canvas/Compass").activeSelf);
+    }
+
+    [Fact]
+    public void AStepsDecimalsReadTheSameInAnyLocale()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Script("<setworldscale scale=\"2.5\"/>");
+            Assert.Equal(0.4f, ScriptAddonAttach.WorldScale);
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+            ScriptAddonAttach.WorldScale = 1;
+        }
     }
 
     [Fact]
