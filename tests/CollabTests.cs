@@ -178,6 +178,17 @@ public class CollabTests : TeamTest
         return new byte[] { (byte)(type >> 8), (byte)type, 0, 0, (byte)(b.Length >> 8), (byte)b.Length }.Concat(b).ToArray();
     }
 
+    // A listener on a free port stands in for the collaboration server; the binary client connects to it.
+    TcpListener Listen()
+    {
+        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        Site(((IPEndPoint)server.LocalEndpoint).Port);
+        Connect("binary");
+        Until(() => server.Pending());
+        return server;
+    }
+
     static byte[] ReadFrame(Stream s)
     {
         var reader = new BinaryReader(s);
@@ -188,11 +199,7 @@ public class CollabTests : TeamTest
     [Fact]
     public void PacketsAreFramedBothWaysAndTheServersEventsShowInTheListAndChat()
     {
-        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-        server.Start();
-        Site(((IPEndPoint)server.LocalEndpoint).Port);
-        Connect("binary");
-        Until(() => server.Pending());
+        TcpListener server = Listen();
         using (TcpClient client = server.AcceptTcpClient())
         {
             Stream s = client.GetStream();
@@ -220,11 +227,7 @@ public class CollabTests : TeamTest
     [Fact]
     public void PacketsThatAreNotReadAreSkippedWholeWhenTheyComeInPiecesOrAreLarge()
     {
-        TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-        server.Start();
-        Site(((IPEndPoint)server.LocalEndpoint).Port);
-        Connect("binary");
-        Until(() => server.Pending());
+        TcpListener server = Listen();
         using (TcpClient client = server.AcceptTcpClient())
         {
             Stream s = client.GetStream();
