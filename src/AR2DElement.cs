@@ -49,7 +49,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
     Dictionary<string, SharedVariable> VariableNames = new Dictionary<string, SharedVariable>();
     List<string> DontAnimate = new List<string>();
 
-    List<PropertyObject> POb = new List<PropertyObject>();
+    List<PropertyObject> PropertyRows = new List<PropertyObject>();
 
     /// <summary>
     /// Replaces any previous spinner and clears the overlay's children. LockWhenLoaded is reset, so
@@ -309,7 +309,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
         string[] Bits = Value.Split('|');
         ARDIServer S = DataCore.GetCore().GetComponent<ARDIServer>();
 
-        foreach (PropertyObject P in POb)
+        foreach (PropertyObject P in PropertyRows)
         {
             if (P.ID == pid && P.Type == "TEXT")
             {
@@ -339,8 +339,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
                 string[] V = Value.Split('>');
                 if (V[0] == ARDIID.ToString())
                 {
-                    int ppID = int.Parse(V[1]);
-                    ApplyPropertyChange(ppID, V[2]);
+                    int PropID = int.Parse(V[1]);
+                    ApplyPropertyChange(PropID, V[2]);
                     return true;
                 }
             }
@@ -557,8 +557,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
     private void ShowMultipleTargets(GameObject Base, ARTagInfo Inf, int Marker, int ID, string Name, string Desc, XmlNode PN)
     {
         // The template button is hidden and cloned for each entry.
-        GameObject PrioB = GetTemplateObject(Base, "Button");
-        PrioB.SetActive(false);
+        GameObject ButtonTemplate = GetTemplateObject(Base, "Button");
+        ButtonTemplate.SetActive(false);
 
         GameObject Deets = GetTemplateObject(Base, "Details");
 
@@ -790,7 +790,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
             // One button per remaining entry, each 35 units below the previous one, starting at y
             // 0 and x 10. Each button rescans with the entry's ID.
-            GameObject New = Instantiate<GameObject>(PrioB);
+            GameObject New = Instantiate<GameObject>(ButtonTemplate);
 
             if (New == null)
                 Debug.LogError("Failed to create an instance!");
@@ -871,12 +871,12 @@ public class AR2DElement : MonoBehaviour, IAR2D
                         continue;
 
                     // Every attributed property is expected to carry a "name" attribute.
-                    string Name2 = X.Attributes.GetNamedItem("name").Value;
+                    string PropName = X.Attributes.GetNamedItem("name").Value;
                     XmlNode typeN = X.Attributes.GetNamedItem("type");
                     if (typeN != null)
                     {
 
-                        if ((typeN.Value == "TAG") || (Name2 == "Equipment Tag"))
+                        if ((typeN.Value == "TAG") || (PropName == "Equipment Tag"))
                         {
                             ETag = GetXml(X, "text");
                         }
@@ -1170,7 +1170,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
         // bindings and its property rows fresh.
         VariableNames.Clear();
         DontAnimate.Clear();
-        POb.Clear();
+        PropertyRows.Clear();
 
         Dictionary<string, GameObject> Tmplt = new Dictionary<string, GameObject>();
 
@@ -1198,7 +1198,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                         continue;
                     try
                     {
-                        string Name2 = X.Attributes.GetNamedItem("name").Value;
+                        string PropName = X.Attributes.GetNamedItem("name").Value;
                         XmlNode typeN = X.Attributes.GetNamedItem("type");
                         if (typeN != null)
                         {
@@ -1208,7 +1208,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                                 numProps++;
                             if (typeN.Value == "STATE")
                                 numProps++;
-                            if ((typeN.Value == "TAG") || (Name2 == "Equipment Tag"))
+                            if ((typeN.Value == "TAG") || (PropName == "Equipment Tag"))
                             {
                                 SubHeading = GetXml(X, "text");
                             }
@@ -1354,11 +1354,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
         if (rdyProps == 0)
         {
 
-            foreach (XmlNode SNIPP in Doc)
+            foreach (XmlNode Nd in Doc)
             {
-                if (SNIPP.Name == "relationships")
+                if (Nd.Name == "relationships")
                 {
-                    foreach (XmlNode X in SNIPP.ChildNodes)
+                    foreach (XmlNode X in Nd.ChildNodes)
                     {
                         if (X.Attributes["name"].Value == "Location")
                         {
@@ -1791,7 +1791,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                 string PName = X.Attributes["name"].Value;
                 try
                 {
-                    POb.Add(new PropertyObject(int.Parse(X.Attributes["id"].Value), PName, typeN.Value, New));
+                    PropertyRows.Add(new PropertyObject(int.Parse(X.Attributes["id"].Value), PName, typeN.Value, New));
                 }
                 catch
                 {
@@ -1873,7 +1873,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                     // Every MEASUREMENT is expected to have a measurement child. Only those whose
                     // child carries a "node" attribute get a live binding, pin and trend link.
                     XmlNode MeasNode = GetXmlNode(X, "measurement");
-                    XmlNode MeasNode2 = MeasNode.Attributes.GetNamedItem("node");
+                    XmlNode NodeAttr = MeasNode.Attributes.GetNamedItem("node");
 
                     GameObject InfoBut = GetTemplateObject(New, "InfoButton");
                     URLButton InfoURL = InfoBut.GetComponent<URLButton>();
@@ -1885,7 +1885,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                     GameObject PinBut = GetTemplateObject(New, "PinButton");
                     PinBut.SetActive(false);
 
-                    if (MeasNode2 != null)
+                    if (NodeAttr != null)
                     {
                         SharedVariable SV = B.AddComponent<SharedVariable>();
                         SV.Name = X.Attributes["name"].Value;
@@ -1920,7 +1920,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                             // source, and the pin button reuses it. Dictionary.Add throws on a
                             // duplicate key, so a second row with the same key lands in the catch:
                             // its pin and info buttons stay hidden and it is not registered again.
-                            string codeName = X.Attributes["source"].Value + ":" + X.Attributes["id"].Value + ":" + MeasNode2.Value;
+                            string codeName = X.Attributes["source"].Value + ":" + X.Attributes["id"].Value + ":" + NodeAttr.Value;
                             VariableNames.Add(codeName, SV);
                             PinThis P = PinBut.GetComponent<PinThis>();
                             P.PropertyName = PName;
@@ -1969,10 +1969,10 @@ public class AR2DElement : MonoBehaviour, IAR2D
                         _NewText.color = Color.yellow;
 
                     XmlNode MeasNode = GetXmlNode(X, "state");
-                    XmlNode MeasNode2 = MeasNode.Attributes.GetNamedItem("node");
+                    XmlNode NodeAttr = MeasNode.Attributes.GetNamedItem("node");
                     GetTemplateObject(New, "PinButton").SetActive(false);
 
-                    if (MeasNode2 != null)
+                    if (NodeAttr != null)
                     {
                         SharedVariable SV = B.AddComponent<SharedVariable>();
                         SV.Name = X.Attributes["name"].Value;
@@ -2020,13 +2020,13 @@ public class AR2DElement : MonoBehaviour, IAR2D
                         // not parse, or the lookup throws, the defaults stay.
                         try
                         {
-                            PropertyDisplay BPLst = DataCore.GetCore().GetComponent<PropertyDisplay>();
+                            PropertyDisplay Display = DataCore.GetCore().GetComponent<PropertyDisplay>();
                             
-                            int pidz = int.Parse(X.Attributes["id"].Value);
+                            int PropID = int.Parse(X.Attributes["id"].Value);
 
-                            foreach (PropertyDisplay.Digital DB in BPLst.Digitals)
+                            foreach (PropertyDisplay.Digital DB in Display.Digitals)
                             {
-                                if (DB.ID == pidz)
+                                if (DB.ID == PropID)
                                 {
                                     onCol = DB.Zero;
                                     offCol = DB.One;
@@ -2047,7 +2047,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                         
                         try
                         {
-                            string codeName = X.Attributes["source"].Value + ":" + X.Attributes["id"].Value + ":" + MeasNode2.Value;
+                            string codeName = X.Attributes["source"].Value + ":" + X.Attributes["id"].Value + ":" + NodeAttr.Value;
                             VariableNames.Add(codeName, SV);
                             DontAnimate.Add(codeName);
                             PinThis P = PinBut.GetComponent<PinThis>();
@@ -2091,9 +2091,9 @@ public class AR2DElement : MonoBehaviour, IAR2D
                     InfoBut.SetActive(false);
 
                     XmlNode MeasNode = GetXmlNode(X, "text");
-                    XmlNode MeasNode2 = MeasNode.Attributes.GetNamedItem("node");
+                    XmlNode NodeAttr = MeasNode.Attributes.GetNamedItem("node");
 
-                    if (MeasNode2 != null)
+                    if (NodeAttr != null)
                     {
                         SharedVariable SV = B.AddComponent<SharedVariable>();
                         SV.Name = X.Attributes["name"].Value;
@@ -2125,7 +2125,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         try
                         {
-                            string codeName = X.Attributes["source"].Value + ":" + X.Attributes["id"].Value + ":" + MeasNode2.Value;
+                            string codeName = X.Attributes["source"].Value + ":" + X.Attributes["id"].Value + ":" + NodeAttr.Value;
                             VariableNames.Add(codeName, SV);
                             DontAnimate.Add(codeName);
                             PinThis P = PinBut.GetComponent<PinThis>();
@@ -2163,17 +2163,17 @@ public class AR2DElement : MonoBehaviour, IAR2D
                     // The enum field is a "^"-separated list of "key=label" or "lo-hi=label"
                     // entries. A single key is matched by exact string equality.
                     string[] Bits = mEnum.Split('^');
-                    foreach (string Bitses in Bits)
+                    foreach (string Entry in Bits)
                     {
-                        string[] minNBits = Bitses.Split('=');
-                        if (minNBits.Length > 1)
+                        string[] KeyAndLabel = Entry.Split('=');
+                        if (KeyAndLabel.Length > 1)
                         {
-                            string[] minNBits2 = minNBits[0].Split('-');
-                            if (minNBits2.Length == 1)
+                            string[] KeyRange = KeyAndLabel[0].Split('-');
+                            if (KeyRange.Length == 1)
                             {
-                                if (mValue == minNBits2[0])
+                                if (mValue == KeyRange[0])
                                 {
-                                    mValue = minNBits[1];
+                                    mValue = KeyAndLabel[1];
                                 }
                             }
                             else
@@ -2182,11 +2182,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
                                 // Example: "1-3=Run" with value "2" shows Run, and with "3" or
                                 // "10" does not. A range bound that does not parse as an int
                                 // throws out of ShowInfo.
-                                for (int i = int.Parse(minNBits2[0]); i < int.Parse(minNBits2[1]); i++)
+                                for (int i = int.Parse(KeyRange[0]); i < int.Parse(KeyRange[1]); i++)
                                 {
                                     if (mValue == i.ToString())
                                     {
-                                        mValue = minNBits[1];
+                                        mValue = KeyAndLabel[1];
                                     }
                                 }
                             }
@@ -2201,10 +2201,10 @@ public class AR2DElement : MonoBehaviour, IAR2D
                     PinBut.SetActive(false);
 
                     XmlNode MeasNode = GetXmlNode(X, "value");
-                    XmlNode MeasNode2 = MeasNode.Attributes.GetNamedItem("node");
+                    XmlNode NodeAttr = MeasNode.Attributes.GetNamedItem("node");
 
 
-                    if (MeasNode2 != null)
+                    if (NodeAttr != null)
                     {
                         SharedVariable SV = B.AddComponent<SharedVariable>();
                         SV.Name = X.Attributes["name"].Value;
@@ -2223,26 +2223,26 @@ public class AR2DElement : MonoBehaviour, IAR2D
                             // key or range upper bound. Example: "0=Off^1-3=Run" gives
                             // "|0=Off|1=Run|2=Run" with Maximum 3. Any parse failure leaves Format
                             // at "{0}".
-                            foreach (string Bitses in Bits)
+                            foreach (string Entry in Bits)
                             {
-                                string[] minNBits = Bitses.Split('=');
-                                if (minNBits.Length > 1)
+                                string[] KeyAndLabel = Entry.Split('=');
+                                if (KeyAndLabel.Length > 1)
                                 {
-                                    string[] minNBits2 = minNBits[0].Split('-');
-                                    if (minNBits2.Length == 1)
+                                    string[] KeyRange = KeyAndLabel[0].Split('-');
+                                    if (KeyRange.Length == 1)
                                     {
 
-                                        formatSpec += "|" + minNBits2[0] + "=" + minNBits[1];
-                                        int intVal = int.Parse(minNBits2[0]);
+                                        formatSpec += "|" + KeyRange[0] + "=" + KeyAndLabel[1];
+                                        int intVal = int.Parse(KeyRange[0]);
                                         if (intVal > SV.Maximum)
                                             SV.Maximum = intVal;
                                     }
                                     else
                                     {
-                                        for (int i = int.Parse(minNBits2[0]); i < int.Parse(minNBits2[1]); i++)
+                                        for (int i = int.Parse(KeyRange[0]); i < int.Parse(KeyRange[1]); i++)
                                         {
-                                            formatSpec += "|" + i.ToString() + "=" + minNBits[1];
-                                            int intVal = int.Parse(minNBits2[1]);
+                                            formatSpec += "|" + i.ToString() + "=" + KeyAndLabel[1];
+                                            int intVal = int.Parse(KeyRange[1]);
                                             if (intVal > SV.Maximum)
                                                 SV.Maximum = intVal;
                                         }
@@ -2273,7 +2273,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                         r.ToUpdate = _NewText;
                         try
                         {
-                            string codeName = X.Attributes["source"].Value + ":" + X.Attributes["id"].Value + ":" + MeasNode2.Value;
+                            string codeName = X.Attributes["source"].Value + ":" + X.Attributes["id"].Value + ":" + NodeAttr.Value;
                             VariableNames.Add(codeName, SV);
                             DontAnimate.Add(codeName);
                             PinThis P = PinBut.GetComponent<PinThis>();
@@ -2313,10 +2313,10 @@ public class AR2DElement : MonoBehaviour, IAR2D
                     PinBut.SetActive(false);
 
                     XmlNode MeasNode = GetXmlNode(X, "value");
-                    XmlNode MeasNode2 = MeasNode.Attributes.GetNamedItem("node");
+                    XmlNode NodeAttr = MeasNode.Attributes.GetNamedItem("node");
 
 
-                    if (MeasNode2 != null)
+                    if (NodeAttr != null)
                     {
                         SharedVariable SV = B.AddComponent<SharedVariable>();
                         SV.Name = X.Attributes["name"].Value;
@@ -2494,7 +2494,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                     try
                     {
-                        POb.Add(new PropertyObject(int.Parse(X.Attributes["id"].Value), pn_Name, typeN.Value, New));
+                        PropertyRows.Add(new PropertyObject(int.Parse(X.Attributes["id"].Value), pn_Name, typeN.Value, New));
                     }
                     catch
                     {
@@ -2600,13 +2600,13 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         FieldName = GetTemplateObject(New, "URLButton");
 
-                        string advance = GetXml(X, "address");
+                        string Address = GetXml(X, "address");
 
                         // Addresses starting with "/" are server-relative. The address must be
                         // non-empty, or indexing its first character throws.
-                        if (advance[0] == '/')
+                        if (Address[0] == '/')
                         {
-                            if (advance.Contains("/s/"))
+                            if (Address.Contains("/s/"))
                             {
 
                                 string webURL_n = Srv.WebURL;
@@ -2615,25 +2615,25 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                                 if (stN != -1)
                                 {
-                                    advance = "http://" + webURL_n.Substring(0, stN) + advance;
+                                    Address = "http://" + webURL_n.Substring(0, stN) + Address;
                                 }
                                 else
                                 {
-                                    advance = "http://" + webURL_n + advance;
+                                    Address = "http://" + webURL_n + Address;
                                 }
                             }
                             else
                             {
-                                advance = "http://" + Srv.WebURL + advance;
+                                Address = "http://" + Srv.WebURL + Address;
                             }
                         }
 
                         URLButton U = FieldName.GetComponent<URLButton>();
-                        U.URL = advance;
+                        U.URL = Address;
 
                         FieldName = GetTemplateObject(New, "FieldName");
                         U = FieldName.GetComponent<URLButton>();
-                        U.URL = advance;
+                        U.URL = Address;
                     }
 
                     if (PropType == "WARNINGS")
@@ -2649,23 +2649,23 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         foreach (string s in warning_icons)
                         {
-                            GameObject Accord = Instantiate<GameObject>(Indicator);
-                            Accord.transform.SetParent(Indicator.transform.parent, false);
-                            RectTransform AccordRect = Accord.GetComponent<RectTransform>();
-                            AccordRect.anchoredPosition = new Vector2(Src.anchoredPosition.x + deltax, Src.anchoredPosition.y);
-                            string darth = Srv.WebServerURL;
-                            int whereID = darth.IndexOf("/s/");
-                            if (whereID != -1)
+                            GameObject Icon = Instantiate<GameObject>(Indicator);
+                            Icon.transform.SetParent(Indicator.transform.parent, false);
+                            RectTransform IconRect = Icon.GetComponent<RectTransform>();
+                            IconRect.anchoredPosition = new Vector2(Src.anchoredPosition.x + deltax, Src.anchoredPosition.y);
+                            string ServerBase = Srv.WebServerURL;
+                            int SiteStart = ServerBase.IndexOf("/s/");
+                            if (SiteStart != -1)
                             {
-                                darth = darth.Substring(0, whereID);
+                                ServerBase = ServerBase.Substring(0, SiteStart);
                             }
-                            if (darth[0] != 'h' || darth[1] != 't')
-                                darth = "http://" + darth;
-                            Debug.Log("Grabbing " + darth + "/media/warnings/" + s + ".png");
-                            ExternalTextureLoader.Add(Accord.GetComponent<Image>(), darth + "/media/warnings/" + s + ".png");
+                            if (ServerBase[0] != 'h' || ServerBase[1] != 't')
+                                ServerBase = "http://" + ServerBase;
+                            Debug.Log("Grabbing " + ServerBase + "/media/warnings/" + s + ".png");
+                            ExternalTextureLoader.Add(Icon.GetComponent<Image>(), ServerBase + "/media/warnings/" + s + ".png");
                             deltax += 75;
-                            Accord.SetActive(true);
-                            URLButton Url = Accord.GetComponent<URLButton>();
+                            Icon.SetActive(true);
+                            URLButton Url = Icon.GetComponent<URLButton>();
                             // Spaces in the icon name are escaped for the link target only, not
                             // for the image fetch above.
                             Url.URL = "http://" + Srv.WebURL + "/media/warnings/" + s.Replace(" ", "%20");
@@ -2769,11 +2769,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
         // list.
         UIVMan.Initialise();
 
-        foreach (XmlNode SNIPP in Doc.ChildNodes)
+        foreach (XmlNode Nd in Doc.ChildNodes)
         {
-            if (SNIPP.Name == "behaviours")
+            if (Nd.Name == "behaviours")
             {
-                foreach (XmlNode X in SNIPP.ChildNodes)
+                foreach (XmlNode X in Nd.ChildNodes)
                 {
                     if (X.Name == "arpart")
                     {
@@ -2817,10 +2817,10 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         Heading = GetTemplateObject(NP, "FullName");
 
-                        XmlAttribute X4 = null;
+                        XmlAttribute DescAttr = null;
 
-                        X4 = X.Attributes["desc"];
-                        if (X4 == null)
+                        DescAttr = X.Attributes["desc"];
+                        if (DescAttr == null)
                         {
                             Heading.SetActive(false);
                         }
@@ -2888,11 +2888,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
         bool Got = false;
 
-        foreach (XmlNode SNIPP in Doc.ChildNodes)
+        foreach (XmlNode Nd in Doc.ChildNodes)
         {
-            if (SNIPP.Name == "media")
+            if (Nd.Name == "media")
             {
-                foreach (XmlNode X in SNIPP.ChildNodes)
+                foreach (XmlNode X in Nd.ChildNodes)
                 {
                     Got = true;
                     GameObject New = Instantiate<GameObject>(Tmplt["URL"]);
@@ -3065,15 +3065,15 @@ public class AR2DElement : MonoBehaviour, IAR2D
             MultiTagger.MaintainLock(MarkerID, B);
         }
 
-        foreach (XmlNode SNIPP in Doc.ChildNodes)
+        foreach (XmlNode Nd in Doc.ChildNodes)
         {
-            if (SNIPP.Name == "fullname")
+            if (Nd.Name == "fullname")
             {
-                FullName = SNIPP.InnerText;
+                FullName = Nd.InnerText;
             }
-            if (SNIPP.Name == "relationships")
+            if (Nd.Name == "relationships")
             {
-                foreach (XmlNode X in SNIPP.ChildNodes)
+                foreach (XmlNode X in Nd.ChildNodes)
                 {
                     GameObject New = Instantiate<GameObject>(Tmplt["SECTION"]);
                     New.transform.SetParent(Deets.transform);
@@ -3132,7 +3132,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                                 }
                             }
 
-                            string Moi = SN.Attributes["name"].Value;
+                            string RelatedName = SN.Attributes["name"].Value;
 
                             // Upstream rows read "This is <upname>" and downstream rows "This
                             // <downname>", followed by the related asset's name.
@@ -3149,7 +3149,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                             FieldName = GetTemplateObject(New, "RelTo");
                             lblObj = FieldName;
                             lbl = lblObj.GetComponent<Text>();
-                            lbl.text = Moi;
+                            lbl.text = RelatedName;
 
                             RectTransform Rect = New.GetComponent<RectTransform>();
                             // The row height is taken from sizeDelta here, not from the rect as in
