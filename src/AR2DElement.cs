@@ -158,9 +158,6 @@ public class AR2DElement : MonoBehaviour, IAR2D
     public void Refresh(string X)
     {
         Debug.Log("Refreshing AR Instance");
-        bool locked = false;
-        if (MultiTagger.Locked(MarkerID))
-            locked = true;
         CleanObject(Overlay);
         if (X == Mode)
             Mode = "Details";
@@ -254,8 +251,6 @@ public class AR2DElement : MonoBehaviour, IAR2D
             ActiveInfo.ARDIID = ID.ToString();
         ARDIID = ActiveInfo.ARDIID;
 
-        float multiplier = 1.0f;
-
         GameObject Base = Instantiate<GameObject>(T);
 
         Base.transform.localPosition = Vector3.zero;
@@ -307,7 +302,6 @@ public class AR2DElement : MonoBehaviour, IAR2D
     private void ApplyPropertyChange(int pid, string Value)
     {
         string[] Bits = Value.Split('|');
-        ARDIServer S = DataCore.GetCore().GetComponent<ARDIServer>();
 
         foreach (PropertyObject P in PropertyRows)
         {
@@ -337,7 +331,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
             if (Code == "pchange")
             {
                 string[] V = Value.Split('>');
-                if (V[0] == ARDIID.ToString())
+                if (V[0] == ARDIID)
                 {
                     int PropID = int.Parse(V[1]);
                     ApplyPropertyChange(PropID, V[2]);
@@ -359,9 +353,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
     /// </summary>
     void CreateError(string ErrorMessage, string TagID)
     {
-        GameObject T = Error;
-
-        GameObject Base = Instantiate<GameObject>(T);
+        GameObject Base = Instantiate<GameObject>(Error);
         Base.transform.SetParent(Overlay.transform, false);
 
         Base.transform.localPosition = Vector3.zero;
@@ -423,8 +415,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
     IEnumerator RequestMarker(int ID)
     {
-        ARDIServer Srv = null;
-        Srv = DataCore.GetCore().GetComponent<ARDIServer>();
+        ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
 
         string Query = "artag=" + ID.ToString();
 
@@ -476,8 +467,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
     IEnumerator RequestAsset(string ID)
     {
-        ARDIServer Srv = null;
-        Srv = DataCore.GetCore().GetComponent<ARDIServer>();
+        ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
 
         string Query = "asset=" + ID;
 
@@ -802,7 +792,6 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
             GameObject Text = GetTemplateObject(New, "Text");
             Text _Text = Text.GetComponent<Text>();
-            _Text = Text.GetComponent<Text>();
             _Text.text = t_Name;
 
             PerformFakeScan P = New.GetComponent<PerformFakeScan>();
@@ -1078,8 +1067,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
             if (Nd.Name == "zeroenergy")
             {
-                string val = string.Empty;
-                val = Nd.InnerText;
+                string val = Nd.InnerText;
 
                 if (val.ToLower() == "yes")
                 {
@@ -1160,8 +1148,8 @@ public class AR2DElement : MonoBehaviour, IAR2D
         // The scan is recorded before any layout, so it is logged even if a later step throws.
         RecentScans.RegisterScan(Name, ID);
 
-        XmlNode Props = null, Locs = null, Alerts = null;
-        string LocationName = null, Stat = null, ZeroEnergy = null;
+        XmlNode Props = null, Alerts = null;
+        string Stat = null, ZeroEnergy = null;
         string SubHeading = string.Empty;
         string FullName = string.Empty;
         int numProps = 0, rdyProps = 0;
@@ -1300,7 +1288,6 @@ public class AR2DElement : MonoBehaviour, IAR2D
         {
             if (Nd.Name == "secondaries")
             {
-                Locs = Nd;
                 foreach (XmlNode X in Nd.ChildNodes)
                 {
                     if (X.Attributes == null)
@@ -1411,14 +1398,10 @@ public class AR2DElement : MonoBehaviour, IAR2D
             curVer -= UnitSize;
             bool gotHeading = false;
 
-            bool hideIso = true;
             IC.ShowIsolation = true;
 
-            bool foundSettings = true;
             if (Srv.Settings.ContainsKey("isolation") && (Srv.Settings["isolation"] == "disabled"))
             {
-                hideIso = false;
-                foundSettings = false;
                 IC.ShowIsolation = false;
             }
 
@@ -1454,11 +1437,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
             List<MeasurementPoint> MLocs = new List<MeasurementPoint>();
 
-            bool gottenFirst = false;
-            bool secondary = true;
-
-            XmlNode Props2 = Props;
-            foreach (XmlNode X in Props2.ChildNodes)
+            foreach (XmlNode X in Props.ChildNodes)
             {
                 if (X.Attributes == null)
                     continue;
@@ -1471,8 +1450,6 @@ public class AR2DElement : MonoBehaviour, IAR2D
                 XmlNode gnameN = X.Attributes.GetNamedItem("group");
                 if (gnameN != null)
                     gname = gnameN.Value;
-
-                GameObject G = null;
 
                 string PropType = typeN.Value;
 
@@ -1605,7 +1582,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                     // by alerts and every bound property type.
                     if (first)
                     {
-                        DynamicDataUser lUser = B.AddComponent<DynamicDataUser>();
+                        B.AddComponent<DynamicDataUser>();
                         first = false;
                     }
 
@@ -1905,7 +1882,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         if (first)
                         {
-                            DynamicDataUser lUser = B.AddComponent<DynamicDataUser>();
+                            B.AddComponent<DynamicDataUser>();
                             first = false;
                         }
 
@@ -1992,7 +1969,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         if (first)
                         {
-                            DynamicDataUser lUser = B.AddComponent<DynamicDataUser>();
+                            B.AddComponent<DynamicDataUser>();
                             first = false;
                         }
 
@@ -2111,7 +2088,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         if (first)
                         {
-                            DynamicDataUser lUser = B.AddComponent<DynamicDataUser>();
+                            B.AddComponent<DynamicDataUser>();
                             first = false;
                         }
 
@@ -2263,7 +2240,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         if (first)
                         {
-                            DynamicDataUser lUser = B.AddComponent<DynamicDataUser>();
+                            B.AddComponent<DynamicDataUser>();
                             first = false;
                         }
 
@@ -2329,8 +2306,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
                             SV.Maximum = 0;
                             // The variable starts from the displayed lookup text rather than the
                             // raw value, with a plain "{0}" format.
-                            string formatSpec = "{0}";
-                            SV.Format = formatSpec;
+                            SV.Format = "{0}";
                             SV.Value = NM.InnerText;
                         }
                         catch
@@ -2339,7 +2315,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         if (first)
                         {
-                            DynamicDataUser lUser = B.AddComponent<DynamicDataUser>();
+                            B.AddComponent<DynamicDataUser>();
                             first = false;
                         }
 
@@ -2400,15 +2376,13 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
         }
 
-        XmlNode PropNode = Props;
-
         bool gotPHead = false;
 
         // Rows for the general property section. IPADDRESS is looked up under the TEXT template,
         // and the bound kinds handled above are left out.
         List<XmlNode> SortedNodes = new List<XmlNode>();
 
-        foreach (XmlNode X in PropNode.ChildNodes)
+        foreach (XmlNode X in Props.ChildNodes)
         {
             XmlNode typeN = X.Attributes.GetNamedItem("type");
             if (typeN == null)
@@ -2446,8 +2420,6 @@ public class AR2DElement : MonoBehaviour, IAR2D
             if (X.Attributes == null)
                 continue;
             XmlNode typeN = X.Attributes.GetNamedItem("type");
-
-            GameObject G = null;
 
             if (typeN != null)
             {
@@ -2817,9 +2789,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
 
                         Heading = GetTemplateObject(NP, "FullName");
 
-                        XmlAttribute DescAttr = null;
-
-                        DescAttr = X.Attributes["desc"];
+                        XmlAttribute DescAttr = X.Attributes["desc"];
                         if (DescAttr == null)
                         {
                             Heading.SetActive(false);
@@ -3028,7 +2998,6 @@ public class AR2DElement : MonoBehaviour, IAR2D
     {
         GameObject FLayout = B;
         UpdateIconList(Doc, B, ID);
-        ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
 
         Transform Title = GetTemplateObject(FLayout, "Heading").transform;
         Text _Title = Title.gameObject.GetComponent<Text>();
@@ -3142,13 +3111,11 @@ public class AR2DElement : MonoBehaviour, IAR2D
                                 txt = "This " + X.Attributes["downname"].Value;
 
                             FieldName = GetTemplateObject(New, "RelDesc");
-                            lblObj = FieldName;
-                            lbl = lblObj.GetComponent<Text>();
+                            lbl = FieldName.GetComponent<Text>();
                             lbl.text = txt;
 
                             FieldName = GetTemplateObject(New, "RelTo");
-                            lblObj = FieldName;
-                            lbl = lblObj.GetComponent<Text>();
+                            lbl = FieldName.GetComponent<Text>();
                             lbl.text = RelatedName;
 
                             RectTransform Rect = New.GetComponent<RectTransform>();
@@ -3265,9 +3232,7 @@ public class AR2DElement : MonoBehaviour, IAR2D
         /// </summary>
         public int CompareTo(MeasurementPoint other)
         {
-            int R = 0;
-
-            R = Group.CompareTo(other.Group);
+            int R = Group.CompareTo(other.Group);
             if (R != 0)
                 return R;
 
