@@ -32,7 +32,7 @@ public class ARDIServer : MonoBehaviour
 	/// The oldest server version this client works with. OnlyForVersion takes a server that reports no
 	/// version as this one.
 	/// </summary>
-	const string MinimumVersion = "0.9.7";
+	public const string MinimumVersion = "0.9.7";
 
 	public ConnectionStatus Connection = ConnectionStatus.none;
 

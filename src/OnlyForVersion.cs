@@ -8,7 +8,7 @@ public class OnlyForVersion : MonoBehaviour
         ARDIServer Svr = DataCore.GetCore().GetComponent<ARDIServer>();
         if (Svr.Connected)
         {
-            string V = Svr.GetSetting("version", "0.9.7");
+            string V = Svr.GetSetting("version", ARDIServer.MinimumVersion);
 
             // Versions compare part by part as numbers, so "0.10.0" is newer than "0.9.8"; one that
             // does not parse, or a server that is not connected, leaves the object visible.

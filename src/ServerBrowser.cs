@@ -49,9 +49,6 @@ public class ServerBrowser : UITransition
 			}
 		}
 
-		RectTransform SBUtton = ServerButton.GetComponent<RectTransform> ();
-		RectTransform DUtton = DeleteButton.GetComponent<RectTransform> ();
-
 		float SLocation = 0;
 
 		if (RecentAddresses != null) {
@@ -65,16 +62,14 @@ public class ServerBrowser : UITransition
 				string ServerAddress = Server;
 				string[] SSplit = Server.Split('@');
 				if (SSplit.Length > 1) {
-					ServerAddress = SSplit [1];
-					string[] SSplit2 = SSplit[0].Split(':');
-					ServerAddress = SSplit2[0] + "@" + SSplit[1];
+					string[] Credentials = SSplit[0].Split(':');
+					ServerAddress = Credentials[0] + "@" + SSplit[1];
 				}
 				BNTR.transform.GetChild(0).gameObject.GetComponent<Text>().text = ServerAddress;
 				UIServerButton BB = ANewButton.GetComponent<UIServerButton>();
 				BB.ServerURL = Server;
 				ANewButton.SetActive(true);
 
-				BNTR = ADeleteButton.GetComponent<RectTransform> ();
 				BB = ADeleteButton.GetComponent<UIServerButton>();
 				BB.ServerURL = Server;
 				ADeleteButton.SetActive(true);

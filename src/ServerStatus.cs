@@ -54,15 +54,14 @@ public class ServerStatus : UITransition
 		if (string.IsNullOrEmpty (Query.error)) {
 
 			NewVersion.SetActive (false);
-			string xmlQuery = Query.text;
 			XmlDocument xmlD = new XmlDocument ();
 			xmlD.XmlResolver = null;
-			xmlD.LoadXml (xmlQuery);
+			xmlD.LoadXml (Query.text);
 			XmlNodeList xmlItems = xmlD.GetElementsByTagName ("client");
 
 			foreach (XmlNode xmD in xmlItems) {
-				int Count = int.Parse (xmD.Attributes ["build"].Value);
-				if (Count > BuildNo) {
+				int Build = int.Parse (xmD.Attributes ["build"].Value);
+				if (Build > BuildNo) {
 					NewVersion.SetActive (true);
 					URLButton ub = NewVersion.GetComponent<URLButton> ();
 					ub.URL = xmD.InnerText;

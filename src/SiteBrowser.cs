@@ -30,8 +30,6 @@ public class SiteBrowser : UITransition
 			}
 		}
 
-		RectTransform SBUtton = ServerButton.GetComponent<RectTransform> ();
-
 		float SLocation = 0;
 
 		if (Core.SubSites != null) {

@@ -10,7 +10,6 @@ public class UISiteButton : MonoBehaviour
 	{
 		Debug.Log ("Opening Site: " + ServerURL);
 		ARDIServer Core = DataCore.GetCore ().GetComponent<ARDIServer> ();
-		ARDIServer.Service S = Core.Services.Find (x => x.Name == "videofeed");
 		Core.ConnectSite (ServerURL);
 		Brw.CloseBrowser ();
 	}

@@ -66,8 +66,7 @@ public class URLButton : MonoBehaviour
 
     private IEnumerator RequestScript(string ScriptURL)
     {
-        ARDIServer Srv = null;
-        Srv = DataCore.GetCore().GetComponent<ARDIServer>();
+        ARDIServer Srv = DataCore.GetCore().GetComponent<ARDIServer>();
 
         WWW www = new WWW(Srv.Sign(ScriptURL));
         Debug.Log("Accessing " + ScriptURL);

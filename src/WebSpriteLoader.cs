@@ -9,16 +9,16 @@ public class WebSpriteLoader : MonoBehaviour
 {
     Dictionary<string, Sprite> WebSpriteCache = new Dictionary<string, Sprite>();
 
-    IEnumerator FindTexture(Image Sprite, string URL)
+    IEnumerator FindTexture(Image Target, string URL)
     {
         if (WebSpriteCache.ContainsKey(URL))
         {
-            Sprite.sprite = WebSpriteCache[URL];
+            Target.sprite = WebSpriteCache[URL];
         }
         else
         {
-            string URx = URL.Replace(" ", "%20");
-            WWW www = new WWW(URx);
+            string EscapedURL = URL.Replace(" ", "%20");
+            WWW www = new WWW(EscapedURL);
             yield return www;
             if (!String.IsNullOrEmpty(www.error))
             {
@@ -29,15 +29,15 @@ public class WebSpriteLoader : MonoBehaviour
                 Texture2D tex = www.texture;
                 tex.filterMode = FilterMode.Trilinear;
                 tex.anisoLevel = 0;
-                Sprite.sprite = UnityEngine.Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
-                WebSpriteCache[URL] = Sprite.sprite;
+                Target.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
+                WebSpriteCache[URL] = Target.sprite;
             }
         }
     }
 
-    public void Add(Image Sprite, string URL)
+    public void Add(Image Target, string URL)
     {
 
-        StartCoroutine(FindTexture(Sprite, URL));
+        StartCoroutine(FindTexture(Target, URL));
     }
 }
