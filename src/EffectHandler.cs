@@ -142,10 +142,10 @@ public class EffectHandler : MonoBehaviour {
 			}
 			if (Text!=null) {
 				RectTransform T=Text.rectTransform;
-				Vector3 Angle=BaseTextRotation;
+				Vector3 TextAngle=BaseTextRotation;
 				// Counter-rotates the text by LocalAngle.z, keeping BaseTextRotation's x and y.
-				Angle.z=(-LocalAngle.z);
-				T.localRotation=Quaternion.Euler(Angle);
+				TextAngle.z=(-LocalAngle.z);
+				T.localRotation=Quaternion.Euler(TextAngle);
 			}
 		}
 

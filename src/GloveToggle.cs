@@ -28,12 +28,10 @@ public class GloveToggle : MonoBehaviour {
 		
 		if (Ctrl.Track)
 		{
-			Button B =  gameObject.GetComponent<Button>();
 			Image I = gameObject.GetComponent<Image>();
 			I.sprite = Tracking;
 		} else
 		{
-			Button B =  gameObject.GetComponent<Button>();
 			Image I = gameObject.GetComponent<Image>();
 			I.sprite = NotTracking;
 		}
@@ -45,14 +43,12 @@ public class GloveToggle : MonoBehaviour {
 		if (Ctrl.Track)
 		{
 			Ctrl.Track = false;
-			Button B =  gameObject.GetComponent<Button>();
 			Image I = gameObject.GetComponent<Image>();
 			I.sprite = NotTracking;
 			// Saved as 0/1 to match the check in Start.
 			PlayerPrefs.SetInt ("TwistModeEnabled", 0);
 		} else {
 			Ctrl.Track = true;
-			Button B =  gameObject.GetComponent<Button>();
 			Image I = gameObject.GetComponent<Image>();
 			I.sprite = Tracking;
 			PlayerPrefs.SetInt ("TwistModeEnabled", 1);

@@ -323,17 +323,17 @@ public class MultiTagger : MonoBehaviour
 	    		FalseScanClose();
 				return;
 			}
-			HistoryItem i = ScanHistory[ScanHistory.Count-1];
+			HistoryItem Previous = ScanHistory[ScanHistory.Count-1];
 			ScanHistory.RemoveAt(ScanHistory.Count - 1);
 			// Marker IDs of 0 are stored as ID scans, so marker 0 is replayed by its ARDIID (0)
 			// instead.
-			if (i.MarkerID!=0)
+			if (Previous.MarkerID!=0)
 			{
-				MTag.FakeScanMarker(i.MarkerID);
+				MTag.FakeScanMarker(Previous.MarkerID);
 			}
 			else
 			{
-				MTag.FakeScanID(i.ARDIID.ToString());
+				MTag.FakeScanID(Previous.ARDIID.ToString());
 			}
 		}
 		else if (Locks.Count>0)
@@ -505,8 +505,7 @@ public class MultiTagger : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.Escape)) // if back button is pressed, close current menu screen, if on main menu, quit game
         {
-            bool found = false;
-            found = Toggles.Escape();
+            bool found = Toggles.Escape();
             if (!found)
             {
                 if (FakeMarker!=null)

@@ -31,7 +31,7 @@ public class PerformFakeScan : MonoBehaviour {
 
 	public void OpenDashboard()
 	{
-		PopupList.ClickHandler = new PopupListMenu.HandleClick(HandleClick);
+		PopupList.ClickHandler = HandleClick;
 		PopupList.Items.Clear();
 		PopupList.Items.Add("Show Dashboard#DASH");
 		PopupList.Items.Add("Show Media#MEDIA");

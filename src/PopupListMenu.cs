@@ -70,9 +70,8 @@ public class PopupListMenu : MonoBehaviour {
 		}
 
 		for (int i=0;i<Items.Count;i++) {
-			GameObject opt=LI;
 			// Clones are stepped 28 units apart going down from the template's position.
-			opt=Instantiate(LI);
+			GameObject opt=Instantiate(LI);
 			opt.transform.SetParent(LI.transform.parent,false);
 			RectTransform rt=opt.GetComponent<RectTransform>();
 			rt.anchoredPosition=rt.anchoredPosition+new Vector2(0,-28*i);
@@ -116,16 +115,16 @@ public class PopupListMenu : MonoBehaviour {
 		sb.value=1;	
 	}
 
-	public void ButtonPressed(int S,string Code) {
+	public void ButtonPressed(int Index,string Code) {
 		// An empty code falls back to the item text as the code.
 		if (Code==string.Empty) {
-			Code=Items[S];
+			Code=Items[Index];
 		}
 		// The menu is hidden before the handler runs, so a handler may reopen it, and any
 		// exception it throws is only logged.
 		gameObject.SetActive(false);
 		try {
-			ClickHandler(S,Code);
+			ClickHandler(Index,Code);
 		}
 		catch (System.Exception ge) {
 			Debug.LogError("Exception In List Handler: "+ge.Message+" / "+ge.StackTrace);

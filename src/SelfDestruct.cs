@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class SelfDestruct : MonoBehaviour {
 
-	private float Timeout = -1;
+	private float StartTime = -1;
 	private float Length = 1;
 
 	// Use this for initialization
@@ -14,16 +14,16 @@ public class SelfDestruct : MonoBehaviour {
 	public void SetTimeout(float F)
 	{
 		Length = F;
-		Timeout = Time.time;
+		StartTime = Time.time;
 	}
 	// Update is called once per frame
 	void Update () {
-		// -1 marks "not started", since Timeout only holds a real time after SetTimeout.
-		if (Timeout==-1) return;
+		// -1 marks "not started", since StartTime only holds a real time after SetTimeout.
+		if (StartTime==-1) return;
 
-		float DURATION = Time.time - Timeout;
+		float Elapsed = Time.time - StartTime;
 		// N is elapsed time as a fraction of Length, e.g. 1.5 s into a 3 s timeout gives 0.5.
-		float N = DURATION / Length;
+		float N = Elapsed / Length;
 
 		if (N>1)
 		{

@@ -264,10 +264,10 @@ public class SendScreen : MonoBehaviour {
 				
 				string ARDIIP =CollabConnection.Instance.ARDIServer;
 				// Keeps only the host part of ARDIServer, e.g. "host:80/s/bf" becomes "host:80".
-				int SS = ARDIIP.IndexOf('/');
-				if (SS > -1)
+				int Slash = ARDIIP.IndexOf('/');
+				if (Slash > -1)
 				{
-					ARDIIP = ARDIIP.Substring(0, SS);
+					ARDIIP = ARDIIP.Substring(0, Slash);
 				}
 				
 				string RealURL = ARDIIP + sr.ReadToEnd();

@@ -26,11 +26,7 @@ public class ShareSelectAsset : MonoBehaviour, IShareHandler {
 
     public string GetPayload()
     {
-        string Payload = string.Empty;
-
-        Payload = MultiTagger.GetCurrentARDIID();
-
-        return "SelectAsset^#"+ Payload;
+        return "SelectAsset^#"+ MultiTagger.GetCurrentARDIID();
     }
     public IShareType GetShareType()
     {

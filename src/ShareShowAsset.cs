@@ -9,9 +9,8 @@ public class ShareShowAsset : MonoBehaviour, IShareHandler {
 
     public void HandleShare(string Payload)
     {
-        string Val = Payload;
-        Debug.Log("SelectAsset Recieved: " + Val);
-        MultiTagger.SetCurrentARDIID(Val);
+        Debug.Log("SelectAsset Recieved: " + Payload);
+        MultiTagger.SetCurrentARDIID(Payload);
     }
 
     public string ActionName(string User, string Payload)
@@ -26,11 +25,7 @@ public class ShareShowAsset : MonoBehaviour, IShareHandler {
 
     public string GetPayload()
     {
-        string Payload = string.Empty;
-
-        Payload = MultiTagger.GetCurrentARDIID();
-
-        return "SHOWASSET^"+ Payload;
+        return "SHOWASSET^"+ MultiTagger.GetCurrentARDIID();
     }
     public IShareType GetShareType()
     {

@@ -32,11 +32,9 @@ public class ToggleLock : MonoBehaviour
 		if (Locked == false) {
 			Locked = true;
 			ImageButton.sprite = LockImage;
-			Image bImageButton = gameObject.transform.parent.gameObject.GetComponent<Image> ();
 		} else {
 			Locked = false;
 			ImageButton.sprite = UnlockImage;
-			Image bImageButton = gameObject.transform.parent.gameObject.GetComponent<Image> ();
 		}
 
 		MultiTagger.Lock (LockID, Locked, RootGO);

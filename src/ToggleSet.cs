@@ -30,8 +30,7 @@ public class ToggleSet : MonoBehaviour
 		CurrentColor = ContrastColor;
 
 		// Remove the video button if there's no source, and cache it if its there
-		ToggleButton VideoButton = null;
-		VideoButton = Toggles.Find (x => x.Name == "Video Feeds");
+		ToggleButton VideoButton = Toggles.Find (x => x.Name == "Video Feeds");
 		if (VideoButton != null) {
 			CameraSystem CS = DataCore.GetCore ().GetComponent<CameraSystem>();
 			if(CS.Cameras.Count == 0)
