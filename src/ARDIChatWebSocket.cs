@@ -401,7 +401,7 @@ public class ARDIChatWebSocket
         {
             //its a group
 
-            ChatGroup G = new ChatGroup(); ;
+            ChatGroup G = new ChatGroup();
             G.Name = N.Attributes["name"].Value;
             G.ID = int.Parse(N.Attributes["id"].Value);
             G.Parent = Parent;

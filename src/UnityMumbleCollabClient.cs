@@ -69,7 +69,7 @@ class UnityMumbleCollabClient : BinaryCollabClient
 
         for (int i = 0; i < len; i++)
         {
-             outb[i] = ((float)DecodeBuffer[i])/32767f;
+             outb[i] = DecodeBuffer[i]/32767f;
         }
 
 

@@ -73,7 +73,7 @@ class UnityWebSocketCollabClient : WebSocketCollabClient
 
         for (int i = 0; i < len; i++)
         {
-            outb[i] = ((float)DecodeBuffer[i]) / 32767f;
+            outb[i] = DecodeBuffer[i] / 32767f;
         }
 
         Debug.Log("Writing out a total of " + len + " bytes to the audio sample.");

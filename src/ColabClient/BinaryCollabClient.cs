@@ -150,10 +150,10 @@ namespace ColabClient
 
                 // Any port is stripped from the server address, e.g. "host:1000" becomes "host",
                 // and voice always uses port 1229.
-                string[] SS = VCC.Host.Split(':');
-                if (SS.Length > 1)
+                string[] HostPort = VCC.Host.Split(':');
+                if (HostPort.Length > 1)
                 {
-                    VCC.Host = SS[0];
+                    VCC.Host = HostPort[0];
                 }
                 VCC.Port = 1229;
 

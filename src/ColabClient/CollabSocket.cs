@@ -108,8 +108,7 @@ namespace ColabClient
 
         public CollabCx.PacketType GetNextPacketType()
         {
-            CollabCx.PacketType ReadType = (CollabCx.PacketType)(IPAddress.NetworkToHostOrder(Rdr.ReadInt16()));
-            return ReadType;
+            return (CollabCx.PacketType)(IPAddress.NetworkToHostOrder(Rdr.ReadInt16()));
         }
 
         public bool SendProto<T>(CollabCx.PacketType typ,T payload)
@@ -156,9 +155,9 @@ namespace ColabClient
                 // Skipped in pieces of at most 1200000 bytes, each read whole; the end of the connection ends it.
                 while (MessageBytes > 0)
                 {
-                    byte[] unimplemented = Rdr.ReadBytes(Math.Min(MessageBytes, 1200000));
-                    MessageBytes = unimplemented.Length > 0 ? MessageBytes - unimplemented.Length : 0;
-                    unimplemented = null;
+                    byte[] Skipped = Rdr.ReadBytes(Math.Min(MessageBytes, 1200000));
+                    MessageBytes = Skipped.Length > 0 ? MessageBytes - Skipped.Length : 0;
+                    Skipped = null;
                 }
             }
 
@@ -174,41 +173,40 @@ namespace ColabClient
     {
         public ulong Value;
 
-        public static int getValue(byte[] buf, int offset, out ulong seq)
+        public static int getValue(byte[] buf, int offset, out ulong value)
         {
             byte v = buf[offset];
 
             if ((v & 0x80) == 0)
             {
-                seq = buf[offset];
+                value = buf[offset];
                 return 1;
             }
             else if ((v & 0x40) == 0)
             {
                 v -= 0x80;
-                int r = (buf[offset + 1] + (v <<8)) ;
-                seq = (ulong)r;
+                value = (ulong)(buf[offset + 1] + (v <<8));
                 return 2;
             }
             else if ((v & 0xF0) != 0xF0)
             {
                 // 110 and 1110 lead 3- and 4-byte numbers: the first byte's low bits, then 2 or 3 bytes, big-endian.
                 int n = (v & 0x20) == 0 ? 2 : 3;
-                seq = (ulong)(v & (n == 2 ? 0x1F : 0x0F));
+                value = (ulong)(v & (n == 2 ? 0x1F : 0x0F));
                 for (int i = 1; i <= n; i++)
-                    seq = (seq << 8) | buf[offset + i];
+                    value = (value << 8) | buf[offset + i];
                 return n + 1;
             }
             else if ((v & 0xF0) == 0xF0)
             {
                 // 0xF0 and a 4-byte value, 0xF4 and an 8-byte one, big-endian.
                 int n = (v & 0x04) == 0 ? 4 : 8;
-                seq = 0;
+                value = 0;
                 for (int i = 1; i <= n; i++)
-                    seq = (seq << 8) | buf[offset + i];
+                    value = (value << 8) | buf[offset + i];
                 return n + 1;
             }
-            seq = 0;
+            value = 0;
             return 9;
 
 
@@ -239,11 +237,11 @@ namespace ColabClient
                 return ret;
             }
 
-            byte[] retbla = new byte[9];
-            retbla[0] = 0xF4;
+            byte[] longForm = new byte[9];
+            longForm[0] = 0xF4;
             for (int i = 1; i < 9; i++)
-                retbla[i] = (byte)(Value >> (8 * (8 - i)));
-            return retbla;
+                longForm[i] = (byte)(Value >> (8 * (8 - i)));
+            return longForm;
         }
     }
 }
