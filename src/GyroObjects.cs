@@ -159,9 +159,7 @@ public class GyroObjects : MonoBehaviour
 
         foreach (VirtualObject vo in Objects)
         {
-            Vector3 PositionOffset = this.PositionOffset;
             Vector3 Position = vo.Position - PositionOffset;
-            Position = Vector3.Scale(Position, new Vector3(1, 1, 1));
             // This gives the bearing from forward around the up axis, in -180..180 degrees. It is
             // also the marker's x position on the compass strip, at one unit per degree.
             vo.Angle = Vector3.SignedAngle(Vector3.forward, Position, Vector3.up);
@@ -194,17 +192,17 @@ public class GyroObjects : MonoBehaviour
             }
             go.name = "Object #" + ObjectNumber.ToString();
 
-            Sprite DisplyIndicator = LevelIndicator;
+            Sprite DisplayIndicator = LevelIndicator;
 
             // Points more than 5 above use the high sprite, points more than 5 below use the low
             // sprite, and everything in between uses the level sprite.
             if (vo.Position.y > 5)
             {
-                DisplyIndicator = HighIndicator;
+                DisplayIndicator = HighIndicator;
             }
             if (vo.Position.y < -5)
             {
-                DisplyIndicator = LowIndicator;
+                DisplayIndicator = LowIndicator;
             }
 
 
@@ -218,15 +216,14 @@ public class GyroObjects : MonoBehaviour
             go.transform.localScale = new Vector3(vo.Size / 10f, vo.Size / 10f, vo.Size / 10f);
 
 
-            GameObject go2 = null;
-            go2 = Instantiate(POI.gameObject);
+            GameObject go2 = Instantiate(POI.gameObject);
             go2.transform.SetParent(POI.gameObject.transform.parent, true);
             go2.name = "POI " + ObjectNumber.ToString();
             RectTransform Rec = go2.GetComponent<RectTransform>();
             Rec.anchoredPosition = new Vector2(vo.Angle, 18.7f);
             CreatedItems.Add(go2);
             go2.SetActive(true);
-            go2.GetComponentInChildren<Image>().sprite = DisplyIndicator;
+            go2.GetComponentInChildren<Image>().sprite = DisplayIndicator;
 
             // Each point gets copies at +360 and -360 so the strip still shows a marker after it
             // scrolls past the wrap. For example, a bearing of 170 also appears at 530 and -190.
@@ -237,7 +234,7 @@ public class GyroObjects : MonoBehaviour
             Rec.anchoredPosition = new Vector2(vo.Angle + 360, 18.7f);
             CreatedItems.Add(go2);
             go2.SetActive(true);
-            go2.GetComponentInChildren<Image>().sprite = DisplyIndicator;
+            go2.GetComponentInChildren<Image>().sprite = DisplayIndicator;
 
             go2 = Instantiate(POI.gameObject);
             go2.transform.SetParent(POI.gameObject.transform.parent, true);
@@ -246,7 +243,7 @@ public class GyroObjects : MonoBehaviour
             Rec.anchoredPosition = new Vector2(vo.Angle - 360, 18.7f);
             CreatedItems.Add(go2);
             go2.SetActive(true);
-            go2.GetComponentInChildren<Image>().sprite = DisplyIndicator;
+            go2.GetComponentInChildren<Image>().sprite = DisplayIndicator;
         }
 
 
@@ -326,7 +323,7 @@ public class GyroObjects : MonoBehaviour
         if (Screen.orientation == ScreenOrientation.Portrait)
             return Quaternion.identity;
 
-        if (Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeLeft)
+        if (Screen.orientation == ScreenOrientation.LandscapeLeft)
             return Quaternion.Euler(0, 0, -90);
 
         if (Screen.orientation == ScreenOrientation.LandscapeRight)
@@ -435,17 +432,17 @@ public class GyroObjects : MonoBehaviour
 
         Vector3 Forward = Camera.main.transform.forward;
 
-        Vector3 Position = Vector3.Cross(Forward, Vector3.up);
-        Vector3 Position2 = -Vector3.Cross(Position, Vector3.up);
+        Vector3 Side = Vector3.Cross(Forward, Vector3.up);
+        Vector3 CameraHeading = -Vector3.Cross(Side, Vector3.up);
 
 
-        Vector3 Forward2 = Base.transform.forward;
+        Vector3 BaseForward = Base.transform.forward;
 
 
-        Position = Vector3.Cross(Forward2, Vector3.up);
-        Vector3 Position3 = -Vector3.Cross(Position, Vector3.up);
+        Side = Vector3.Cross(BaseForward, Vector3.up);
+        Vector3 BaseHeading = -Vector3.Cross(Side, Vector3.up);
 
-        float Angle = Vector3.SignedAngle(Position3, Position2, Vector3.up);
+        float Angle = Vector3.SignedAngle(BaseHeading, CameraHeading, Vector3.up);
 
 
 
@@ -493,7 +490,7 @@ public class GyroObjects : MonoBehaviour
         }
     }
 
-    [RangeAttribute(0f, 1f)]
+    [Range(0f, 1f)]
     public float LowPassFilterFactor = 0.25f;
     public float AccelThreshold = 0.05f;
 

@@ -26,7 +26,6 @@ public class PanelMinimize : MonoBehaviour
             Rect = GetComponent<RectTransform>();
         }
         RectTransform PanelRect = Panel.GetComponent<RectTransform>();
-        Image PanelImage = Panel.GetComponent<Image>();
                 
         // The button sits at half the panel size when maximized, e.g. a 200x100 panel gives an
         // offset of (100,50).

@@ -135,12 +135,12 @@ public static class ScriptStepUtils
         {
             string[] Dimensions = S.Split(',');
             Vector3 Ret = new Vector3(float.Parse(Dimensions[0], CultureInfo.InvariantCulture), float.Parse(Dimensions[1], CultureInfo.InvariantCulture));
-            return (Vector2)Ret;
+            return Ret;
         }
         catch
         {
         }
-        return (Vector2)Vector3.zero;
+        return Vector3.zero;
     }
 
     /// <summary>
@@ -530,7 +530,7 @@ public class ScriptSystem2 : MonoBehaviour
                                 continue;
                             }
 
-                            object O = (ScriptStep)Activator.CreateInstance(T);
+                            object O = Activator.CreateInstance(T);
                             //Look for the properties of this class
                             System.Reflection.PropertyInfo[] PIs = T.GetProperties();
                             foreach (System.Reflection.PropertyInfo PI in PIs)
@@ -629,7 +629,7 @@ public class ScriptSystem2 : MonoBehaviour
                                     continue;
                                 }
 
-                                object Od = (ScriptStep)Activator.CreateInstance(T);
+                                object Od = Activator.CreateInstance(T);
                                 //Look for the properties of this class
                                 System.Reflection.PropertyInfo[] PId = T.GetProperties();
                                 foreach (System.Reflection.PropertyInfo PI in PId)
@@ -738,7 +738,7 @@ public class ScriptSystem2 : MonoBehaviour
                     continue;
                 }
 
-                object O1 = (ScriptStep)Activator.CreateInstance(T);
+                object O1 = Activator.CreateInstance(T);
                 //Look for the properties of this class
                 System.Reflection.PropertyInfo[] PIs1 = T.GetProperties();
                 foreach (System.Reflection.PropertyInfo PI in PIs1)
@@ -941,10 +941,10 @@ public class ScriptSystem2 : MonoBehaviour
     /// </summary>
     public GameObject Get(string Name)
     {
-        GameObject Obj1 = GetObjectByName(Name);
-        if (Obj1 == null)
-            Obj1 = GetInactiveObjectByName(Name);
-        return Obj1;
+        GameObject Obj = GetObjectByName(Name);
+        if (Obj == null)
+            Obj = GetInactiveObjectByName(Name);
+        return Obj;
     }
 
 
@@ -953,7 +953,6 @@ public class ScriptSystem2 : MonoBehaviour
     {
         for (int i = Steps.Count - 1; i >= 0; i--)
         {
-            ScriptStep S = Steps[i];
             try
             {
                 if (CleanPersistent == false)

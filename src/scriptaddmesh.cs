@@ -49,7 +49,6 @@ public class scriptaddmesh : ScriptStep {
                 TextureResource = Parent.GetExternalResource(Texture);
             }
             //Initiate a search for the target object
-            GameObject ATTACH = null;
             if (Target != null)
             {
                 // A target of the form "!id" names a marker; everything after the first character
@@ -75,14 +74,13 @@ public class scriptaddmesh : ScriptStep {
 			// The fallback name combines Name and marker, e.g. "" on marker 7 gives "-7".
 			string nameid = Name + "-" + MarkerSTR;
 
-			ScriptAddonAttach.Attachable Found = null;
+			ScriptAddonAttach.Attachable ExistingAttach = null;
 			// Matches by Name alone, so an existing attachment with that name is reused, whatever
 			// its marker.
 			foreach(ScriptAddonAttach.Attachable A in ScriptAddonAttach.Instance.Attachables){
 				if(A.Name == this.Name) {
-					ATTACH = A.Object;
 					this.Found = true;
-					Found = A;
+					ExistingAttach = A;
 					break;
 				}
 			}
@@ -108,15 +106,15 @@ public class scriptaddmesh : ScriptStep {
             VOffset = WorldOffset;
 
 			if(!this.Found){
-				Found = new ScriptAddonAttach.Attachable();
+				ExistingAttach = new ScriptAddonAttach.Attachable();
 				if(string.IsNullOrEmpty(Name)){
-					Found.Name = nameid;
+					ExistingAttach.Name = nameid;
 				}else{
-					Found.Name = Name;
+					ExistingAttach.Name = Name;
 				}
 			}
 
-			Attachment = Found;
+			Attachment = ExistingAttach;
 
         }
         else
@@ -246,9 +244,8 @@ public class scriptaddmesh : ScriptStep {
                     //This object must also be added with an offset position relative to the scene relative to the marker
 
                     //then create a new anchor
-                    Vector3 AnchorOffset = Vector3.zero;
-					MeshRenderer NewMesh = theObject.AddComponent<MeshRenderer>();
-					MeshFilter NewFilter = theObject.AddComponent<MeshFilter>();
+					theObject.AddComponent<MeshRenderer>();
+					theObject.AddComponent<MeshFilter>();
 					if(Name != null && Name != string.Empty){
 						theObject.name = Name;
 					}

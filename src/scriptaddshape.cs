@@ -41,7 +41,6 @@ public class scriptaddshape : ScriptStep {
 		//Create the shape!
 		
 		theObject = null;
-		Vector3 vMid = Vector3.zero;
 		if ((Shape != null) && (Shape != "polygon")) {
 			Debug.Log("Getting Shape Primitive");
 			// GetShape returns null for an unknown name, which the null check further down skips.
@@ -203,12 +202,11 @@ public class scriptaddshape : ScriptStep {
 		if (Points != null) {
 			meshDraw = new GameObject();
 			meshDraw.AddComponent<MeshRenderer>();
-			MeshFilter mesh = meshDraw.AddComponent<MeshFilter>();
+			MeshFilter meshFilter = meshDraw.AddComponent<MeshFilter>();
 			string[] sPoints = NewPoints.Split(new char[] {','});
 			
 			List<Vector3> vertList = new List<Vector3>();
 			List<Vector2> uvList = new List<Vector2>();
-			Vector2 uDelta = Vector2.zero;
 			List<Vector2> vecList = new List<Vector2>();
 			for (int i = 0; i < sPoints.Length; i++) {
 				string[] tC = sPoints[i].Split(new char[] {' '});
@@ -259,7 +257,6 @@ public class scriptaddshape : ScriptStep {
 			
 
 			//Start by making the level join
-			Vector3 vLast = vertList[0];
 			float uStart = 0;
 			
 			// Without an Extrude value the polygon is flat: the top ring lies on the bottom one.
@@ -306,12 +303,12 @@ public class scriptaddshape : ScriptStep {
 				}
 			
 			
-			mesh.mesh.SetVertices(vertList);
-			mesh.mesh.SetUVs(0, uvList);
-			mesh.mesh.SetTriangles(triList, 0);
-			mesh.mesh.RecalculateBounds();
-			mesh.mesh.RecalculateTangents();
-			mesh.mesh.RecalculateNormals();
+			meshFilter.mesh.SetVertices(vertList);
+			meshFilter.mesh.SetUVs(0, uvList);
+			meshFilter.mesh.SetTriangles(triList, 0);
+			meshFilter.mesh.RecalculateBounds();
+			meshFilter.mesh.RecalculateTangents();
+			meshFilter.mesh.RecalculateNormals();
 		}
 		return meshDraw;
 	}

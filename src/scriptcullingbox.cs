@@ -17,7 +17,6 @@ public class scriptcullingbox : ScriptStep {
 		testCube.name = "TESTCUBE";
 		// Nothing uses the test cube, so it goes at once rather than staying at the origin.
 		Object.Destroy(testCube);
-		Vector3 vPos = Vector3.zero;
 		string[] Dims = Dimensions.Split(new char[] {','});
 		Vector2 v1 = ParseVector2(Dims[0]+","+Dims[1]);
 		Vector2 v2 = ParseVector2(Dims[2]+","+Dims[3]);

@@ -45,7 +45,7 @@ public class scriptindicator : ScriptStep {
 		}
 
 
-		bool Create=false;
+		bool Existing=false;
 		// An unnamed indicator is named AtName, e.g. "-3" on marker 3, so a later unnamed one does
 		// not match it below.
 		string AtName=Name+"-"+MarkerIS;
@@ -54,7 +54,7 @@ public class scriptindicator : ScriptStep {
 			// An existing attachable with this Name is reused and not attached again.
 			if (At.Name==Name) {
 				An=At.Object;
-				Create=true;
+				Existing=true;
 				ExistingAttach=At;
 				break;
 			}
@@ -63,7 +63,7 @@ public class scriptindicator : ScriptStep {
 		string [] spl=Offset.Split(',');
 		// Offset must hold three comma-separated floats, or float.Parse throws.
 		Vector3 cvec=new Vector3(float.Parse(spl[0], CultureInfo.InvariantCulture),float.Parse(spl[1], CultureInfo.InvariantCulture),float.Parse(spl[2], CultureInfo.InvariantCulture));
-		if (!Create) {
+		if (!Existing) {
 			// Need to create/clone from prefab and see if we can attach
 			ExistingAttach=new ScriptAddonAttach.Attachable();
 			// Determine which prefab to draw from
@@ -113,7 +113,7 @@ public class scriptindicator : ScriptStep {
 			// 1
 		}
 		ExistingAttach.ScriptSystem=Parent;
-		if (!Create) {
+		if (!Existing) {
 			ScriptAddonAttach.Attach(ExistingAttach);
 		}
 		An.transform.localScale=sci*Vector3.one;
