@@ -148,7 +148,6 @@ public class CameraSystemTexture : MonoBehaviour
 		{
 			// Lets calculate the ACTUAL aspect ratio . . .
 			float ImageAspect = ((float)MTex.height) / MTex.width;
-			float ScreenAspect = ((float)Screen.height) / Screen.width;
 			float ChangeY = ImageAspect * Rect.sizeDelta.x;
 
 			RectTransform R = GetComponent<RectTransform> ();

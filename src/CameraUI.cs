@@ -60,13 +60,13 @@ public class CameraUI : MonoBehaviour
 		if (Loaded == false && CameraSystem.instance != null && CameraSystem.instance.Cameras.Count > 0 && ButtonToClone) {
 			ButtonToClone.SetActive (false);
 			RectTransform R = ButtonToClone.GetComponent<RectTransform> ();
-			float CurX = R.anchoredPosition.y;
+			float CurY = R.anchoredPosition.y;
 			foreach (string SF in CameraSystem.instance.Cameras) {
-				GameObject B = (GameObject)Instantiate (ButtonToClone);
+				GameObject B = Instantiate (ButtonToClone);
 				B.SetActive (true);
 				B.transform.SetParent (ButtonToClone.transform.parent, false);
 				RectTransform BRT = B.GetComponent<RectTransform> ();
-				BRT.anchoredPosition = new Vector2 (R.anchoredPosition.x, CurX);
+				BRT.anchoredPosition = new Vector2 (R.anchoredPosition.x, CurY);
 
 				Text BT = B.GetComponentInChildren<Text> ();
 				BT.text = SF;
@@ -78,14 +78,14 @@ public class CameraUI : MonoBehaviour
 					ActivateCamera (tempSF);
 				});
 
-				CurX -= 35;
+				CurY -= 35;
 			}
 
-			GameObject BY = (GameObject)Instantiate (ButtonToClone);
+			GameObject BY = Instantiate (ButtonToClone);
 			BY.SetActive (true);
 			BY.transform.SetParent (ButtonToClone.transform.parent, false);
 			RectTransform BYRT = BY.GetComponent<RectTransform> ();
-			BYRT.anchoredPosition = new Vector2 (R.anchoredPosition.x, CurX);
+			BYRT.anchoredPosition = new Vector2 (R.anchoredPosition.x, CurY);
 
 			Text BYT = BY.GetComponentInChildren<Text> ();
 			BYT.text = "Cancel";
@@ -95,11 +95,11 @@ public class CameraUI : MonoBehaviour
 				ActivateCamera ("Cancel");
 			});
 
-			CurX -= 40;
+			CurY -= 40;
 
 			// Adjust the Scrolling area for all of our buttons
 			RectTransform BRY = ButtonToClone.transform.parent.gameObject.GetComponent<RectTransform> ();
-			BRY.sizeDelta = new Vector2(BRY.sizeDelta.x, -CurX + 10);
+			BRY.sizeDelta = new Vector2(BRY.sizeDelta.x, -CurY + 10);
 
 			Loaded = true;
 		}

@@ -194,7 +194,7 @@ public class MapLoader : MonoBehaviour
             // aspect ratio is kept.
             if (AspectRatio > 1)
             {
-                RT.sizeDelta = new Vector3(Screen.width * TotalZoom * Frac.x, Screen.width * TotalZoom * Frac.y / AspectRatio); ;
+                RT.sizeDelta = new Vector3(Screen.width * TotalZoom * Frac.x, Screen.width * TotalZoom * Frac.y / AspectRatio);
 
                 RT.anchoredPosition = new Vector2((MinValues.x - Maps[MapTransDest].TopLeft.x) / (MaxValues.x - MinValues.x) * (Screen.width * TotalZoom),
               (MinValues.y - Maps[MapTransDest].TopLeft.y) / (MaxValues.y - MinValues.y) * (Screen.width * TotalZoom));
@@ -203,7 +203,7 @@ public class MapLoader : MonoBehaviour
             }
             else
             {
-                RT.sizeDelta = new Vector3(Screen.height * TotalZoom * Frac.x * AspectRatio, Screen.height * TotalZoom * Frac.y); ;
+                RT.sizeDelta = new Vector3(Screen.height * TotalZoom * Frac.x * AspectRatio, Screen.height * TotalZoom * Frac.y);
 
                 RT.anchoredPosition = new Vector2((MinValues.x - Maps[MapTransDest].TopLeft.x) / (MaxValues.x - MinValues.x) * (Screen.height * TotalZoom),
               (MinValues.y - Maps[MapTransDest].TopLeft.y) / (MaxValues.y - MinValues.y) * (Screen.height * TotalZoom));
@@ -211,7 +211,6 @@ public class MapLoader : MonoBehaviour
             }
 
 
-            int ns = 0;
             if (First)
             {
                 // Pins are spawned in reverse, so the scanned asset at index 0 is added last and
@@ -249,7 +248,6 @@ public class MapLoader : MonoBehaviour
 
 
                     }
-                    ns++;
 
                 }
             }
@@ -337,15 +335,15 @@ public class MapLoader : MonoBehaviour
             Vector3 Vc = new Vector3(float.Parse(Nodes[0].Attributes["minx"].Value, CultureInfo.InvariantCulture), float.Parse(Nodes[0].Attributes["miny"].Value, CultureInfo.InvariantCulture), 0);
             Vector2 Tl = new Vector2(Vc.x, Vc.y);
 
-            Vector3 Vc2 = new Vector3(float.Parse(Nodes[0].Attributes["width"].Value, CultureInfo.InvariantCulture), float.Parse(Nodes[0].Attributes["height"].Value, CultureInfo.InvariantCulture), 0);
+            Vector3 Size = new Vector3(float.Parse(Nodes[0].Attributes["width"].Value, CultureInfo.InvariantCulture), float.Parse(Nodes[0].Attributes["height"].Value, CultureInfo.InvariantCulture), 0);
             MinValues = Tl;
-            MaxValues = Tl + new Vector2(Vc2.x, Vc2.y);
+            MaxValues = Tl + new Vector2(Size.x, Size.y);
 
-            Vc = new Vector3(Vc.x + Vc2.x / 2, Vc.y + Vc2.y / 2, 0);
+            Vc = new Vector3(Vc.x + Size.x / 2, Vc.y + Size.y / 2, 0);
 
-            Bnds = new Bounds(Vc, Vc2);
+            Bnds = new Bounds(Vc, Size);
 
-            int ns = 0;
+            int MapIndex = 0;
 
             Nodes = XML.GetElementsByTagName("map");
             foreach (XmlNode Node in Nodes)
@@ -360,25 +358,25 @@ public class MapLoader : MonoBehaviour
                 {
                     Tl.x = float.Parse(Node.Attributes["tlx"].Value, CultureInfo.InvariantCulture);
                     Tl.y = float.Parse(Node.Attributes["tly"].Value, CultureInfo.InvariantCulture);
-                    Vc2.x = float.Parse(Node.Attributes["brx"].Value, CultureInfo.InvariantCulture) - Tl.x;
-                    Vc2.y = float.Parse(Node.Attributes["bry"].Value, CultureInfo.InvariantCulture) - Tl.y;
+                    Size.x = float.Parse(Node.Attributes["brx"].Value, CultureInfo.InvariantCulture) - Tl.x;
+                    Size.y = float.Parse(Node.Attributes["bry"].Value, CultureInfo.InvariantCulture) - Tl.y;
 
                }
 
                 L.TopLeft = new Vector2(Tl.x, Tl.y);
-                L.BottomRight = new Vector2(Tl.x + Vc2.x, Tl.y + Vc2.y);
+                L.BottomRight = new Vector2(Tl.x + Size.x, Tl.y + Size.y);
 
                 // A non-empty "current" attribute marks the starting level. If several maps have
                 // it, the last one wins.
                 if (Node.Attributes.GetNamedItem("current") != null && Node.Attributes["current"].Value != string.Empty)
                 {
                     CurrentMap = L;
-                    LevelNumber = ns;
+                    LevelNumber = MapIndex;
                     MapTransDest = LevelNumber;
                 }
                 Maps.Add(L);
 
-                ns++;
+                MapIndex++;
             }
 
             Nodes = XML.GetElementsByTagName("asset");
@@ -500,8 +498,6 @@ public class MapLoader : MonoBehaviour
     bool MDown = false;
     public void MouseDown()
     {
-        RectTransform RT = MapPanel.GetComponent<RectTransform>();
-
         MDPos = Input.mousePosition;
         MDown = true;    
     }
@@ -608,11 +604,11 @@ public class MapLoader : MonoBehaviour
                     float Factor = 1;
                     if (AspectRatio > 1)
                     {
-                        RT.sizeDelta = new Vector3(Screen.width * TotalZoom * Factor, Screen.width * TotalZoom * Factor / AspectRatio); ;
+                        RT.sizeDelta = new Vector3(Screen.width * TotalZoom * Factor, Screen.width * TotalZoom * Factor / AspectRatio);
                     }
                     else
                     {
-                        RT.sizeDelta = new Vector3(Screen.height * TotalZoom * Factor * AspectRatio, Screen.height * TotalZoom * Factor); ;
+                        RT.sizeDelta = new Vector3(Screen.height * TotalZoom * Factor * AspectRatio, Screen.height * TotalZoom * Factor);
                     }
 
 
@@ -798,7 +794,7 @@ public class MapLoader : MonoBehaviour
             } else
             {
 
-                MapPanel.sprite = Sprite.Create(CurrentMap.Texture, new Rect(0, 0, CurrentMap.Texture.width, CurrentMap.Texture.height), new Vector2(0, 0)); ;
+                MapPanel.sprite = Sprite.Create(CurrentMap.Texture, new Rect(0, 0, CurrentMap.Texture.width, CurrentMap.Texture.height), new Vector2(0, 0));
 
             }
 
@@ -849,7 +845,7 @@ public class MapLoader : MonoBehaviour
             else
             {
 
-                MapPanel.sprite = Sprite.Create(CurrentMap.Texture, new Rect(0, 0, CurrentMap.Texture.width, CurrentMap.Texture.height), new Vector2(0, 0)); ;
+                MapPanel.sprite = Sprite.Create(CurrentMap.Texture, new Rect(0, 0, CurrentMap.Texture.width, CurrentMap.Texture.height), new Vector2(0, 0));
 
             }
 
@@ -867,7 +863,6 @@ public class MapLoader : MonoBehaviour
 
 
         Vector2 Pos = A.anchoredPosition;
-        Rect Rm = RT.rect;
       
         Vector2 PivotAdj = new Vector2(Pos.x / RT.rect.width, 1 + Pos.y / RT.rect.height);
         RT.pivot = PivotAdj;

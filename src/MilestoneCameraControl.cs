@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.IO;
 using System.Text;
 using System.Xml;
-using XProtectServerAuthMethod = XProtectServer.XProtectAuthMethod;
 
 public class XProtectCamSession {
 	private TcpClient Client;
@@ -141,7 +140,6 @@ public class XProtectCamSession {
 										Int32 RemainingBytes = MessageLength;
 										Int32 CopyPos = 0;
 										Int32 ReadSize = 1024;
-										Byte[] Reader = new byte[ReadSize];
 										while (RemainingBytes > 0) {
 											Int32 Read = ReadSize;
 											if (RemainingBytes < ReadSize)
@@ -362,7 +360,6 @@ public class XProtectCamSession {
 				Int32 RemainingBytes = MessageLength;
 				Int32 CopyPos = 0;
 				Int32 ReadSize = 1024;
-				Byte[] Reader = new byte[ReadSize];
 				while (RemainingBytes > 0) {
 					Int32 Read = ReadSize;
 					if (RemainingBytes < ReadSize)
@@ -458,8 +455,7 @@ public class XProtectCamSession {
 		Byte[] Output = System.Text.Encoding.ASCII.GetBytes(Command.ToString());
 		Communications.Write(Output, 0, Output.Length);
 
-		FrameData FD = GetResponseImage ();
-		return FD;
+		return GetResponseImage ();
 	}
 
 	DateTime PendingGoTo = DateTime.MinValue;
@@ -474,7 +470,7 @@ public class XProtectCamSession {
 
 		// Authenticate to Camera
 		Dictionary<string, string> Params = new Dictionary<string, string> ();
-		if (Srv.AuthMethod == XProtectServerAuthMethod.Basic) {
+		if (Srv.AuthMethod == XProtectServer.XProtectAuthMethod.Basic) {
 			Params.Add ("username", Srv.Username);
 			Params.Add ("password", Srv.Password);
 		} else {
@@ -483,7 +479,7 @@ public class XProtectCamSession {
 		}
 		Params.Add ("cameraid", Cam.Guid);
 		Params.Add ("alwaysstdjpeg", "yes");
-		if (Srv.AuthMethod != XProtectServerAuthMethod.Basic)
+		if (Srv.AuthMethod != XProtectServer.XProtectAuthMethod.Basic)
 			Params.Add ("connectparam", "id=" + Cam.Guid + "&connectiontoken=" + Srv.AuthToken);
 		string Response = CallMethodTextResponse ("connect", Params);
 
@@ -591,7 +587,6 @@ public class XProtectCamSession {
 			Int32 RemainingBytes = MessageLength;
 			Int32 CopyPos = 0;
 			Int32 ReadSize = 1024;
-			Byte[] Reader = new byte[ReadSize];
 			while (RemainingBytes > 0) {
 				Int32 Read = ReadSize;
 				if (RemainingBytes < ReadSize)
@@ -705,9 +700,9 @@ class MilestoneFeedWrapper : CameraFeed {
 
 	void FrameUpdate(XProtectCamSession.FrameData Frm) {
 		DateTime P = new DateTime (1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc).AddMilliseconds (Frm.Prev);
-		DateTime C = new DateTime (1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc).AddMilliseconds (Frm.Next);
+		DateTime N = new DateTime (1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc).AddMilliseconds (Frm.Next);
 		if (UpdateFunction != null) {
-			UpdateFunction.Invoke (Frm.ImageData, P, C);
+			UpdateFunction.Invoke (Frm.ImageData, P, N);
 		}
 
 		if (FrameCallback != null)

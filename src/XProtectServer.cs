@@ -53,8 +53,6 @@ public class XProtectServer
 		HttpWebRequest webrequest = (HttpWebRequest)WebRequest.Create(ReqURI);
 		Console.WriteLine("Grabbing Authenticating Details From " + ReqURI);
 
-		string username_password=Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(Username+ ":" + Password));
-		
 		CredentialCache Cache = new CredentialCache ();
 		string Domain = string.Empty;
 		string U = Username;

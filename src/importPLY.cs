@@ -355,7 +355,6 @@ public class importPLY : MonoBehaviour
         readPlyFile.Close();
 
         int startVertex = 0;
-        int startTri    = numTris * 3;
 
         List<UnityEngine.Vector3> partialVertices   = new List<UnityEngine.Vector3>();
         List<UnityEngine.Vector3> partialNormals    = new List<UnityEngine.Vector3>();
@@ -370,7 +369,6 @@ public class importPLY : MonoBehaviour
             Mesh newMesh = new Mesh();
 
             int subloop = 0;
-            subloop = 0;
 
             // Each chunk is built unindexed. Every index in the chunk becomes its own copy of the
             // vertex, so vertices shared by triangles are duplicated, and the chunk's triangle
@@ -696,7 +694,6 @@ public class importPLY : MonoBehaviour
         readPlyFile.Close();
 
         int startVertex = 0;
-        int startTri    = numTris * 3; // multiple indexes by 3 to create an accurate number to reference the number of vertices needed to draw a shape
 
         List<UnityEngine.Vector3> partialVertices   = new List<UnityEngine.Vector3>();
         List<UnityEngine.Vector3> partialNormals    = new List<UnityEngine.Vector3>();
@@ -711,10 +708,8 @@ public class importPLY : MonoBehaviour
             //Create a new mesh to house the next set of indexes
             Mesh newMesh = new Mesh();
 
-            int subloop = 0;
-
             // Where to start on the next new mesh iteration
-            subloop = 0;
+            int subloop = 0;
 
             // Procedural part of this loop, not a pretty algorithm, but it does the job at hand
             for (; subloop < threshold; subloop++)
